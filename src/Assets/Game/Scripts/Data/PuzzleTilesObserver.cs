@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using Assets.Game.Scripts.GameLogic;
+using Assets.Game.Scripts.PuzzleSystem;
+using UnityEngine;
+
+namespace Assets.Game.Scripts.Data
+{
+    [DisallowMultipleComponent]
+    public class PuzzleTilesObserver : MonoBehaviour
+    {
+        public event Action<long, int> Changed;
+
+        public static PuzzleTilesObserver Instance
+        {
+            get
+            {
+                if (_quitting)
+                {
+                    return null;
+                }
+                
+                if (_instance != null)
+                {
+                    return _instance;
+                }
+                
+                var obj = FindObjectOfType<PuzzleTilesObserver>() ?? new GameObject(nameof(PuzzleTilesObserver)).AddComponent<PuzzleTilesObserver>();
+                return (_instance ??= obj)
+                    .Init();
+
+            }
+        }
+
+
+        public void AddIdToObserve(long id)
+        {
+            for (int i = 0; i < _list.Count; ++i)
+            {
+                if (_list[i].Id == id)
+                {
+                    return;
+                }
+            }
+            
+            _list.Add(new IdCountPair(id));
+        }
+
+        public int GetCount(long id)
+        {
+            if (_list == null || _list.Count == 0)
+            {
+                return -1;
+            }
+            
+            for (int i = 0; i < _list.Count; ++i)
+            {
+                if (_list[i].Id == id)
+                {
+                    return _list[i].Count;
+                }
+            }
+            
+            return -1;
+        }
+
+
+        // Helper Methods:
+        // ---------------
+        private PuzzleTilesObserver Init()
+        {
+            if (_initialized)
+            {
+                return this;
+            }
+            
+            _list = new List<IdCountPair>();
+            
+            var frame = GameplayFrame.Instance;
+            frame.PuzzleManager.PuzzleLoaded += PuzzleManagerOnPuzzleLoaded;
+            frame.PuzzleManager.PuzzleUnloaded += PuzzleManagerOnPuzzleUnloaded;
+            
+            frame.SnapshotManager.Restored += UpdateList;
+            frame.BeatBasedActionManager.FinishDecoStates += UpdateList;
+            SpawnableManager.SpawningNewElementsFinished += UpdateList;
+
+            _initialized = true;
+
+            return this;
+        }
+
+        private void Awake()
+        {
+            if (_instance != null && _instance != this)
+            {
+                Destroy(gameObject);
+                return;
+            }
+            _instance = this;
+            
+            Init();
+        }
+
+        private void OnApplicationQuit()
+        {
+            _quitting = true;
+        }
+
+        private void OnDestroy()
+        {
+            if (_quitting)
+            {
+                return;
+            }
+            
+            if (_instance == this)
+            {
+                _instance = null;
+            }
+        }
+        
+        private void PuzzleManagerOnPuzzleLoaded(Puzzle puzzle)
+        {
+            _gridAccessor = puzzle;
+            UpdateList();
+        }
+
+        private void PuzzleManagerOnPuzzleUnloaded()
+        {
+            _gridAccessor = null;
+            _list.Clear();
+        }
+
+        private void UpdateList()
+        {
+            if (_gridAccessor == null)
+            {
+                return;
+            }
+            
+            _gridAccessor.Count<PuzzleTile>(_list);
+
+            for (int i = 0; i < _list.Count; ++i)
+            {
+                Changed?.Invoke(_list[i].Id, _list[i].Count);
+            }
+        }
+        
+        
+        // Data Members:
+        // -------------
+        private static PuzzleTilesObserver _instance;
+        private static bool _quitting;
+
+        private IGridAccessor _gridAccessor;
+        private List<IdCountPair> _list;
+        
+        private bool _initialized;
+    }
+}
