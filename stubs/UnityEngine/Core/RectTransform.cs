@@ -1,0 +1,18 @@
+// Stand-in for Unity's RectTransform (UnityEngine engine stand-in): layout values kept, rect computed from sizeDelta and pivot.
+namespace UnityEngine
+{
+    public class RectTransform : Transform
+    {
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 anchoredPosition
+        {
+            get => new Vector2(localPosition.x, localPosition.y);
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+    }
+}

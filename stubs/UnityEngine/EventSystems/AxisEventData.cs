@@ -1,0 +1,12 @@
+// Stand-in for Unity's AxisEventData (UnityEngine engine stand-in): a navigation move.
+namespace UnityEngine.EventSystems
+{
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public Vector2 moveVector { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for Unity's PointerEventData (UnityEngine engine stand-in): one pointer event fed by the host.
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2,
+        }
+
+        public Vector2 position { get; set; }
+
+        public InputButton button { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Unity's Resolution (UnityEngine engine stand-in).
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width { get; set; }
+
+        public int height { get; set; }
+
+        public int refreshRate { get; set; }
+
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity's RuntimeAnimatorController (UnityEngine engine stand-in): the states an Animator can play, given by the host.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly Dictionary<string, AnimatorClip> Clips = new Dictionary<string, AnimatorClip>();
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Unity's UnityWebRequestAsyncOperation (UnityEngine engine stand-in): done when the request has finished.
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        internal UnityWebRequestAsyncOperation(UnityWebRequest webRequest)
+        {
+            this.webRequest = webRequest;
+        }
+
+        public UnityWebRequest webRequest { get; }
+    }
+}

@@ -1,0 +1,159 @@
+// Stand-in for TextMesh Pro's TMP_Dropdown (UnityEngine engine stand-in): options, the chosen value and the expanded
+// state; the option list is not built as objects (the host picks a value).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        #region Fields
+
+        [SerializeField] private TMP_Text _captionText;
+        [SerializeField] private List<OptionData> _options = new List<OptionData>();
+        [SerializeField] private int _value;
+        [SerializeField] private DropdownEvent _onValueChanged = new DropdownEvent();
+
+        #endregion
+
+
+        #region Properties
+
+        public TMP_Text captionText
+        {
+            get => _captionText;
+            set => _captionText = value;
+        }
+
+        public List<OptionData> options
+        {
+            get => _options;
+            set
+            {
+                _options = value;
+                RefreshShownValue();
+            }
+        }
+
+        public int value
+        {
+            get => _value;
+            set
+            {
+                var newValue = Mathf.Clamp(value, 0, _options.Count - 1);
+                if (_value == newValue)
+                {
+                    return;
+                }
+
+                _value = newValue;
+                RefreshShownValue();
+                _onValueChanged.Invoke(newValue);
+            }
+        }
+
+        public DropdownEvent onValueChanged
+        {
+            get => _onValueChanged;
+            set => _onValueChanged = value;
+        }
+
+        public bool IsExpanded { get; private set; }
+
+        #endregion
+
+
+        #region Methods
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (var option in options)
+            {
+                _options.Add(new OptionData(option));
+            }
+
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            _options.Clear();
+            _value = 0;
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            if (_captionText != null)
+            {
+                _captionText.text = _value >= 0 && _value < _options.Count ? _options[_value].text : string.Empty;
+            }
+        }
+
+        public void Show()
+        {
+            if (IsActive() && IsInteractable())
+            {
+                IsExpanded = true;
+            }
+        }
+
+        public void Hide()
+        {
+            IsExpanded = false;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            Show();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Show();
+        }
+
+        protected override void OnDisable()
+        {
+            IsExpanded = false;
+            base.OnDisable();
+        }
+
+        #endregion
+
+
+        #region Nested
+
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string _text;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                _text = text;
+            }
+
+            public string text
+            {
+                get => _text;
+                set => _text = value;
+            }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        #endregion
+    }
+}
