@@ -29,7 +29,7 @@ namespace Assets.Game.Scripts.Visual.Models
         [Range(1f, 1000f)]
         private float _speedEffectThreshold;
         [SerializeField]
-        [Min(0.0001f)]
+        [Assets.Utilities.Attributes.Min(0.0001f)]
         private float _elementsLatitude = 10f;
         
         [Header("Face")]
@@ -62,7 +62,7 @@ namespace Assets.Game.Scripts.Visual.Models
 
         [Header("Control")]
         [SerializeField]
-        [Min(0.001f)]
+        [Assets.Utilities.Attributes.Min(0.001f)]
         private float _transformAdaptationSpeed = 1f;
         [SerializeField]
         private Transform _transformHandle;

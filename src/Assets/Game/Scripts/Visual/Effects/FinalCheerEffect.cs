@@ -9,7 +9,7 @@ namespace Assets.Game.Scripts.Visual.Effects {
         private GameObject[] _elementsToSpawn = default;
         [SerializeField]
         private int _numberPerElement = default;
-        [SerializeField, Min(0.01f)]
+        [SerializeField, Assets.Utilities.Attributes.Min(0.01f)]
         private float _fallDownSpeed = 2.00f;
 
         [SerializeField, Range(0.01f, 2.00f)]

@@ -48,7 +48,7 @@ namespace Assets.Game.Scripts.Visual.UI
         [SerializeField] private float _selectionMultiplier = 1.5f;
         
         [Header("Animations")]
-        [SerializeField, Min(0.01f)] private float _appearDuration;
+        [SerializeField, Assets.Utilities.Attributes.Min(0.01f)] private float _appearDuration;
         [SerializeField] private AnimationCurve _appearScaleOverTime;
         
         [Header("Sound Effects")]
