@@ -20,10 +20,19 @@ namespace Assets.Game.Scripts.GameLogic
         public void OnAddedToACell()
         { }
 
+        private GravityManager _gravityManager;
+
         private void OnDisable()
-        { }
+        {
+            if (_gravityManager != null)
+                _gravityManager.Remove(this);
+        }
 
         private void OnEnable()
-        { }
+        {
+            _gravityManager = FindObjectOfType<GravityManager>();
+            if (_gravityManager != null)
+                _gravityManager.Add(this);
+        }
     }
 }

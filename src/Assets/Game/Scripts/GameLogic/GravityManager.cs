@@ -42,10 +42,10 @@ namespace Assets.Game.Scripts.GameLogic
                 var gravityEffect = _collection[i];
 
                 ICellOccupant cellOccupant = gravityEffect.Cell.Occupant;
-                if (cellOccupant != null)
+                if (cellOccupant != null && cellOccupant.IsMovable && cellOccupant.Behaviour.gameObject.activeInHierarchy)
                 {
-                    _movements[i].Occupant = cellOccupant;
-                    _movements[i].NextCell = DirectionToAction(gravityEffect.Direction);
+                    _movements[_movementsCount].Occupant = cellOccupant;
+                    _movements[_movementsCount].NextCell = DirectionToAction(gravityEffect.Direction);
                     _movementsCount++;
                 }
             }
@@ -55,7 +55,23 @@ namespace Assets.Game.Scripts.GameLogic
                 onFinished();
                 return;
             }
-            
+
+            _gridAccessor = GameplayFrame.PuzzleManager.GridAccessor;
+            for (var i = 0; i < _movementsCount; i++)
+            {
+                var occupant = _movements[i].Occupant;
+                var nextCell = _movements[i].NextCell(occupant.Cell);
+                if (nextCell != null && !nextCell.IsWall &&
+                    (nextCell.Occupant == null || !nextCell.Occupant.Behaviour.gameObject.activeInHierarchy))
+                {
+                    occupant.Cell = nextCell;
+                }
+
+                _movements[i] = default;
+            }
+
+            _movementsCount = 0;
+            onFinished();
         }
 
         private Func<Cell, Cell> DirectionToAction(Vector2 direction)
@@ -82,8 +98,6 @@ namespace Assets.Game.Scripts.GameLogic
         protected override void Awake()
         {
             base.Awake();
-
-            _gridAccessor = GameplayFrame.PuzzleManager.GridAccessor;
 
             _collection = new List<GravityEffect>(32);
 

@@ -231,7 +231,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 		private void Start()
 		{
-			GameplayFrame.Instance.SnapshotManager.ExecuteIfAwaken(behaviour => behaviour.Restored += OnRestored);
+			GameplayFrame.Instance.SnapshotManager.ExecuteIfAwaken(behaviour => { if (behaviour is SnapshotManager snapshotManager) snapshotManager.Restored += OnRestored; });
 		}
 
 		#endregion

@@ -66,7 +66,7 @@ namespace Assets.Game.Scripts.Visual.Models
 
             SnapshotManager snapshotManager = gameplayFrame.SnapshotManager;
 
-            if (snapshotManager.State == SnapshotManager.SnapshotManagerState.Default)
+            if (snapshotManager.State == SnapshotManager.SnapshotManagerState.Idle)
             {
                 UpdateConnections();
             }

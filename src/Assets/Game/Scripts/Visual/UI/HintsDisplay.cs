@@ -1,5 +1,5 @@
 using System.Collections;
-using Assets.Game.Scripts.Data.HintsList;
+using static Assets.Game.Scripts.Data.HintsList;
 using Assets.Game.Scripts.GameLogic;
 using Assets.Utilities.Types.Extensions;
 using UnityEngine;

@@ -1,0 +1,7 @@
+namespace Assets.Game.Scripts.GameLogic
+{
+    public interface IClearableCollection<T>
+    {
+        void Clear();
+    }
+}

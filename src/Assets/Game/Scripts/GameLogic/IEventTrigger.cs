@@ -1,0 +1,7 @@
+namespace Assets.Game.Scripts.GameLogic
+{
+    public interface IEventTrigger
+    {
+        void Evaluate();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Game.Scripts.GameLogic
+{
+    public interface IVaporizable
+    {
+        void Vaporize();
+    }
+}
