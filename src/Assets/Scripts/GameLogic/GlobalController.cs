@@ -416,8 +416,8 @@ namespace Assets.Game.Scripts.GameLogic
                     else
                     {
                         var setup = HintsManager.Instance.HasHints(puzzle.Id)
-                            ? UiManager.InGameUiSetup.SnapshotsDisplay
-                            : UiManager.InGameUiSetup.SnapshotsAndHintsDisplays;
+                            ? UiManager.InGameUiSetup.Default
+                            : UiManager.InGameUiSetup.DefaultWithoutHintsButton;
 
                         UiManager.Instance.ShowInGameUi(setup);
                     }

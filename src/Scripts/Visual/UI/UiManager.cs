@@ -25,7 +25,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
         [Header("In Game")]
         [SerializeField] private PanelVisibilityBehaviour _inGameRightPanel;
-        [SerializeField] private UnlimitedSnapshotsDisplay _snapshotsDisplay;
+        [SerializeField] private SnapshotsDisplay _snapshotsDisplay;
         [SerializeField] private HintsDisplay _hintsDisplay;
         [SerializeField] private Transform _hintsUnlockAnimationRoot;
         [SerializeField] private ScrollAnimationHandler _scrollAnimationHandler;
@@ -159,7 +159,7 @@ namespace Assets.Game.Scripts.Visual.UI
             if (_effectsCollection == null ||
                 _playerInput == null ||
                 !_playerInput.InputEnabled ||
-                _playerInput.InputScheme == PlayerInput.Scheme.Tilt) return;
+                _playerInput.InputScheme == PlayerInput.InputSchemes.Tilt) return;
 
             GetClickPosition(out var clickPosition);
         }

@@ -9,6 +9,7 @@ using Assets.Game.Scripts.Visual.UI;
 using Assets.Utilities.Types.Extensions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using SpeechBubble = Assets.Game.Scripts.Visual.Models.SpeechBubble;
 
 namespace Assets.Game.Scripts.Visual
 {

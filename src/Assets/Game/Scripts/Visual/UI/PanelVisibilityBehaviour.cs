@@ -56,7 +56,7 @@ namespace Assets.Game.Scripts.Visual.UI
             }
         }
 
-        public void Show(bool showHintsButton)
+        public void Show(bool displayHintsButton = true)
         {
             if(gameObject.activeInHierarchy)
                 return;
@@ -76,7 +76,7 @@ namespace Assets.Game.Scripts.Visual.UI
                 entity.Transform.localPosition = pos;
                 entity.Time = 0;
                 entity.Delay = _delayPerButton * index;
-                entity.IsActive =  entity.Transform != _hintsButton || showHintsButton;
+                entity.IsActive =  entity.Transform != _hintsButton || displayHintsButton;
 
                 if (!entity.IsActive)
                     skip++;

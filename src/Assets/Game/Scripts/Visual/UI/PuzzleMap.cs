@@ -344,7 +344,7 @@ namespace Assets.Game.Scripts.Visual.UI
 			{
 				if (_tutorials.CurrentMapTutorialState != Tutorials.MapTutorialState.Finished)
 				{
-					if (_tutorials.CurrentMapTutorialState == Tutorials.MapTutorialState.Start)
+					if (_tutorials.CurrentMapTutorialState == Tutorials.MapTutorialState.Movement)
 					{
 						return;
                     }
