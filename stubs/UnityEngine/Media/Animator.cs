@@ -27,6 +27,14 @@ namespace UnityEngine
             }
         }
 
+        private void OnEnable()
+        {
+            if (_controller?.DefaultState != null)
+            {
+                Play(_controller.DefaultState);
+            }
+        }
+
         private void Update()
         {
             if (_clip == null) return;

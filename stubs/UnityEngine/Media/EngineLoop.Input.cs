@@ -11,6 +11,7 @@ namespace UnityEngine
 
         // Adds a state to the animator's controller (shared by its clones, as a Unity controller asset is). Events are sent with
         // gameObject.SendMessage(function[, argument]) when the clip's time passes theirs; a looping clip sends them each loop.
+        // The first state given is the entry state, played each time the Animator is enabled.
         public static void AddAnimatorClip(Animator animator, string stateName, float length, bool loop, params (string function, float time, object argument)[] events)
         {
             if (animator.runtimeAnimatorController == null)
@@ -18,6 +19,7 @@ namespace UnityEngine
                 animator.runtimeAnimatorController = new RuntimeAnimatorController { name = animator.name };
             }
             animator.runtimeAnimatorController.Clips[stateName] = new AnimatorClip(length, loop, events);
+            animator.runtimeAnimatorController.DefaultState ??= stateName;
         }
 
         static partial void ResetMediaPart()

@@ -6,5 +6,8 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal readonly Dictionary<string, AnimatorClip> Clips = new Dictionary<string, AnimatorClip>();
+
+        // The entry state, played when the Animator is enabled: the first state given.
+        internal string DefaultState;
     }
 }

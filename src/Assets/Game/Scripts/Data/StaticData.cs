@@ -6,7 +6,7 @@ namespace Assets.Game.Scripts.Data
 {
     public static class StaticData
     {
-        public static string StatisticsUploaderUrl = "http://stats-host.example/tests/puzzle201901/statisticsuploader.php";
+        public static string StatisticsUploaderUrl = Environment.GetEnvironmentVariable("STATISTICS_URL") ?? "http://stats-host.example/tests/puzzle201901/statisticsuploader.php";
 
         public static string TicketUpdaterUrl = "http://stats-host.example/puzzle201901/ticketsys/ticketupdater.php";
         public static string TicketKey = "data0";

@@ -181,15 +181,6 @@ namespace Assets.Game.Scripts.GameLogic
         private void PuzzleManagerOnPuzzleLoaded(Puzzle puzzle)
         {
             _puzzle = puzzle;
-            var occupants = puzzle.CellOccupants;
-            for (var i = 0; i < occupants.Count; i++)
-            {
-                if (occupants[i] is StickyBlock stickyBlock && stickyBlock.gameObject.activeInHierarchy)
-                {
-                    stickyBlock.TryToBuild();
-                }
-            }
-
             UpdateAllSuperCluster();
         }
 
