@@ -32,9 +32,9 @@ namespace Host
         {
             if (dataFolder != null)
             {
-                // The game fixes its data paths once a process (static readonly fields, as in Unity, where they never change):
+                // The game fixes its data paths once a process, at its first read of GAME_DATA_DIR (static readonly fields, as in Unity, where they never change):
                 // a later start on another folder gets that folder's files copied in, and copied back when it ends.
-                _processDataFolder ??= Path.GetFullPath(dataFolder);
+                _processDataFolder ??= Path.GetDirectoryName(Path.GetFullPath(Assets.Game.Scripts.Data.StaticData.DirectoryPath));
                 if (Path.GetFullPath(dataFolder) != _processDataFolder)
                 {
                     _mountedDataFolder = dataFolder;

@@ -35,7 +35,7 @@ namespace Host
         public readonly Dictionary<string, SoundEffect> SoundEffects = new Dictionary<string, SoundEffect>();
         public readonly DecoGrassTileSetup DecoSetup;
         public readonly IceBlockModelSetup IceSetup;
-        public readonly GameObject Cherry, Seed, Sticky, Ice, Lava, Gravity, Jar, SleepIndicator;
+        public readonly GameObject Cherry, Seed, Sticky, Ice, Lava, Gravity, Trigger, Goal, Jar, SleepIndicator;
 
         public Prefabs()
         {
@@ -59,6 +59,10 @@ namespace Host
             Rig(Add<DecoLavaTile>("Model", Lava.transform));
             Gravity = Prefab("Gravity");
             Add<GravityEffect>(Gravity);
+            Trigger = Prefab("Trigger");
+            Add<CellEventTrigger>(Trigger, "_onEnter", true, "_onExit", true);
+            Goal = Prefab("Goal");
+            Add<Goal>(Goal);
             SleepIndicator = Prefab("SleepIndicator");
             var zs = new[] { Go("Z0", SleepIndicator.transform, false), Go("Z1", SleepIndicator.transform, false) };
             Array.ForEach(zs, z => Add<SleepIndicatorParticle>(z, "_duration", 1.5f, "_area", new Vector2(0.3f, 0.6f)));

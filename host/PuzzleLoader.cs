@@ -79,6 +79,12 @@ namespace Host
                         case '~':
                             go = Object.Instantiate(prefabs.Lava, root.transform);
                             break;
+                        case 'o':
+                            go = Object.Instantiate(prefabs.Trigger, root.transform);
+                            break;
+                        case '*':
+                            go = Object.Instantiate(prefabs.Goal, root.transform);
+                            break;
                         case '^':
                         case 'v':
                         case '<':

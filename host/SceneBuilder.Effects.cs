@@ -93,9 +93,9 @@ namespace Host
             Add<LoadingScreenTheme>(theme, "_volumeParameterName", "MusicVolume");
             var root = Root("LoadingScreen");
             var splash = Go("SplashImage", root.transform);
-            var logo = Named(BlankSpriteCopy(), "Logo");
             Add<LoadingScreen>(root, "_tutorials", Tutorials, "_splashImage", Add<SplashImage>(splash, "_blendShape", Sprite("BlendShape", splash.transform),
-                "_logo", Sprite("Logo", splash.transform), "_defaultLogo", logo, "_sChineseLogo", logo, "_tChineseLogo", logo,
+                "_logo", Sprite("Logo", splash.transform), "_defaultLogo", Named(BlankSpriteCopy(), "Logo"),
+                "_sChineseLogo", Named(BlankSpriteCopy(), "Logo sch"), "_tChineseLogo", Named(BlankSpriteCopy(), "Logo tch"),
                 "_logoBlendInDelay", 0.3f, "_logoBlendDuration", 0.3f, "_showDuration", 1f));
         }
 

@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Data;
+using Assets.Game.Scripts.Utilities;
 using Assets.Game.Scripts.Visual.Animation;
 using Assets.Game.Scripts.Visual.Effects;
 using Assets.Game.Scripts.Visual.Models;
 using Assets.Game.Scripts.Visual.UI;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using static Host.Loader;
@@ -30,7 +34,7 @@ namespace Host
             };
             for (var i = 0; i < buttons.Length; i++)
             {
-                var button = WorldButton(buttons[i].Name, panel.transform, new Vector3(0f, 1.35f - i * 0.9f, 0f), buttons[i].Click);
+                var button = WorldButton(buttons[i].Name, panel.transform, new Vector3(1.5f, 1.35f - i * 0.9f, 0f), buttons[i].Click);
                 labels.Add(Add<UiSpriteLabel>(Go("Label", button.transform)));
                 hintsButton = buttons[i].Name == "Hints" ? button.transform : hintsButton;
             }
@@ -136,6 +140,21 @@ namespace Host
                 "_secondHalfOfProgress", Go("SecondHalf", delete.transform, false), "_progressbar", Add<Image>("Progress", delete.transform), "_soundEffect", _prefabs.Sfx("Charge"),
                 "_confirmed", Event(() => Frame.Player.DeleteProgress()));
             MenuItem("Quit", main, () => GlobalController.QuitTheGame());
+            var website = MenuItem("Website", main, null);
+            website.GetComponent<Button>().onClick.AddListener(Add<OpenInBrowserButton>(website, "_url", "https://puzzle-game.example/").OpenUrl);
+            var resolution = MenuRow<TMP_Dropdown>("Resolution", main);
+            resolution.options = VideoSettings.Resolutions.Select(r => new TMP_Dropdown.OptionData($"{r.width}x{r.height}")).ToList();
+            resolution.value = VideoSettings.FindIndex(Screen.width, Screen.height);
+            resolution.onValueChanged.AddListener(VideoSettings.SetResolution);
+            Add<DropDownSoundEffectsHandler>(resolution.gameObject, "_click", _prefabs.Sfx("Click"), "_select", _prefabs.Sfx("Select"));
+            var mixer = new AudioMixer { name = "Mixer" };
+            foreach (var volume in new[] { "MusicVolume", "SoundsVolume" })
+            {
+                var slider = MenuRow<Slider>(volume, main, "_minValue", -80f, "_maxValue", 0f);
+                var parameter = Add<SerializedAudioMixerParameter>(slider.gameObject, "_mixer", mixer, "_parameterName", volume, "_minValue", -80f, "_maxValue", 0f);
+                slider.value = parameter.Value;
+                slider.onValueChanged.AddListener(value => parameter.Value = value);
+            }
             var badges = Go("Achievements", main.transform, new Vector3(5f, 0f, 0f));
             foreach (AchievementsHandler.AchievementValue value in Enum.GetValues(typeof(AchievementsHandler.AchievementValue)))
             {
@@ -171,14 +190,22 @@ namespace Host
 
         private GameObject MenuItem(string name, GameObject parent, UnityAction onClick)
         {
-            var go = Go(name, parent.transform, Row(parent));
-            Add<UiCursorTarget>(go, "_size", new Vector2(3f, 0.6f));
-            var button = Add<Button>(go);
+            var button = MenuRow<Button>(name, parent);
             if (onClick != null)
             {
                 button.onClick.AddListener(onClick);
             }
-            return go;
+            return button.gameObject;
+        }
+
+        /// <summary>
+        /// The next row of a menu column: a selectable the UI cursor can point at.
+        /// </summary>
+        private static T MenuRow<T>(string name, GameObject parent, params object[] fields) where T : Selectable
+        {
+            var go = Go(name, parent.transform, Row(parent));
+            Add<UiCursorTarget>(go, "_size", new Vector2(3f, 0.6f));
+            return Add<T>(go, fields);
         }
 
         #endregion

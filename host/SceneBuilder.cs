@@ -99,6 +99,8 @@ namespace Host
             camera.transform.position = new Vector3(0f, 0f, -10f);
             Add<Camera>(camera).orthographicSize = 5f;
             Add<EventSystem>(Root("EventSystem"));
+            // Steam first (as its script execution order would): GeneralSetup's LocalizedSpriteTable.Init asks it for the language.
+            Add<SteamHandler>(Root("SteamHandler"));
             Add<GeneralSetup>(Root("GeneralSetup"), "_localizedSpriteTable", Asset<LocalizedSpriteTable>("LocalizedSpriteTable",
                 "_sprites", new[] { "sch", "tch", "en", "fr", "de", "jp", "kr", "br", "ru", "sp", "tr" }.Select(code => Named(BlankSpriteCopy(), "logo_" + code))));
             Add<PoolManager>(Root("PoolManager"), "_pools", new[] { New(Nested(typeof(PoolManager), "NamedPoolSetup"), "Name", "SleepIndicator", "Prefab", _prefabs.SleepIndicator, "Count", 4) });
@@ -120,7 +122,6 @@ namespace Host
             Go("Thanks for playing", CreditsContent.transform);
             Add<Credits>(credits, "_content", CreditsContent.transform, "_duration", 6f);
             BuildLoadingScreen();
-            Add<SteamHandler>(Root("SteamHandler"));
             Add<DataUploader>(Root("DataUploader"));
             FillPrefabs();
             FillTree(_loading);

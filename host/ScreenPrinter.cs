@@ -9,6 +9,7 @@ using Assets.Game.Scripts.PuzzleSystem.PuzzleTiles;
 using Assets.Game.Scripts.Visual;
 using Assets.Game.Scripts.Visual.UI;
 using Assets.Utilities.Types.Encoded;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -87,10 +88,17 @@ namespace Host
             text.AppendLine($"moves {_moves} | snapshots {frame.SnapshotManager.SnapshotsCount} | scheme {frame.PlayerInput.InputScheme} | " +
                             $"hints {(hints.Active ? "next " + NextHint() : hints.HasHints(puzzle.Id) ? (UserData.IsHintUnlocked(puzzle.Id).Value ? "unlocked" : "locked") : "none")} | " +
                             $"music {(SoundManager.Instance.MusicEnabled ? "on" : "off")}");
-            var buttons = _scene.RightPanel.GetComponentsInChildren<CustomButton>().Select(b => b.name).ToArray();
+            // a button left out of the panel's setup (the hints button of a puzzle without hints) stays where it was hidden
+            var buttons = _scene.RightPanel.GetComponentsInChildren<CustomButton>().Select(b => b.name)
+                .Where(b => b != "Hints" || UiManager.Instance.ActiveInGameUiSetup != UiManager.InGameUiSetup.DefaultWithoutHintsButton).ToArray();
             if (buttons.Length > 0)
             {
                 text.AppendLine("buttons: " + string.Join(" ", buttons));
+            }
+            var stack = Object.FindObjectOfType<SnapshotsDisplay>();
+            if (stack != null && (bool)Loader.Get(stack, "_isVisible"))
+            {
+                text.AppendLine($"undo stack: {stack.GetComponentsInChildren<SnapshotItem>().Length} cards");
             }
         }
 
@@ -126,6 +134,10 @@ namespace Host
                 {
                     case LavaTile lava:
                         return lava.IsActive ? '~' : '=';
+                    case CellEventTrigger _:
+                        return 'o';
+                    case Goal _:
+                        return '*';
                     case GravityEffect gravity:
                         var d = gravity.Direction;
                         return d.x > 0.5f ? '>' : d.x < -0.5f ? '<' : d.y > 0f ? '^' : 'v';
@@ -167,15 +179,26 @@ namespace Host
             var selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
             foreach (var button in ui.GetComponentsInChildren<Selectable>())
             {
-                text.AppendLine($"{(button.gameObject == selected ? ">" : " ")} {button.name}");
+                text.AppendLine($"{(button.gameObject == selected ? ">" : " ")} {button.name}{Setting(button)}");
             }
             if (!credits)
             {
-                var state = ((EncodedUint)Loader.Get(AchievementsHandler.Instance, "_state")).Value;
-                var badges = ui.GetComponentsInChildren<AchievementBadge>().Where(b => (state & (uint)b.Value) != 0).Select(b => b.Value.ToString()).ToArray();
+                var badges = ui.GetComponentsInChildren<AchievementBadge>().Where(b => b.IsUnlocked).Select(b => b.Value.ToString()).ToArray();
                 text.AppendLine($"achievements {badges.Length}: {string.Join(", ", badges)}");
             }
         }
+
+        /// <summary>
+        /// What a menu row shows beside its name: a switch, a slider's level, a dropdown's choice (its options while open).
+        /// </summary>
+        private static string Setting(Selectable row) => row switch
+        {
+            _ when row.GetComponent<BackgroundMovementToggleButton>() != null => BackgroundPatternManager.Instance.EnableBackgroundMovement ? " on" : " off",
+            Slider slider => $" {slider.value:0} dB",
+            TMP_Dropdown dropdown when dropdown.IsExpanded => " " + string.Join(" ", dropdown.options.Select((o, i) => i == (int)Loader.Get(dropdown, "_highlighted") ? $"[{o.text}]" : o.text)),
+            TMP_Dropdown dropdown => " " + dropdown.options[dropdown.value].text,
+            _ => "",
+        };
 
         private void PrintOverlays(StringBuilder text)
         {

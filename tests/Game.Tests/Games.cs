@@ -7,7 +7,8 @@ namespace Game.Tests
     /// <summary>Starts the game through the host's scene, as the program does.</summary>
     internal static class Games
     {
-        public static string NewDataFolder() => Path.Combine(TestData.Folder, Guid.NewGuid().ToString("N"));
+        /// <summary>A folder beside the process's data folder (GAME_DATA_DIR), which the host empties to copy a game's folder in.</summary>
+        public static string NewDataFolder() => TestData.Folder + "-" + Guid.NewGuid().ToString("N");
 
         /// <summary>A new player: the game on a fresh data folder.</summary>
         public static GameHost Fresh() => GameHost.Start(NewDataFolder());

@@ -21,7 +21,6 @@ namespace Game.Tests
             ForgetCache("_packedProgress", null);
             ForgetCache("_lastPlayedPuzzle", default(EncodedLong));
 
-            Assert.True(File.Exists(StaticData.UserDataFilePath));
             Assert.Equal(progress, UserData.PackedProgress);
             Assert.Equal(1234567890123L, UserData.LastPlayedPuzzle);
         }

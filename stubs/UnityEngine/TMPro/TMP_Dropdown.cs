@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro's TMP_Dropdown (UnityEngine engine stand-in): options, the chosen value and the expanded
-// state; the option list is not built as objects (the host picks a value).
+// state; the option list is not built as objects: while it is open, up and down move its highlight and submit chooses.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +17,7 @@ namespace TMPro
         [SerializeField] private List<OptionData> _options = new List<OptionData>();
         [SerializeField] private int _value;
         [SerializeField] private DropdownEvent _onValueChanged = new DropdownEvent();
+        private int _highlighted;
 
         #endregion
 
@@ -99,6 +100,7 @@ namespace TMPro
             if (IsActive() && IsInteractable())
             {
                 IsExpanded = true;
+                _highlighted = _value;
             }
         }
 
@@ -114,7 +116,25 @@ namespace TMPro
 
         public virtual void OnSubmit(BaseEventData eventData)
         {
-            Show();
+            if (!IsExpanded)
+            {
+                Show();
+                return;
+            }
+
+            value = _highlighted;
+            Hide();
+        }
+
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (!IsExpanded)
+            {
+                base.OnMove(eventData);
+                return;
+            }
+
+            _highlighted = Mathf.Clamp(_highlighted - Mathf.RoundToInt(eventData.moveVector.y), 0, _options.Count - 1);
         }
 
         protected override void OnDisable()

@@ -1,6 +1,8 @@
-// Stand-in for Unity's Slider (UnityEngine engine stand-in): a clamped value that reports its changes.
+// Stand-in for Unity's Slider (UnityEngine engine stand-in): a clamped value that reports its changes; left and right
+// move it by a step, as Unity's horizontal slider does.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -52,6 +54,17 @@ namespace UnityEngine.UI
         {
             get => _onValueChanged;
             set => _onValueChanged = value;
+        }
+
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (eventData.moveVector.x == 0f || !IsActive() || !IsInteractable())
+            {
+                base.OnMove(eventData);
+                return;
+            }
+
+            Set(value + Mathf.Sign(eventData.moveVector.x) * (_wholeNumbers ? 1f : (_maxValue - _minValue) * 0.1f));
         }
 
         private void Set(float input)
