@@ -59,6 +59,13 @@ namespace Assets.Game.Scripts.Visual.UI
 
         public void Show()
         {
+            if(_isVisible)
+            {
+                return;
+            }
+
+            StartCoroutine(FadeBackGround(_xHidden, _xVisible));
+            _isVisible = true;
         }
 
         public void Hide()

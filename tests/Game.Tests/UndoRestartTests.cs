@@ -1,0 +1,96 @@
+using System.Linq;
+using System.Reflection;
+using Assets.Game.Scripts.Audio;
+using Assets.Game.Scripts.Data;
+using Assets.Game.Scripts.GameLogic;
+using Assets.Game.Scripts.PuzzleSystem;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class UndoRestartTests
+    {
+        private const string TwoColoursAtStart = "#y.#b#\n#....#\n#b..y#";
+
+        /// <summary>A new player solves puzzle 1 and opens puzzle 2 from the map.</summary>
+        private static GameHost InPuzzleTwo()
+        {
+            var game = Games.Fresh();
+            Assert.Contains("PUZZLE 2 \"Two Colours\"", game.Play("left", "left", "right", "confirm"));
+            return game;
+        }
+
+        private static byte Flags(Player player) =>
+            (byte)typeof(Player).GetField("_combinedColorsFlag", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
+
+        private static string Grid(string screen) => string.Join("\n", screen.Split('\n').Select(l => l.TrimEnd()).Skip(2).Take(3));
+
+        [Fact]
+        public void UndoTakesBackTheMoveTheCombinationAndItsCardAndClickingTheStackUndoesToo()
+        {
+            using var game = InPuzzleTwo();
+            var before = game.Play("left", "down", "left", "up");
+            Assert.Contains("undo stack: 4 cards", before);
+
+            Assert.Contains("#b.b.#", game.Send("up"));
+            var player = GameplayFrame.Instance.Player;
+            var flags = Flags(player);
+            game.Play("down", "undo");
+            Assert.Equal(1, player.CombinationsCount);
+            Assert.Equal(flags, Flags(player));
+
+            var undone = game.Send("undo");
+            Assert.Equal(Grid(before), Grid(undone));
+            Assert.Contains("snapshots 4", undone);
+            Assert.Contains("undo stack: 4 cards", undone);
+            Assert.Equal(0, player.CombinationsCount);
+
+            var clicked = game.Send("click SnapshotsDisplay");
+            Assert.Contains("snapshots 3", clicked);
+            Assert.Contains("undo stack: 3 cards", clicked);
+        }
+
+        [Fact]
+        public void HoldingUndoKeepsUndoingUntilReleasedOrNothingIsLeft()
+        {
+            using var game = InPuzzleTwo();
+            game.Play("left", "down", "left", "up", "right");
+
+            Assert.Contains("snapshots 3", game.Play("hold undo 1", "wait 2"));
+            var screen = game.Send("hold undo 3");
+            Assert.Contains("snapshots 0", screen);
+            Assert.Equal(TwoColoursAtStart, Grid(screen));
+        }
+
+        [Fact]
+        public void RestartReloadsThePuzzleAsItStartedWithTheSnapshotsCleared()
+        {
+            using var game = InPuzzleTwo();
+            game.Play("left", "down");
+
+            var screen = game.Send("restart");
+
+            Assert.Contains("PUZZLE 2 \"Two Colours\"", screen);
+            Assert.Equal(TwoColoursAtStart, Grid(screen));
+            Assert.Contains("moves 0 | snapshots 0 | scheme Gameplay", screen);
+            Assert.Contains("undo stack: 0 cards", screen);
+            Assert.Contains("snapshots 1", game.Send("left"));
+        }
+
+        [Fact]
+        public void BackToMapUnloadsThePuzzleAndShowsTheMapWithTheCursorOnItAndTheMapTheme()
+        {
+            using var game = InPuzzleTwo();
+            game.Play("left");
+
+            var screen = game.Play("back", "wait 3");
+
+            Assert.Contains(">  2 Two Colours", screen);
+            Assert.Empty(Object.FindObjectsOfType<Puzzle>());
+            var music = Object.FindObjectOfType<MusicThemePlayer>().GetComponents<AudioSource>().Where(s => s.isPlaying && s.volume > 0f);
+            Assert.Contains("Meadow map", music.Select(s => s.clip.name));
+        }
+    }
+}
