@@ -37,11 +37,12 @@ namespace Assets.Game.Scripts.GameLogic
         #region Methods
 
         /// <summary>
-        /// Glues two neighbours (at least one of them sticky) and merges their clusters.
+        /// Glues two active neighbours (at least one of them sticky) and merges their clusters; a block vaporized
+        /// in this beat may still be called to build.
         /// </summary>
         public void Build(IClusterable source, bool sourceSticky, IClusterable other, bool otherSticky)
         {
-            if (source == other || !sourceSticky && !otherSticky || HasLink(source, other))
+            if (source == other || !sourceSticky && !otherSticky || HasLink(source, other) || !IsActive(source) || !IsActive(other))
             {
                 return;
             }
