@@ -317,7 +317,7 @@ namespace Assets.Game.Scripts.Data
                 LoadAchievements();
             }
 
-            _badges = _achievementBadgesContainer?.GetComponentsInChildren<AchievementBadge>();
+            _badges = _achievementBadgesContainer?.GetComponentsInChildren<AchievementBadge>(true);
             UpdateBadges();
 
             _initialized = true;

@@ -188,7 +188,7 @@ namespace Assets.Game.Scripts.Data
             bool done;
             do
             {
-                var filePaths = Directory.GetFiles(StaticData.SessionStatisticsDirectory);
+                var filePaths = Directory.GetFiles(StaticData.SessionStatisticsDirectory, "*.sts");
                 for (var i = 0; i < filePaths.Length; i++)
                 {
                     WWWForm form = CreateForm(File.ReadAllText(filePaths[i]));

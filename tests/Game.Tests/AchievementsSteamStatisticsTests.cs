@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Assets.Game.Scripts.Data;
+using Assets.Game.Scripts.Visual.UI;
+using Assets.Utilities.Data;
+using Assets.Utilities.Types.Encoded;
+using Host;
+using StatsServerStandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class AchievementsSteamStatisticsTests
+    {
+        // Puzzle 1 solved lands on the map with the cursor on puzzle 1; then puzzles 2, 3 and 4 of the Meadow area.
+        private static readonly string[] SolveMeadow =
+        {
+            "left", "left", "right", "confirm", "left", "down", "left", "up", "up", "left", "up", "confirm", "left", "left", "left", "left",
+            "down", "down", "confirm", "right", "right", "right",
+        };
+
+        private static readonly int StatisticsPort = FreePort();
+
+        /// <summary>Notes that the achievement notification's badge was shown (it hides again before the map is idle).</summary>
+        private class Shown : UnityEngine.MonoBehaviour
+        {
+            public bool Seen;
+
+            private void OnEnable() => Seen = true;
+        }
+
+        /// <summary>The game reads STATISTICS_URL once a process: set before the first game starts.</summary>
+        [ModuleInitializer]
+        internal static void PointStatisticsAtTheStandIn() =>
+            Environment.SetEnvironmentVariable("STATISTICS_URL", $"http://127.0.0.1:{StatisticsPort}/");
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string Steam(string file) => Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "steam", file);
+
+        private static bool WaitFor(GameHost game, Func<bool> condition)
+        {
+            for (var i = 0; i < 40 && !condition(); i++)
+            {
+                game.Send("wait 0.25");
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void SolvingAnAreaUnlocksItsAchievementShowsItAndPushesItToSteam()
+        {
+            using var game = Games.Fresh();
+
+            var notification = UnityEngine.Object.FindObjectOfType<AchievementUnlockedNotification>().transform.GetChild(0).gameObject.AddComponent<Shown>();
+
+            game.Play(SolveMeadow);
+
+            Assert.True(notification.Seen);
+            Assert.Contains("ACH_0", File.ReadAllLines(Steam("achievements.txt")));
+            Assert.Contains("STAT_0=1", File.ReadAllLines(Steam("stats.txt")));
+            Assert.True(File.Exists(Steam("cloud/003.data")));
+            Assert.Contains("achievements 1: Area0Finished", game.Play("click MenuButton"));
+        }
+
+        [Fact]
+        public void APuzzleSessionIsUploadedAndLeftStatisticsAreSentAgainButHintFilesStay()
+        {
+            var folder = Games.NewDataFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "Data", "002"));
+            File.WriteAllText(Path.Combine(folder, "Data", "002", "left.sts"), "left");
+            File.WriteAllBytes(Path.Combine(folder, "Data", "002", "1k.h"), EncodedBool.ToByteArray(new EncodedBool(true)));
+            var server = new StatsServer();
+            server.Start(StatisticsPort, Games.NewDataFolder());
+            try
+            {
+                using var game = GameHost.Start(folder);
+                Assert.True(WaitFor(game, () => server.ReceivedCount == 1));
+
+                game.Play("left", "left");
+
+                Assert.True(WaitFor(game, () => server.ReceivedCount == 2 && !Directory.GetFiles(StaticData.SessionStatisticsDirectory, "*.sts").Any()));
+                Assert.True(File.Exists(Path.Combine(StaticData.SessionStatisticsDirectory, "1k.h")));
+                var uploads = Directory.GetFiles(server.Folder).Select(File.ReadAllText).ToArray();
+                Assert.Contains(uploads, u => u.Contains("d: left\n"));
+                var session = DataPacker.Unpack(BaseNumEncoding.FastDecoding(uploads.Single(u => !u.Contains("d: left\n")).Split("d: ")[1].Trim()));
+                Assert.Equal("76561198000000001", Encoding.ASCII.GetString(session[1]));
+                var stats = DataPacker.Unpack(session[2]);
+                Assert.Equal(101L, EncodedLong.FromByteArray(stats[2]).Value);
+                Assert.Equal(2, EncodedInt.FromByteArray(stats[5]).Value);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheSteamUserSwitchTakesTheCloudsNewerProgress()
+        {
+            var folder = Games.NewDataFolder();
+            string progressFile;
+            byte[] olderProgress;
+            using (var game = GameHost.Start(folder))
+            {
+                game.Play("left", "left");
+                progressFile = Path.GetFileName(Directory.GetFiles(StaticData.DirectoryPath, "*_000.data").Single());
+                olderProgress = File.ReadAllBytes(Path.Combine(StaticData.DirectoryPath, progressFile));
+                game.Play("right", "confirm", "left", "down", "left", "up", "up", "left");
+            }
+            // This machine's progress is older: the newer copy in the Steam cloud came from another machine.
+            File.WriteAllBytes(Path.Combine(folder, "Data", progressFile), olderProgress);
+
+            using var again = GameHost.Start(folder);
+
+            Assert.Contains("2 Two Colours          finished", again.Screen());
+        }
+    }
+}
