@@ -29,7 +29,7 @@ namespace Assets.Game.Scripts.Utilities
         {
             try
             {
-                _fileStream = new FileStream(StaticData.LogsFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                _fileStream = new FileStream(StaticData.LogsFilePath, FileMode.Create, FileAccess.ReadWrite);
                 _streamWriter = new StreamWriter(_fileStream);
                 Application.logMessageReceived += OnLogMessageReceived;
                 Application.lowMemory += OnLowMemory;

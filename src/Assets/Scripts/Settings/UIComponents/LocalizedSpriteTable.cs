@@ -60,7 +60,7 @@ namespace Assets.Game.Scripts.Localization
             }
 
             _language = GetSystemLanguage();
-            _languageMap = _map[_language];
+            _languageMap = _map.TryGetValue(_language, out var languageMap) ? languageMap : _map["English"];
             _ref = this;
             _initialized = true;
         }
