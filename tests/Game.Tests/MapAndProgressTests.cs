@@ -1,0 +1,88 @@
+using System.IO;
+using System.Linq;
+using Assets.Game.Scripts.Visual;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MapAndProgressTests
+    {
+        [Fact]
+        public void ADirectionMovesEveryTileOneCellAndAWallStopsIt()
+        {
+            using var game = Games.Fresh();
+
+            var screen = game.Play("left");
+
+            Assert.Contains("#y.y.#", screen);
+            Assert.Contains("moves 1 | snapshots 1", screen);
+        }
+
+        [Fact]
+        public void APuzzleChosenOnTheMapIsSolvedAndKeptAfterARestart()
+        {
+            var folder = Games.NewDataFolder();
+            using (var game = GameHost.Start(folder))
+            {
+                var map = game.Play("left", "left");
+                Assert.Contains("stars 1 of 8", map);
+                Assert.Contains(">  1 First Steps          finished", map);
+                Assert.Contains("   2 Two Colours          ready", map);
+
+                var puzzle = game.Play("right", "confirm");
+                Assert.Contains("PUZZLE 2 \"Two Colours\"", puzzle);
+                Assert.Contains("scheme Gameplay", puzzle);
+                Assert.Contains("buttons: Undo Restart Hints BackToMap", puzzle);
+
+                map = game.Play("left", "down", "left", "up", "up", "left");
+                Assert.Contains("stars 2 of 8", map);
+                Assert.Contains(">  2 Two Colours          finished", map);
+                Assert.Contains("   3 Sticky Block         ready", map);
+                Assert.Contains("   4 Cherry               ready", map);
+                Assert.Contains("   5 Baby Seed            hidden", map);
+            }
+            using (var game = GameHost.Start(folder))
+            {
+                var map = game.Screen();
+                Assert.Contains("stars 2 of 8", map);
+                Assert.Contains("   1 First Steps          finished", map);
+                Assert.Contains(">  2 Two Colours          finished", map);
+                Assert.Contains("   4 Cherry               ready", map);
+            }
+        }
+
+        [Fact]
+        public void ADependencyLockedSpotOpensOnlyOnceItsDependencyIsSolvedAndTheFinalPuzzlePlaysTheCredits()
+        {
+            var puzzles = Path.Combine(Games.NewDataFolder(), "puzzles");
+            Directory.CreateDirectory(puzzles);
+            File.WriteAllText(Path.Combine(puzzles, "map.txt"), "start 1\nfinal 5\nnode 1 order 1 at 0,0 next 2\nnode 2 order 2 at 2,0 required 1 next 3 4\n" +
+                "node 3 order 3 at 2,2 required 2\nnode 4 order 4 at 4,0 required 2 dependency 3 next 5\nnode 5 order 5 at 6,0 required 4\n");
+            foreach (var id in Enumerable.Range(1, 5))
+            {
+                File.WriteAllText(Path.Combine(puzzles, $"{id}.txt"), $"id {id}\nname P{id}\ngrid\n#####\n#y.y#\n#####\n");
+            }
+            using var game = GameHost.Start(Games.NewDataFolder(), puzzles);
+
+            var map = game.Play("left", "right", "confirm", "left", "click 4");
+            Assert.Contains("   3 P3                   ready", map);
+            Assert.Contains("   4 P4                   locked", map);
+            Assert.Contains("   5 P5                   hidden", map);
+
+            map = game.Play("click 3", "left");
+            Assert.Contains("   4 P4                   ready", map);
+
+            map = game.Play("click 4", "left", "click 5");
+            Assert.Contains("PUZZLE 5", map);
+            var credits = Object.FindObjectOfType<Credits>().transform.GetChild(0);
+            Assert.Equal(0f, credits.localPosition.y);
+
+            map = game.Play("left");
+            Assert.Contains("stars 5 of 5", map);
+            Assert.Contains(">  5 P5                   finished", map);
+            Assert.Equal(6f, credits.localPosition.y);
+        }
+    }
+}
