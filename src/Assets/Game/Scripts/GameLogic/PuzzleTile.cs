@@ -1,6 +1,4 @@
-using System;
 using Assets.Game.Scripts.Audio;
-using Assets.Game.Scripts.PuzzleSystem;
 using Assets.Game.Scripts.Visual.Effects;
 using UnityEngine;
 
@@ -9,66 +7,29 @@ namespace Assets.Game.Scripts.GameLogic
     /// <summary>
     /// Party member: moves with the player's input and combines with adjacent tiles of the same id.
     /// </summary>
-    public class PuzzleTile : GameplayObject, ICellOccupant, IClusterable, IVaporizable
+    public class PuzzleTile : ClusterableOccupant, IVaporizable
     {
         #region Fields
 
         [SerializeField] private bool _isBlank;
         [SerializeField] private bool _isCombinable = true;
         [SerializeField] private Color _mainColor = Color.white;
-        [SerializeField] private int _clusterId;
         [SerializeField] private SoundEffect _combinedSoundEffect;
         [SerializeField] private SoundEffect _combineFailedSoundEffect;
 
-        private Cell _cell;
-        private Cluster _cluster;
         private bool _alreadyCombined;
         private bool _alreadyVaporized;
-        private bool _quitting;
-
-        #endregion
-
-        #region Events
-
-        public event Action<IClusterable> Changed = clusterable => { };
 
         #endregion
 
         #region Properties
 
-        public MonoBehaviour Behaviour => this;
         public bool IsBlank => _isBlank;
         public bool IsCombinable => _isCombinable;
-        public bool IsMovable => true;
+        public override bool IsMovable => true;
         public Color MainColor => _mainColor;
-        public Cluster Cluster => _cluster;
-        public int ClusterId => _clusterId;
         public bool AlreadyCombined => _alreadyCombined;
         public bool AlreadyVaporized => _alreadyVaporized;
-
-        /// <summary>
-        /// Moves the occupancy (and the tile) from the former cell to the new one.
-        /// </summary>
-        public Cell Cell
-        {
-            get => _cell;
-            set
-            {
-                if (_cell != null && _cell.Occupant == (ICellOccupant)this)
-                {
-                    _cell.Occupant = null;
-                }
-
-                _cell = value;
-                if (value == null)
-                {
-                    return;
-                }
-
-                value.Occupant = this;
-                transform.position = value.Position;
-            }
-        }
 
         #endregion
 
@@ -98,28 +59,6 @@ namespace Assets.Game.Scripts.GameLogic
             EffectsCollection.Instance.PlayPuzzleTileVaporizeEffect(transform.position, _mainColor);
         }
 
-        public void AddedToCluster(Cluster cluster)
-        {
-            if (_cluster == cluster)
-            {
-                return;
-            }
-
-            _cluster = cluster;
-            Changed(this);
-        }
-
-        public void RemovedFromCluster(Cluster cluster)
-        {
-            if (_cluster != cluster)
-            {
-                return;
-            }
-
-            _cluster = null;
-            Changed(this);
-        }
-
         public override void CreateSnapshot(ref IEntityStateSnapshot snapshot)
         {
             if (snapshot is not PuzzleTileSnapshot cache)
@@ -127,10 +66,7 @@ namespace Assets.Game.Scripts.GameLogic
                 snapshot = cache = new PuzzleTileSnapshot();
             }
 
-            cache.Tile = this;
-            cache.Cell = _cell;
-            cache.Position = transform.position;
-            cache.IsActive = gameObject.activeSelf;
+            cache.Take(this);
             cache.AlreadyCombined = _alreadyCombined;
             cache.AlreadyVaporized = _alreadyVaporized;
         }
@@ -147,12 +83,9 @@ namespace Assets.Game.Scripts.GameLogic
             _alreadyVaporized = false;
         }
 
-        protected virtual void OnEnable()
+        protected override void OnEnable()
         {
-            if (_cell != null && _cell.Occupant == null)
-            {
-                _cell.Occupant = this;
-            }
+            base.OnEnable();
 
             var frame = GameplayFrame.Instance;
             if (frame != null && frame.PuzzleTilesController != null)
@@ -161,15 +94,12 @@ namespace Assets.Game.Scripts.GameLogic
             }
         }
 
-        protected virtual void OnDisable()
+        protected override void OnDisable()
         {
-            if (_cell != null && _cell.Occupant == (ICellOccupant)this)
-            {
-                _cell.Occupant = null;
-            }
+            base.OnDisable();
 
             var frame = GameplayFrame.Instance;
-            if (_quitting || frame == null || frame.PuzzleTilesController == null)
+            if (Quitting || frame == null || frame.PuzzleTilesController == null)
             {
                 return;
             }
@@ -177,50 +107,20 @@ namespace Assets.Game.Scripts.GameLogic
             frame.PuzzleTilesController.Remove(this);
         }
 
-        private void OnApplicationQuit()
-        {
-            _quitting = true;
-        }
-
         #endregion
 
         #region Nested Types
 
-        private class PuzzleTileSnapshot : IEntityStateSnapshot
+        private sealed class PuzzleTileSnapshot : OccupantSnapshot
         {
-            public PuzzleTile Tile;
-            public Cell Cell;
-            public Vector3 Position;
-            public bool IsActive;
             public bool AlreadyCombined;
             public bool AlreadyVaporized;
 
-            public void Clear()
+            protected override void RestoreState(ClusterableOccupant occupant)
             {
-                Tile = null;
-                Cell = null;
-            }
-
-            public void Restore(Action<IEntityState> hasChanged)
-            {
-                var activeChanged = Tile.gameObject.activeSelf != IsActive;
-                Tile._alreadyCombined = AlreadyCombined;
-                Tile._alreadyVaporized = AlreadyVaporized;
-                Tile.gameObject.SetActive(IsActive);
-                if (IsActive)
-                {
-                    Tile.Cell = Cell;
-                }
-                else
-                {
-                    Tile._cell = Cell;
-                }
-
-                Tile.transform.position = Position;
-                if (activeChanged)
-                {
-                    hasChanged(Tile);
-                }
+                var tile = (PuzzleTile)occupant;
+                tile._alreadyCombined = AlreadyCombined;
+                tile._alreadyVaporized = AlreadyVaporized;
             }
         }
 

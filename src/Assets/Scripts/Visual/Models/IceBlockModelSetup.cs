@@ -1,3 +1,4 @@
+using Assets.Utilities.Types.Extensions;
 using UnityEngine;
 
 namespace Assets.Game.Scripts.Visual.Models
@@ -23,8 +24,7 @@ namespace Assets.Game.Scripts.Visual.Models
 
         public Color GetColor(int clusterId)
         {
-            var count = _colors.Length;
-            return _colors[(clusterId % count + count) % count];
+            return _colors[clusterId.Mod(_colors.Length)];
         }
     }
 }
