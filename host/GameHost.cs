@@ -216,12 +216,17 @@ namespace Host
         /// <summary>
         /// Presses the action for a frame (or holds it for the seconds) and releases it.
         /// </summary>
-        private void Press(string action, float seconds, float value = 1f)
+        private void Press(string action, float seconds, float value = 1f) => Hold(() => ReInput.Press(action, value), () => ReInput.Release(action), seconds);
+
+        /// <summary>
+        /// Presses, runs a frame (and the seconds held), releases and runs a frame.
+        /// </summary>
+        private void Hold(Action press, Action release, float seconds)
         {
-            ReInput.Press(action, value);
+            press();
             Frame();
             Wait(seconds);
-            ReInput.Release(action);
+            release();
             Frame();
         }
 
@@ -242,18 +247,10 @@ namespace Host
                 var camera = Camera.main;
                 var viewport = camera.WorldToViewportPoint(target.transform.position);
                 EngineLoop.SetMousePosition(new Vector2(viewport.x * camera.pixelWidth, viewport.y * camera.pixelHeight));
-                EngineLoop.SetMouseButton(0, true);
-                Frame();
-                Wait(seconds);
-                EngineLoop.SetMouseButton(0, false);
-                Frame();
+                Hold(() => EngineLoop.SetMouseButton(0, true), () => EngineLoop.SetMouseButton(0, false), seconds);
                 return null;
             }
-            EngineLoop.PointerDown(target);
-            Frame();
-            Wait(seconds);
-            EngineLoop.PointerUp(target);
-            Frame();
+            Hold(() => EngineLoop.PointerDown(target), () => EngineLoop.PointerUp(target), seconds);
             return null;
         }
 

@@ -47,15 +47,7 @@ namespace Host
         /// <summary>
         /// Adds the component and sets its fields: pairs of a field name and its value.
         /// </summary>
-        public static T Add<T>(GameObject go, params object[] fields) where T : Component
-        {
-            var component = go.GetComponent<T>();
-            if (component == null || component.GetType() != typeof(T))
-            {
-                component = go.AddComponent<T>();
-            }
-            return Set(component, fields);
-        }
+        public static T Add<T>(GameObject go, params object[] fields) where T : Component => Set(go.AddComponent<T>(), fields);
 
         public static T Add<T>(string name, Transform parent, params object[] fields) where T : Component => Add<T>(Go(name, parent), fields);
 
@@ -277,14 +269,6 @@ namespace Host
                     list.Add(Convert(item, type.GetGenericArguments()[0]));
                 }
                 return list;
-            }
-            if (type.IsEnum)
-            {
-                return Enum.ToObject(type, value);
-            }
-            if (value is Component component && typeof(GameObject) == type)
-            {
-                return component.gameObject;
             }
             if (value is GameObject go && typeof(Component).IsAssignableFrom(type))
             {

@@ -47,9 +47,9 @@ namespace Host
                 Duplicates[colour.Letter] = Tile<SpawnablePuzzleTile>(colour);
             }
             Cherry = Obstacle<Cherry>("Cherry", "_mainColor", Colours[2].Color);
-            Add<ClusterableModel>(Cherry, "_grabbed", Go("Grabbed", Cherry.transform, false), "_normal", Go("Normal", Cherry.transform));
+            Clusterable(Cherry);
             Seed = Obstacle<BabySeed>("BabySeed", "_combinedSoundEffect", Sfx("SeedCombined"));
-            Add<ClusterableModel>(Seed, "_grabbed", Go("Grabbed", Seed.transform, false), "_normal", Go("Normal", Seed.transform));
+            Clusterable(Seed);
             Sticky = StickyBlock();
             Ice = Obstacle<IceBlock>("IceBlock");
             Rig(Add<IceBlockModel>("Model", Ice.transform, "_decoGrassTileSetup", DecoSetup, "_blockModelSetup", IceSetup, "_shakeSoundEffect", Sfx("IceShake")));
@@ -142,7 +142,7 @@ namespace Host
         {
             var go = Obstacle<StickyBlock>("StickyBlock");
             var model = Rig(Add<StickyBlockModel>("Model", go.transform, "_setup", DecoSetup, "_laughingSoundEffect", Sfx("Laugh"), "_dropStartToEndMoveDuration", 1f));
-            Add<ClusterableModel>(go, "_grabbed", Go("Grabbed", go.transform, false), "_normal", Go("Normal", go.transform));
+            Clusterable(go);
             var contacts = new List<object> { "_soundEffect", Sfx("StickyContact") };
             foreach (var name in new[] { "_default", "_cherry", "_yellowBaby", "_blueBaby", "_redBaby" })
             {
@@ -159,6 +159,11 @@ namespace Host
             Add<StickyBlockContactsModelManager>(model.gameObject, contacts.ToArray());
             return go;
         }
+
+        /// <summary>
+        /// The model that shows whether the block is in a cluster (grabbed) or not.
+        /// </summary>
+        private static void Clusterable(GameObject go) => Add<ClusterableModel>(go, "_grabbed", Go("Grabbed", go.transform, false), "_normal", Go("Normal", go.transform));
 
         /// <summary>
         /// The anchors a sticky block's strands reach for, on the four sides.

@@ -9,6 +9,11 @@ namespace Host
     {
         public static int Main()
         {
+            // The statistics go to the server stand-in on this machine unless the setting names another address.
+            if (Environment.GetEnvironmentVariable("STATISTICS_URL") == null)
+            {
+                Environment.SetEnvironmentVariable("STATISTICS_URL", "http://127.0.0.1:8765/");
+            }
             using var host = GameHost.Start();
             Console.WriteLine(host.Screen());
             string line;

@@ -24,7 +24,7 @@ namespace Host
         public int Rows => Grid.Length;
         public int Columns => Grid[0].Length;
 
-        public char At(int c, int r) => c < Grid[r].Length ? Grid[r][c] : ' ';
+        public char At(int c, int r) => Grid[r][c];
 
         public static PuzzleData Read(string path)
         {

@@ -17,7 +17,6 @@ namespace Host
     {
         public readonly List<PuzzleData> Puzzles;
         public readonly MapData Map;
-        public PuzzleCollection Collection;
 
         public PuzzleLoader(string folder)
         {
@@ -110,7 +109,6 @@ namespace Host
             }
             Add<Puzzle>(root, "_id", data.Id, "_templateCells", templateCells, "_backgroundPatternSetup", background,
                 "_shadowsMaterial", new Material(Shader.Find("Sprites/Default")) { name = "Shadows " + data.Name });
-            FillTree(root);
             return root;
         }
     }

@@ -106,7 +106,6 @@ namespace Host
         {
             var mentor = Go("Mentor");
             mentor.transform.position = new Vector3(-5f, -2.5f, -2f);
-            Sprite("Body", mentor.transform);
             var target = Go("BubbleTarget", mentor.transform, new Vector3(1.5f, 1.5f, 0f));
             Add<MentorModel>(mentor, "_moveDuration", 0.8f);
             var bubble = Go("SpeechBubble", mentor.transform, new Vector3(1.5f, 1.5f, 0f));
@@ -121,11 +120,12 @@ namespace Host
             foreach (var device in new[] { "GamePad", "Keyboard" })
             {
                 var go = Go(device, bubble.transform);
-                fields.Add("_" + char.ToLowerInvariant(device[0]) + device.Substring(1));
+                var field = "_" + char.ToLowerInvariant(device[0]) + device.Substring(1);
+                fields.Add(field);
                 fields.Add(go);
                 foreach (var content in new[] { "Movement", "Undo", "MoveRight", "Confirm" })
                 {
-                    fields.Add("_" + char.ToLowerInvariant(device[0]) + device.Substring(1) + content + "Input");
+                    fields.Add(field + content + "Input");
                     fields.Add(Sprite(content, go.transform, false).gameObject);
                 }
             }

@@ -127,16 +127,14 @@ namespace Host
                 Add<MainMenuBlend>(blend, "_stars", Enumerable.Range(0, 3).Select(i => Sprite("Star" + i, blend.transform)), "_angle", 90f, "_scale", 12f,
                     "_starScaleDuration", 0.25f, "_starScaleDelay", 0.05f, "_soundEffect", _prefabs.Sfx("MenuBlend")));
             mainMenuButton.OnClick.AddListener(MainMenuDisplay.ToggleState);
-            Add<Canvas>(root);
             var main = Go("Main", root.transform);
             var back = MenuItem("Back", main, MainMenuDisplay.ToggleState);
-            var credits = MenuItem("Credits", main, null);
+            var credits = MenuItem("Credits", main, MainMenuUi.SwitchToCredits);
             var movement = MenuItem("BackgroundMovement", main, null);
             Add<Image>(movement);
             Add<BackgroundMovementToggleButton>(movement, "_on", BlankSprite, "_off", BlankSpriteCopy(), "_soundEffect", _prefabs.Sfx("Click"));
-            var delete = Go("DeleteProgress", main.transform, Row(main));
-            Add<UiCursorTarget>(delete, "_size", new Vector2(3f, 0.6f));
-            Add<MultiStepConfirmationButton>(delete, "_confirmationDuration", 3f, "_idleState", Go("Idle", delete.transform), "_firstHalfOfProgress", Go("FirstHalf", delete.transform, false),
+            var delete = MenuRow<MultiStepConfirmationButton>("DeleteProgress", main);
+            Set(delete, "_confirmationDuration", 3f, "_idleState", Go("Idle", delete.transform), "_firstHalfOfProgress", Go("FirstHalf", delete.transform, false),
                 "_secondHalfOfProgress", Go("SecondHalf", delete.transform, false), "_progressbar", Add<Image>("Progress", delete.transform), "_soundEffect", _prefabs.Sfx("Charge"),
                 "_confirmed", Event(() => Frame.Player.DeleteProgress()));
             MenuItem("Quit", main, () => GlobalController.QuitTheGame());
@@ -165,7 +163,6 @@ namespace Host
             }
             var creditsContainer = CreditsContainer = Go("CreditsContainer", root.transform, false);
             var close = MenuItem("CloseCredits", creditsContainer, MainMenuUi.SwitchToMain);
-            credits.GetComponent<Button>().onClick.AddListener(MainMenuUi.SwitchToCredits);
             var cursor = Go("UiCursor", root.transform);
             Set(MainMenuUi, "_mainContainer", main, "_backToMapButton", back, "_creditsButton", credits, "_creditsContainer", creditsContainer, "_closeCreditsButton", close,
                 "_uiCursor", Add<UiCursor>(cursor, "_top", Add<RectTransform>(Go("Top", cursor.transform)), "_bottom", Add<RectTransform>(Go("Bottom", cursor.transform)),

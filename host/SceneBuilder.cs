@@ -28,11 +28,11 @@ namespace Host
         private readonly PuzzleLoader _puzzles;
         private readonly Prefabs _prefabs;
         private GameObject _loading;
+        private PuzzleCollection _collection;
         private readonly SpriteDigitsCollection _digits;
 
         public GameplayFrame Frame;
         public GlobalController GlobalController;
-        public PuzzleMap PuzzleMap;
         public MainMenuDisplay MainMenuDisplay;
         public MainMenuUi MainMenuUi;
         public HintsDisplay HintsDisplay;
@@ -59,10 +59,9 @@ namespace Host
         public void RegisterAssets()
         {
             var setup = Asset<PuzzlesSetup>("PuzzlesSetup", "_cellWidth", 1f, "_cellHeight", 1f);
-            var collection = Asset<PuzzleCollection>("PuzzleCollection", "_path", "Puzzles",
+            _collection = Asset<PuzzleCollection>("PuzzleCollection", "_path", "Puzzles",
                 "_puzzlePaths", _puzzles.Puzzles.Select(p => (object)new PuzzleCollection.PuzzlePath { Id = p.Id, Name = p.Name, AssetPath = PuzzleLoader.AssetPath(p) }));
-            _puzzles.Collection = collection;
-            EngineLoop.RegisterResource("Settings/GameSettings", Asset<GameSettings>("GameSettings", "_puzzleCollection", collection, "_puzzlesSetup", setup,
+            EngineLoop.RegisterResource("Settings/GameSettings", Asset<GameSettings>("GameSettings", "_puzzleCollection", _collection, "_puzzlesSetup", setup,
                 "_windStrength", new WindStrength { Mobile = 0.5f, Desktop = 1f }));
             var entry = Nested(typeof(PuzzleTileIdToColorFlagMap), "Entry");
             EngineLoop.RegisterResource("Settings/PuzzleTileIdToColorFlagMap", Asset<PuzzleTileIdToColorFlagMap>("PuzzleTileIdToColorFlagMap",
@@ -71,7 +70,7 @@ namespace Host
             {
                 EngineLoop.RegisterAddressable(PuzzleLoader.AssetPath(puzzle), _puzzles.BuildPrefab(puzzle, _prefabs, Background(puzzle.Area)));
             }
-            EngineLoop.RegisterScene((int)GameScenes.Tutorials, nameof(GameScenes.Tutorials), BuildTutorialsScene);
+            EngineLoop.RegisterScene((int)GameScenes.Tutorials, BuildTutorialsScene);
         }
 
         private readonly Dictionary<string, BackgroundPatternSetup> _backgrounds = new Dictionary<string, BackgroundPatternSetup>();
@@ -92,7 +91,7 @@ namespace Host
 
         public void BuildMainScene()
         {
-            EngineLoop.SetMainScene((int)GameScenes.Game, nameof(GameScenes.Game));
+            EngineLoop.SetMainScene((int)GameScenes.Game);
             _loading = Go("Loading");
             var camera = Root("Main Camera");
             camera.tag = "MainCamera";
@@ -113,13 +112,12 @@ namespace Host
             BuildMainMenu(mainMenuUi, ui.transform);
             BuildGameplayFrame(frame);
             BuildGlobalController(camera.transform);
-            Add<CameraDirector>(camera, "_minOrthographicSize", 4, "_puzzleMap", PuzzleMap, "_movementSpeed", 8f);
+            Add<CameraDirector>(camera, "_minOrthographicSize", 4, "_puzzleMap", Frame.PuzzleMap, "_movementSpeed", 8f);
             BuildUi(ui);
             BuildEffects();
             Add<HintsManager>(Root("HintsManager"), "_hintsDisplay", HintsDisplay, "_hintsLists", _puzzles.Puzzles.Where(p => p.Hints.Count > 0).Select(HintsList));
             var credits = Root("Credits");
             CreditsContent = Go("Content", credits.transform, false);
-            Go("Thanks for playing", CreditsContent.transform);
             Add<Credits>(credits, "_content", CreditsContent.transform, "_duration", 6f);
             BuildLoadingScreen();
             Add<DataUploader>(Root("DataUploader"));
@@ -212,7 +210,7 @@ namespace Host
             var node = Nested(typeof(PuzzleMap), "MapNode");
             int[] Indices(List<long> ids) => ids.Select(map.IndexOf).ToArray();
             float minX = map.Nodes.Min(n => n.X) - 2f, maxX = map.Nodes.Max(n => n.X) + 2f, minY = map.Nodes.Min(n => n.Y) - 2f, maxY = map.Nodes.Max(n => n.Y) + 2f;
-            PuzzleMap = Add<PuzzleMap>(go, "_collection", _puzzles.Collection, "_mapSpotPrefab", spot.GetComponent<MapSpot>(), "_mapEdgePrefab", edge.GetComponent<MapEdge>(),
+            return Add<PuzzleMap>(go, "_collection", _collection, "_mapSpotPrefab", spot.GetComponent<MapSpot>(), "_mapEdgePrefab", edge.GetComponent<MapEdge>(),
                 "_puzzleMapModel", Add<PuzzleMapModel>(model, "_areas", areas, "_finalArea", Sprite("Final area", model.transform, false).gameObject),
                 "_selectedSpotMarker", Add<SpotSelectionMarker>(marker, "_circle", Sprite("Circle", marker.transform), "_circleShadow", Sprite("Shadow", marker.transform),
                     "_onMoveSoundEffect", _prefabs.Sfx("MarkerMoved")),
@@ -220,7 +218,6 @@ namespace Host
                 "_startNodeIdx", map.IndexOf(map.Start), "_area", new Rect(minX, minY, maxX - minX, maxY - minY),
                 "_nodes", map.Nodes.Select(n => New(node, "PuzzleId", n.Id, "Order", n.Order, "Position", new Vector2(n.X, n.Y),
                     "RequiredPuzzleIndices", Indices(n.Required), "NextPuzzleIndices", Indices(n.Next), "DependencyPuzzleIndices", Indices(n.Dependency))));
-            return PuzzleMap;
         }
 
         private void BuildGlobalController(Transform camera)

@@ -225,10 +225,6 @@ namespace Host
             {
                 text.AppendLine("CREDITS: thanks for playing");
             }
-            if (EngineLoop.QuitRequested)
-            {
-                text.AppendLine("(quit)");
-            }
         }
 
         /// <summary>

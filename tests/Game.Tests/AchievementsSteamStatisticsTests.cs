@@ -50,11 +50,14 @@ namespace Game.Tests
 
         private static string Steam(string file) => Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "steam", file);
 
+        /// <summary>Runs the game until the condition holds: the upload runs on its own thread, so real time passes too.</summary>
         private static bool WaitFor(GameHost game, Func<bool> condition)
         {
-            for (var i = 0; i < 40 && !condition(); i++)
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < 20)
             {
                 game.Send("wait 0.25");
+                System.Threading.Thread.Sleep(20);
             }
             return condition();
         }

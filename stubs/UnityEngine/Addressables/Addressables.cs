@@ -91,9 +91,6 @@ namespace UnityEngine.AddressableAssets
 
         private sealed class Locator : IResourceLocator
         {
-            public string LocatorId => "EngineLoop.Addressables";
-
-            public IEnumerable<object> Keys => _assets.Keys;
         }
 
         #endregion

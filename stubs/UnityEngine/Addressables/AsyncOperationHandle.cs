@@ -22,8 +22,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsDone => !IsValid() || _operation.IsDone;
 
-        public float PercentComplete => IsDone ? 1f : 0f;
-
         /// <summary>Raised when the operation completes; added after that, on the next frame (as Addressables defers it).</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
         {

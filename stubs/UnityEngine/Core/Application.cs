@@ -26,11 +26,7 @@ namespace UnityEngine
 
         public static bool isPlaying { get; internal set; }
 
-        public static bool isEditor => false;
-
         public static bool isMobilePlatform => false;
-
-        public static string dataPath => AppContext.BaseDirectory;
 
         public static string persistentDataPath
         {

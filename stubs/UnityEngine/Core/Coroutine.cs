@@ -18,7 +18,6 @@ namespace UnityEngine
         }
 
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Routine;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private readonly List<Coroutine> _waiters = new List<Coroutine>();
         private Wait _wait;
@@ -31,7 +30,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Routine = routine;
             _stack.Push(routine);
         }
 

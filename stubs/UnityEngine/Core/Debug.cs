@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Write(message, LogType.Log);
 
-        public static void Log(object message, Object context) => Write(message, LogType.Log);
-
         public static void LogWarning(object message) => Write(message, LogType.Warning);
 
         public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);

@@ -27,7 +27,6 @@ namespace UnityEngine
         private static readonly List<Component> _startQueue = new List<Component>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<Object> _pendingDestroy = new List<Object>();
-        private static readonly List<(Object target, double time)> _timedDestroy = new List<(Object, double)>();
         private static readonly List<MethodInfo> _afterSceneMethods = new List<MethodInfo>();
         private static Phase _phase;
 
@@ -36,8 +35,6 @@ namespace UnityEngine
 
         /// <summary>The last url given to Application.OpenURL (nothing is opened).</summary>
         public static string LastOpenedUrl { get; internal set; }
-
-        internal static event Action Resetting;
 
         static partial void ResetMediaPart();
 
@@ -135,14 +132,6 @@ namespace UnityEngine
                 }
             }
             _phase = Phase.Destroy;
-            foreach ((Object target, double time) entry in _timedDestroy.ToArray())
-            {
-                if (Time._time >= entry.time)
-                {
-                    _timedDestroy.Remove(entry);
-                    _pendingDestroy.Add(entry.target);
-                }
-            }
             FlushDestroy();
             _phase = Phase.Idle;
         }
@@ -170,17 +159,14 @@ namespace UnityEngine
         public static void Reset()
         {
             DestroyAll();
-            Resetting?.Invoke();
             ResetMediaPart();
             ResetScenesPart();
             _updatables.Clear();
             _startQueue.Clear();
             _coroutines.Clear();
             _pendingDestroy.Clear();
-            _timedDestroy.Clear();
             _afterSceneMethods.Clear();
             _phase = Phase.Idle;
-            GameObject.CurrentSceneIndex = 0;
             GameObject.ClearAll();
             Time.Reset();
             Application.Reset();
@@ -285,17 +271,9 @@ namespace UnityEngine
 
         #region Destroy
 
-        internal static void ScheduleDestroy(Object target, float delay)
+        internal static void ScheduleDestroy(Object target)
         {
-            if (target == null)
-            {
-                return;
-            }
-            if (delay > 0f)
-            {
-                _timedDestroy.Add((target, Time._time + delay));
-            }
-            else if (!_pendingDestroy.Contains(target))
+            if (target != null && !_pendingDestroy.Contains(target))
             {
                 _pendingDestroy.Add(target);
             }

@@ -101,7 +101,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
                 {
                     if (required != null && !required.IsAbstract && GetComponent(required) == null)
                     {
@@ -134,12 +134,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var result = new List<T>();
@@ -151,19 +145,6 @@ namespace UnityEngine
         {
             results.Clear();
             CollectComponents(results);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            var result = new List<Component>();
-            foreach (Component component in _components)
-            {
-                if (type.IsInstanceOfType(component) && !component._destroyed)
-                {
-                    result.Add(component);
-                }
-            }
-            return result.ToArray();
         }
 
         private void CollectComponents<T>(List<T> results)
@@ -210,8 +191,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -249,32 +228,11 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var result = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    t.gameObject.CollectComponents(result);
-                }
-            }
-            return result.ToArray();
-        }
-
         #endregion
 
         #region Messages
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName, object value)
         {
             bool received = false;
             foreach (Component component in _components.ToArray())
@@ -284,7 +242,7 @@ namespace UnityEngine
                     received |= Messages.SendWithArgument(component, methodName, value);
                 }
             }
-            if (!received && options == SendMessageOptions.RequireReceiver)
+            if (!received)
             {
                 Debug.LogError($"SendMessage {methodName} has no receiver!", this);
             }

@@ -23,17 +23,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in _coroutines.ToArray())
-            {
-                if (coroutine.Routine == routine)
-                {
-                    coroutine.Stop();
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine coroutine in _coroutines.ToArray())
@@ -41,7 +30,5 @@ namespace UnityEngine
                 coroutine.Stop();
             }
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

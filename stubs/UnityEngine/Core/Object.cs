@@ -23,8 +23,6 @@ namespace UnityEngine
 
         internal virtual void SetName(string value) => _name = value ?? string.Empty;
 
-        public int GetInstanceID() => _instanceId;
-
         public override int GetHashCode() => _instanceId;
 
         public override bool Equals(object other) => (other is Object || other == null) && this == (Object)other;
@@ -44,11 +42,7 @@ namespace UnityEngine
 
         #region Lifetime
 
-        public static void Destroy(Object obj) => EngineLoop.ScheduleDestroy(obj, 0f);
-
-        public static void Destroy(Object obj, float t) => EngineLoop.ScheduleDestroy(obj, t);
-
-        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
+        public static void Destroy(Object obj) => EngineLoop.ScheduleDestroy(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -63,31 +57,13 @@ namespace UnityEngine
 
         #region Instantiate
 
-        public static Object Instantiate(Object original) => ObjectCopier.Instantiate(original, null, false, null, null);
+        public static Object Instantiate(Object original) => ObjectCopier.Instantiate(original, null);
 
-        public static Object Instantiate(Object original, Transform parent) => ObjectCopier.Instantiate(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) =>
-            ObjectCopier.Instantiate(original, parent, worldPositionStays, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            ObjectCopier.Instantiate(original, null, false, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            ObjectCopier.Instantiate(original, parent, false, position, rotation);
+        public static Object Instantiate(Object original, Transform parent) => ObjectCopier.Instantiate(original, parent);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Instantiate((Object)original, parent, worldPositionStays);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation, parent);
 
         #endregion
 
@@ -96,8 +72,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
 
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
 
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -119,11 +93,6 @@ namespace UnityEngine
             }
             return result.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) =>
-            new List<Object>(EngineLoop.FindObjects(type, includeInactive)).ToArray();
 
         #endregion
     }

@@ -17,19 +17,9 @@ namespace UnityEngine
         private static readonly ConcurrentDictionary<Type, FieldInfo[]> _fields = new ConcurrentDictionary<Type, FieldInfo[]>();
         private static readonly ConcurrentDictionary<Type, bool> _hasReferences = new ConcurrentDictionary<Type, bool>();
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            if (original is ScriptableObject asset)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(asset.GetType(), true);
-                map[asset] = copy;
-                CopyFields(asset, copy, map);
-                copy.name = asset.name + "(Clone)";
-                copy.hideFlags = asset.hideFlags;
-                copy.Awaken();
-                return copy;
-            }
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
             {
@@ -37,6 +27,8 @@ namespace UnityEngine
                 map[original] = copy;
                 CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
+                copy.hideFlags = original.hideFlags;
+                (copy as ScriptableObject)?.Awaken();
                 return copy;
             }
             GameObject root = CreateTree(source, null, map);
@@ -48,20 +40,9 @@ namespace UnityEngine
                 }
             }
             root.name = source.name + "(Clone)";
-            Transform transform = root.transform;
             if (parent != null)
             {
-                transform.SetParentRaw(parent);
-                if (worldPositionStays)
-                {
-                    transform.position = source.transform.position;
-                    transform.rotation = source.transform.rotation;
-                }
-            }
-            if (position.HasValue)
-            {
-                transform.position = position.Value;
-                transform.rotation = rotation.Value;
+                root.transform.SetParentRaw(parent);
             }
             if (root.activeInHierarchy)
             {

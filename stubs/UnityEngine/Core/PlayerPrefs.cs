@@ -15,7 +15,6 @@ namespace UnityEngine
         {
             public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
             public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
-            public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
         }
 
         private static Store Current
@@ -37,8 +36,6 @@ namespace UnityEngine
 
         public static float GetFloat(string key, float defaultValue = 0f) => Current.Floats.TryGetValue(key, out float value) ? value : defaultValue;
 
-        public static string GetString(string key, string defaultValue = "") => Current.Strings.TryGetValue(key, out string value) ? value : defaultValue;
-
         public static void SetInt(string key, int value)
         {
             DeleteKey(key);
@@ -51,26 +48,12 @@ namespace UnityEngine
             _store.Floats[key] = value;
         }
 
-        public static void SetString(string key, string value)
-        {
-            DeleteKey(key);
-            _store.Strings[key] = value;
-        }
-
-        public static bool HasKey(string key) => Current.Ints.ContainsKey(key) || _store.Floats.ContainsKey(key) || _store.Strings.ContainsKey(key);
+        public static bool HasKey(string key) => Current.Ints.ContainsKey(key) || _store.Floats.ContainsKey(key);
 
         public static void DeleteKey(string key)
         {
             Current.Ints.Remove(key);
             _store.Floats.Remove(key);
-            _store.Strings.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Current.Ints.Clear();
-            _store.Floats.Clear();
-            _store.Strings.Clear();
         }
 
         public static void Save()

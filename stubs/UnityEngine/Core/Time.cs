@@ -4,13 +4,10 @@ namespace UnityEngine
     public static class Time
     {
         internal static double _time;
-        private static double _unscaledTime;
 
         public static float time => (float)_time;
 
         public static float deltaTime { get; private set; }
-
-        public static float unscaledTime => (float)_unscaledTime;
 
         public static float unscaledDeltaTime { get; private set; }
 
@@ -23,7 +20,6 @@ namespace UnityEngine
             int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
             unscaledDeltaTime = 1f / rate;
             deltaTime = unscaledDeltaTime * timeScale;
-            _unscaledTime += 1.0 / rate;
             _time += 1.0 / rate * timeScale;
             frameCount++;
         }
@@ -31,7 +27,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             _time = 0;
-            _unscaledTime = 0;
             deltaTime = 0f;
             unscaledDeltaTime = 0f;
             timeScale = 1f;

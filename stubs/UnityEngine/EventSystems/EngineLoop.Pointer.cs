@@ -49,12 +49,6 @@ namespace UnityEngine
             _hovered = target;
         }
 
-        /// <summary>The pointer leaves whatever it is over.</summary>
-        public static void PointerExit()
-        {
-            PointerEnter(null);
-        }
-
         /// <summary>Left button down over the target (entering it first).</summary>
         public static void PointerDown(GameObject target)
         {
@@ -94,13 +88,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A click on the target: enter, down, up (which clicks a Button: its onClick).</summary>
-        public static void Click(GameObject target)
-        {
-            PointerDown(target);
-            PointerUp(target);
-        }
-
         /// <summary>A navigation move (arrow keys, stick) to the selected object, as the input module sends it.</summary>
         public static void Navigate(MoveDirection direction)
         {
@@ -116,7 +103,7 @@ namespace UnityEngine
                 return;
             }
 
-            var data = new AxisEventData(system)
+            var data = new AxisEventData
             {
                 moveVector = direction switch
                 {
@@ -136,16 +123,15 @@ namespace UnityEngine
             var system = EventSystem.current;
             if (system != null && system.sendNavigationEvents)
             {
-                var data = new BaseEventData(system);
+                var data = new BaseEventData();
                 EventSystem.Send<ISubmitHandler>(system.currentSelectedGameObject, h => h.OnSubmit(data));
             }
         }
 
         private static PointerEventData NewPointerEventData()
         {
-            return new PointerEventData(EventSystem.current)
+            return new PointerEventData
             {
-                position = Input.mousePosition,
                 button = PointerEventData.InputButton.Left,
             };
         }

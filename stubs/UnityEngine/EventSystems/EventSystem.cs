@@ -51,7 +51,7 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected)
         {
-            SetSelectedGameObject(selected, new BaseEventData(this));
+            SetSelectedGameObject(selected, new BaseEventData());
         }
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)

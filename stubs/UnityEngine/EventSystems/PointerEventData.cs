@@ -3,18 +3,12 @@ namespace UnityEngine.EventSystems
 {
     public class PointerEventData : BaseEventData
     {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-        }
-
         public enum InputButton
         {
             Left = 0,
             Right = 1,
             Middle = 2,
         }
-
-        public Vector2 position { get; set; }
 
         public InputButton button { get; set; }
     }

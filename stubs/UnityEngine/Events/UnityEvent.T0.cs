@@ -14,16 +14,6 @@ namespace UnityEngine.Events
             (_calls ??= new List<UnityAction<T0>>()).Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            _calls?.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            _calls?.Clear();
-        }
-
         public void Invoke(T0 arg0)
         {
             if (_calls == null)

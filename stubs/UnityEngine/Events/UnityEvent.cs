@@ -14,16 +14,6 @@ namespace UnityEngine.Events
             (_calls ??= new List<UnityAction>()).Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            _calls?.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            _calls?.Clear();
-        }
-
         public void Invoke()
         {
             if (_calls == null)

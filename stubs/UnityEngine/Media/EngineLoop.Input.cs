@@ -1,4 +1,4 @@
-// Stand-in-only (not Unity API): the host feeds the mouse and touches, and gives Animators their clips.
+// Stand-in-only (not Unity API): the host feeds the mouse, and gives Animators their clips.
 namespace UnityEngine
 {
     public static partial class EngineLoop
@@ -6,8 +6,6 @@ namespace UnityEngine
         public static void SetMousePosition(Vector2 position) => Input.mousePosition = position;
 
         public static void SetMouseButton(int button, bool down) => Input.SetMouseButton(button, down);
-
-        public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
 
         // Adds a state to the animator's controller (shared by its clones, as a Unity controller asset is). Events are sent with
         // gameObject.SendMessage(function[, argument]) when the clip's time passes theirs; a looping clip sends them each loop.

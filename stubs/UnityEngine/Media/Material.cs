@@ -16,16 +16,8 @@ namespace UnityEngine
 
         public void SetFloat(int nameID, float value) => _properties[nameID] = value;
 
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-
         public void SetColor(int nameID, Color value) => _properties[nameID] = value;
 
         public void SetTexture(int nameID, Texture value) => _properties[nameID] = value;
-
-        public float GetFloat(int nameID) => _properties.TryGetValue(nameID, out object value) && value is float f ? f : 0f;
-
-        public Color GetColor(int nameID) => _properties.TryGetValue(nameID, out object value) && value is Color c ? c : default;
-
-        public Texture GetTexture(int nameID) => _properties.TryGetValue(nameID, out object value) ? value as Texture : null;
     }
 }

@@ -5,10 +5,6 @@ namespace UnityEngine
     {
         public struct Particle
         {
-            public Vector3 position { get; set; }
-
-            public float startLifetime { get; set; }
-
             public float remainingLifetime { get; set; }
 
             public Color32 startColor { get; set; }

@@ -10,27 +10,19 @@ namespace UnityEngine
 
         private readonly List<Particle> _particles = new List<Particle>();
         private float _shapeRadius = 1f;
-        private bool _playing = true;
 
-        public bool isPlaying => _playing;
+        public bool isPlaying => true;
 
         public int particleCount => _particles.Count;
 
         public ShapeModule shape => new ShapeModule(this);
 
-        public void Play() => _playing = true;
-
-        public void Stop() => _playing = false;
-
         public void Emit(int count)
         {
-            Vector3 origin = transform.position;
             for (int i = 0; i < count && _particles.Count < MaxParticles; i++)
             {
                 _particles.Add(new Particle
                 {
-                    position = origin,
-                    startLifetime = StartLifetime,
                     remainingLifetime = StartLifetime,
                     startColor = Color.white
                 });

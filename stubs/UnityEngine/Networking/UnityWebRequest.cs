@@ -13,20 +13,15 @@ namespace UnityEngine.Networking
         private static readonly HttpClient _client = new HttpClient();
 
         private readonly string _url;
-        private readonly string _method;
         private readonly byte[] _body;
-        private Task<(long code, string text)> _task;
+        private Task<long> _task;
 
         #endregion
 
 
         #region Properties
 
-        public bool isDone { get; private set; }
-
         public long responseCode { get; private set; }
-
-        public string error { get; private set; }
 
         public bool isNetworkError { get; private set; }
 
@@ -37,21 +32,20 @@ namespace UnityEngine.Networking
 
         #region Methods
 
-        private UnityWebRequest(string url, string method, byte[] body)
+        private UnityWebRequest(string url, byte[] body)
         {
             _url = url;
-            _method = method;
             _body = body;
         }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
-            return new UnityWebRequest(uri, "POST", formData.data);
+            return new UnityWebRequest(uri, formData.data);
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var operation = new UnityWebRequestAsyncOperation(this);
+            var operation = new UnityWebRequestAsyncOperation();
             _task = Task.Run(Send);
             PendingOperations.Add(() =>
             {
@@ -63,32 +57,26 @@ namespace UnityEngine.Networking
                 if (_task.IsFaulted)
                 {
                     isNetworkError = true;
-                    error = _task.Exception?.GetBaseException().Message;
                 }
                 else
                 {
-                    responseCode = _task.Result.code;
-                    error = isHttpError ? $"HTTP/1.1 {responseCode} {_task.Result.text}" : null;
+                    responseCode = _task.Result;
                 }
 
-                isDone = true;
                 operation.Complete();
                 return true;
             });
             return operation;
         }
 
-        private async Task<(long code, string text)> Send()
+        private async Task<long> Send()
         {
-            using var request = new HttpRequestMessage(new HttpMethod(_method), _url);
-            if (_body != null)
-            {
-                request.Content = new ByteArrayContent(_body);
-                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
-            }
+            using var request = new HttpRequestMessage(HttpMethod.Post, _url);
+            request.Content = new ByteArrayContent(_body);
+            request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
 
             using var response = await _client.SendAsync(request).ConfigureAwait(false);
-            return ((long)response.StatusCode, await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+            return (long)response.StatusCode;
         }
 
         #endregion

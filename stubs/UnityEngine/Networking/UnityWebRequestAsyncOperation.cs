@@ -3,11 +3,8 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest webRequest)
+        internal UnityWebRequestAsyncOperation()
         {
-            this.webRequest = webRequest;
         }
-
-        public UnityWebRequest webRequest { get; }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
     {
         #region Fields
 
-        private static readonly Dictionary<int, string> _names = new Dictionary<int, string>();
         private static readonly Dictionary<int, Action> _builders = new Dictionary<int, Action>();
         private static readonly List<int> _loaded = new List<int> { 0 };
         private static int _active;
@@ -19,13 +18,6 @@ namespace UnityEngine.SceneManagement
 
 
         #region API
-
-        public static int sceneCount => _loaded.Count;
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene(_active);
-        }
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
@@ -112,21 +104,14 @@ namespace UnityEngine.SceneManagement
             return _loaded.Contains(buildIndex);
         }
 
-        internal static string NameOf(int buildIndex)
+        internal static void Register(int buildIndex, Action builder)
         {
-            return _names.TryGetValue(buildIndex, out var name) ? name : string.Empty;
-        }
-
-        internal static void Register(int buildIndex, string name, Action builder)
-        {
-            _names[buildIndex] = name;
             _builders[buildIndex] = builder;
         }
 
         /// <summary>Makes the scene the only loaded and the active one; objects created from now on belong to it.</summary>
-        internal static void SetMain(int buildIndex, string name)
+        internal static void SetMain(int buildIndex)
         {
-            _names[buildIndex] = name;
             foreach (var go in GameObject.AllGameObjects)
             {
                 if (go.transform.parent == null && _loaded.Contains(go.SceneIndex))
@@ -143,7 +128,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void Clear()
         {
-            _names.Clear();
             _builders.Clear();
             _loaded.Clear();
             _loaded.Add(0);

@@ -13,7 +13,6 @@ namespace TMPro
     {
         #region Fields
 
-        [SerializeField] private TMP_Text _captionText;
         [SerializeField] private List<OptionData> _options = new List<OptionData>();
         [SerializeField] private int _value;
         [SerializeField] private DropdownEvent _onValueChanged = new DropdownEvent();
@@ -24,20 +23,10 @@ namespace TMPro
 
         #region Properties
 
-        public TMP_Text captionText
-        {
-            get => _captionText;
-            set => _captionText = value;
-        }
-
         public List<OptionData> options
         {
             get => _options;
-            set
-            {
-                _options = value;
-                RefreshShownValue();
-            }
+            set => _options = value;
         }
 
         public int value
@@ -52,7 +41,6 @@ namespace TMPro
                 }
 
                 _value = newValue;
-                RefreshShownValue();
                 _onValueChanged.Invoke(newValue);
             }
         }
@@ -69,31 +57,6 @@ namespace TMPro
 
 
         #region Methods
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (var option in options)
-            {
-                _options.Add(new OptionData(option));
-            }
-
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            _options.Clear();
-            _value = 0;
-            RefreshShownValue();
-        }
-
-        public void RefreshShownValue()
-        {
-            if (_captionText != null)
-            {
-                _captionText.text = _value >= 0 && _value < _options.Count ? _options[_value].text : string.Empty;
-            }
-        }
 
         public void Show()
         {
@@ -152,10 +115,6 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] private string _text;
-
-            public OptionData()
-            {
-            }
 
             public OptionData(string text)
             {

@@ -4,18 +4,11 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         [SerializeField] private Camera _worldCamera;
-        [SerializeField] private float _scaleFactor = 1f;
 
         public Camera worldCamera
         {
             get => _worldCamera;
             set => _worldCamera = value;
-        }
-
-        public float scaleFactor
-        {
-            get => _scaleFactor;
-            set => _scaleFactor = value;
         }
     }
 }

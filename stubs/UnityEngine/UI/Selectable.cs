@@ -23,26 +23,6 @@ namespace UnityEngine.UI
 
         #region Properties
 
-        public bool interactable
-        {
-            get => _interactable;
-            set
-            {
-                if (_interactable == value)
-                {
-                    return;
-                }
-
-                _interactable = value;
-                if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
-                {
-                    EventSystem.current.SetSelectedGameObject(null);
-                }
-
-                EvaluateAndTransitionToSelectionState();
-            }
-        }
-
         protected SelectionState currentSelectionState
         {
             get

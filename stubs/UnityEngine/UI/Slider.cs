@@ -8,45 +8,14 @@ namespace UnityEngine.UI
 {
     public class Slider : Selectable
     {
-        [SerializeField] private float _minValue;
+        [SerializeField] private float _minValue = 0f;
         [SerializeField] private float _maxValue = 1f;
-        [SerializeField] private bool _wholeNumbers;
         [SerializeField] private float _value;
         [SerializeField] private SliderEvent _onValueChanged = new SliderEvent();
 
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                Set(_value);
-            }
-        }
-
-        public float maxValue
-        {
-            get => _maxValue;
-            set
-            {
-                _maxValue = value;
-                Set(_value);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get => _wholeNumbers;
-            set
-            {
-                _wholeNumbers = value;
-                Set(_value);
-            }
-        }
-
         public float value
         {
-            get => _wholeNumbers ? Mathf.Round(_value) : _value;
+            get => _value;
             set => Set(value);
         }
 
@@ -64,17 +33,12 @@ namespace UnityEngine.UI
                 return;
             }
 
-            Set(value + Mathf.Sign(eventData.moveVector.x) * (_wholeNumbers ? 1f : (_maxValue - _minValue) * 0.1f));
+            Set(value + Mathf.Sign(eventData.moveVector.x) * (_maxValue - _minValue) * 0.1f);
         }
 
         private void Set(float input)
         {
             var newValue = Mathf.Clamp(input, _minValue, _maxValue);
-            if (_wholeNumbers)
-            {
-                newValue = Mathf.Round(newValue);
-            }
-
             if (_value == newValue)
             {
                 return;

@@ -11,30 +11,6 @@ namespace UnityEngine
 
         private GradientMode _mode = GradientMode.Blend;
 
-        public GradientMode mode
-        {
-            get => _mode;
-            set => _mode = value;
-        }
-
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])_colorKeys.Clone();
-            set => _colorKeys = Sorted(value, k => k.time);
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])_alphaKeys.Clone();
-            set => _alphaKeys = Sorted(value, k => k.time);
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
         public Color Evaluate(float time)
         {
             Color c = Sample(_colorKeys, time, k => k.time, k => k.color, (a, b, t) => Color.Lerp(a, b, t));
@@ -55,13 +31,6 @@ namespace UnityEngine
                 return lerp(valueOf(keys[i - 1]), valueOf(keys[i]), t1 > t0 ? (time - t0) / (t1 - t0) : 1f);
             }
             return valueOf(keys[keys.Length - 1]);
-        }
-
-        private static TKey[] Sorted<TKey>(TKey[] keys, Func<TKey, float> timeOf)
-        {
-            TKey[] copy = keys == null ? new TKey[0] : (TKey[])keys.Clone();
-            Array.Sort(copy, (a, b) => timeOf(a).CompareTo(timeOf(b)));
-            return copy;
         }
     }
 }

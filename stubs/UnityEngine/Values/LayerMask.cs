@@ -13,8 +13,5 @@ namespace UnityEngine
             get => _mask;
             set => _mask = value;
         }
-
-        public static implicit operator int(LayerMask mask) => mask._mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
     }
 }

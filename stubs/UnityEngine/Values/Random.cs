@@ -3,14 +3,9 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random _random = new System.Random();
+        private static readonly System.Random _random = new System.Random();
 
         public static float value => (float)_random.NextDouble();
-
-        public static void InitState(int seed)
-        {
-            _random = new System.Random(seed);
-        }
 
         public static int Range(int minInclusive, int maxExclusive)
         {

@@ -19,11 +19,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
-
         public Vector2 size
         {
             get => new Vector2(width, height);

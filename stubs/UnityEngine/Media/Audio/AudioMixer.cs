@@ -12,7 +12,5 @@ namespace UnityEngine.Audio
             _parameters[name] = value;
             return true;
         }
-
-        public bool GetFloat(string name, out float value) => _parameters.TryGetValue(name, out value);
     }
 }
