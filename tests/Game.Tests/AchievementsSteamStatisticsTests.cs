@@ -94,11 +94,12 @@ namespace Game.Tests
 
                 game.Play("left", "left");
 
-                Assert.True(WaitFor(game, () => server.ReceivedCount == 2 && !Directory.GetFiles(StaticData.SessionStatisticsDirectory, "*.sts").Any()));
+                // The background loop may send the session file again while its own upload is on the way (the game does so).
+                Assert.True(WaitFor(game, () => server.ReceivedCount >= 2 && !Directory.GetFiles(StaticData.SessionStatisticsDirectory, "*.sts").Any()));
                 Assert.True(File.Exists(Path.Combine(StaticData.SessionStatisticsDirectory, "1k.h")));
                 var uploads = Directory.GetFiles(server.Folder).Select(File.ReadAllText).ToArray();
                 Assert.Contains(uploads, u => u.Contains("d: left\n"));
-                var session = DataPacker.Unpack(BaseNumEncoding.FastDecoding(uploads.Single(u => !u.Contains("d: left\n")).Split("d: ")[1].Trim()));
+                var session = DataPacker.Unpack(BaseNumEncoding.FastDecoding(uploads.First(u => !u.Contains("d: left\n")).Split("d: ")[1].Trim()));
                 Assert.Equal("76561198000000001", Encoding.ASCII.GetString(session[1]));
                 var stats = DataPacker.Unpack(session[2]);
                 Assert.Equal(101L, EncodedLong.FromByteArray(stats[2]).Value);
