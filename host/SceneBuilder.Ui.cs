@@ -10,7 +10,6 @@ using Assets.Game.Scripts.Visual.Models;
 using Assets.Game.Scripts.Visual.UI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using static Host.Loader;
@@ -115,7 +114,10 @@ namespace Host
 
         #region Main Menu
 
-        private void BuildMainMenu(GameObject root, Transform ui)
+        /// <summary>
+        /// The main menu; returns its first selected row (Back).
+        /// </summary>
+        private GameObject BuildMainMenu(GameObject root, Transform ui)
         {
             var display = Go("MainMenu", ui);
             var button = MenuButton = Go("MenuButton", display.transform, new Vector3(-0.7f, -0.7f, 0f), false);
@@ -145,11 +147,11 @@ namespace Host
             resolution.value = VideoSettings.FindIndex(Screen.width, Screen.height);
             resolution.onValueChanged.AddListener(VideoSettings.SetResolution);
             Add<DropDownSoundEffectsHandler>(resolution.gameObject, "_click", _prefabs.Sfx("Click"), "_select", _prefabs.Sfx("Select"));
-            var mixer = new AudioMixer { name = "Mixer" };
             foreach (var volume in new[] { "MusicVolume", "SoundsVolume" })
             {
                 var slider = MenuRow<Slider>(volume, main, "_minValue", -80f, "_maxValue", 0f);
-                var parameter = Add<SerializedAudioMixerParameter>(slider.gameObject, "_mixer", mixer, "_parameterName", volume, "_minValue", -80f, "_maxValue", 0f);
+                Add<PointerEventHandle>(slider.gameObject);
+                var parameter = Add<SerializedAudioMixerParameter>(slider.gameObject, "_mixer", _mixer, "_parameterName", volume, "_minValue", -80f, "_maxValue", 0f);
                 slider.value = parameter.Value;
                 slider.onValueChanged.AddListener(value => parameter.Value = value);
             }
@@ -171,6 +173,7 @@ namespace Host
                 .Where(p => p.Area != null && p.Id != _puzzles.Map.Final).GroupBy(p => p.Area)
                 .Select((area, i) => New(Nested(typeof(AchievementsHandler), "AreaAchievement"), "Name", area.Key, "RequiredPuzzleIds", area.Select(p => p.Id).ToArray(),
                     "AchievementValue", (AchievementsHandler.AchievementValue)(1u << i))));
+            return back;
         }
 
         private static UnityEvent Event(UnityAction action)

@@ -13,6 +13,7 @@ using Assets.Game.Scripts.Visual.Models;
 using Assets.Game.Scripts.Visual.UI;
 using Assets.Utilities.Pool;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using static Host.Loader;
 using Object = UnityEngine.Object;
@@ -30,6 +31,7 @@ namespace Host
         private GameObject _loading;
         private PuzzleCollection _collection;
         private readonly SpriteDigitsCollection _digits;
+        private readonly AudioMixer _mixer = new AudioMixer { name = "Mixer" };
 
         public GameplayFrame Frame;
         public GlobalController GlobalController;
@@ -44,6 +46,8 @@ namespace Host
         public GameObject MenuButton;
         public GameObject CreditsContainer;
         public GameObject HintKeys;
+        public UintSpriteLabel FpsLabel;
+        public UintSpriteLabel LateUpdatesLabel;
 
         public SceneBuilder(PuzzleLoader puzzles)
         {
@@ -97,7 +101,7 @@ namespace Host
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 0f, -10f);
             Add<Camera>(camera).orthographicSize = 5f;
-            Add<EventSystem>(Root("EventSystem"));
+            var eventSystem = Add<EventSystem>(Root("EventSystem"));
             // Steam first (as its script execution order would): GeneralSetup's LocalizedSpriteTable.Init asks it for the language.
             Add<SteamHandler>(Root("SteamHandler"));
             Add<GeneralSetup>(Root("GeneralSetup"), "_localizedSpriteTable", Asset<LocalizedSpriteTable>("LocalizedSpriteTable",
@@ -109,7 +113,7 @@ namespace Host
             var ui = Root("UI");
             var mainMenuUi = Root("MainMenuUi", false);
             Tutorials = Add<Tutorials>(Root("Tutorials"), "_puzzle1Id", _puzzles.Map.Start, "_puzzle2Id", _puzzles.Map.Nodes[1].Id, "_mapTutorialDelay", 1f);
-            BuildMainMenu(mainMenuUi, ui.transform);
+            eventSystem.firstSelectedGameObject = BuildMainMenu(mainMenuUi, ui.transform);
             BuildGameplayFrame(frame);
             BuildGlobalController(camera.transform);
             Add<CameraDirector>(camera, "_minOrthographicSize", 4, "_puzzleMap", Frame.PuzzleMap, "_movementSpeed", 8f);
@@ -121,6 +125,8 @@ namespace Host
             Add<Credits>(credits, "_content", CreditsContent.transform, "_duration", 6f);
             BuildLoadingScreen();
             Add<DataUploader>(Root("DataUploader"));
+            FpsLabel = Counter<FpsCounter>();
+            LateUpdatesLabel = Counter<LateUpdateCounter>();
             FillPrefabs();
             FillTree(_loading);
             _loading.SetActive(true);
@@ -137,15 +143,31 @@ namespace Host
         /// </summary>
         private GameObject Root(string name, bool active = true) => Go(name, _loading.transform, active);
 
+        /// <summary>
+        /// A counter on its own object, with the label it requires.
+        /// </summary>
+        private UintSpriteLabel Counter<T>() where T : MonoBehaviour
+        {
+            var go = Root(typeof(T).Name);
+            var label = Add<UintSpriteLabel>(go, "_digits", _digits);
+            Add<T>(go);
+            return label;
+        }
+
+        /// <summary>
+        /// A group of the mixer, whose volume the mixer's exposed parameter NAME + "Volume" sets.
+        /// </summary>
+        private AudioMixerGroup MixerGroup(string name) => new AudioMixerGroup { name = name, audioMixer = _mixer };
+
         private void BuildSound()
         {
             var go = Root("SoundManager");
-            Add<AudioSource>(go);
+            Add<AudioSource>(go).outputAudioMixerGroup = MixerGroup("Sounds");
             Add<AudioListener>(go).enabled = false;
             var areaThemes = _puzzles.Puzzles.GroupBy(p => p.Area ?? "Map").Select(area => Asset<AreaTheme>(area.Key,
                 "_onTheMap", Theme(area.Key + " map"), "_inGame", Theme(area.Key + " puzzle"),
                 "_relatedPuzzleIds", area.Select(p => (object)p.Id), "_relatedPuzzleNames", area.Select(p => (object)p.Name)));
-            Add<SoundManager>(go, "_soundEffectsPlayer", Add<SoundEffectsPlayer>(go), "_musicThemePlayer", Add<MusicThemePlayer>(go),
+            Add<SoundManager>(go, "_soundEffectsPlayer", Add<SoundEffectsPlayer>(go), "_musicThemePlayer", Add<MusicThemePlayer>(go, "_outputAudioMixerGroup", MixerGroup("Music")),
                 "_areaThemes", areaThemes, "_soundEffects", new[] { "Click", "Combined", "CombineFailed", "Laugh", "Undo" }.Select(_prefabs.Sfx));
         }
 

@@ -11,7 +11,6 @@ using Assets.Game.Scripts.Visual.UI;
 using Assets.Utilities.Types.Encoded;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ModelSpeechBubble = Assets.Game.Scripts.Visual.Models.SpeechBubble;
 
@@ -176,7 +175,8 @@ namespace Host
             var ui = _scene.MainMenuUi.transform;
             var credits = _scene.CreditsContainer.activeInHierarchy;
             text.AppendLine(credits ? "CREDITS" : "MAIN MENU");
-            var selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            // the row the UI cursor stands on
+            var selected = ((Component)Loader.Get(ui.GetComponentInChildren<UiCursor>(), "_target"))?.gameObject;
             foreach (var button in ui.GetComponentsInChildren<Selectable>())
             {
                 text.AppendLine($"{(button.gameObject == selected ? ">" : " ")} {button.name}{Setting(button)}");
@@ -225,6 +225,7 @@ namespace Host
             {
                 text.AppendLine("CREDITS: thanks for playing");
             }
+            text.AppendLine($"fps {_scene.FpsLabel.Value} | late updates {_scene.LateUpdatesLabel.Value}");
         }
 
         /// <summary>

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Data;
 using Assets.Game.Scripts.Visual;
 using Host;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Game.Tests
@@ -20,7 +22,7 @@ namespace Game.Tests
             string.Join(", ", SoundManager.Instance.GetComponents<AudioSource>().Where(s => s.isPlaying && s.clip != null).Select(s => s.clip.name));
 
         [Fact]
-        public void TheMenuKeyAndTheMenuButtonOpenTheMenuBackClosesItAndTheMapWaitsMeanwhile()
+        public void TheMenuKeyAndTheMenuButtonOpenTheMenuWithTheCursorOnBackAClickedSliderTakesTheCursorBackClosesIt()
         {
             using var game = Games.Fresh();
             Assert.Contains("buttons: MenuButton", game.Play(ToTheMap));
@@ -30,7 +32,8 @@ namespace Game.Tests
             Assert.StartsWith("MAP", screen);
             Assert.Contains(">  2 Two Colours", screen);
 
-            Assert.StartsWith("MAIN MENU", game.Play("click MenuButton"));
+            Assert.StartsWith("MAIN MENU\n> Back", game.Play("click MenuButton"));
+            Assert.Contains("> MusicVolume 0 dB", game.Play("click MusicVolume"));
             Assert.StartsWith("CREDITS\n> CloseCredits", game.Play("click Credits"));
             Assert.StartsWith("MAIN MENU", game.Play("click CloseCredits"));
             Assert.StartsWith("MAP", game.Play("click Back"));
@@ -47,7 +50,7 @@ namespace Game.Tests
             game.Play("click Website");
             Assert.Equal("https://puzzle-game.example/", EngineLoop.LastOpenedUrl);
 
-            Assert.Contains("> Resolution 2560x1440 [1920x1080] 1600x900 1280x720", game.Play("click Resolution"));
+            Assert.Contains("  Resolution 2560x1440 [1920x1080] 1600x900 1280x720", game.Play("click Resolution"));
             Assert.Contains("> Resolution 1280x720", game.Play("down", "down", "confirm"));
             Assert.Equal(1280, Screen.width);
             Assert.Contains("> MusicVolume -8 dB", game.Play("down", "left"));
@@ -56,6 +59,24 @@ namespace Game.Tests
             Assert.Equal("bye", game.Play("click Quit"));
             Assert.True(game.HasQuit);
         }
+
+        [Fact]
+        public void TheMusicThemePlaysThroughTheMixerGroupWhoseVolumeTheMusicVolumeRowSets()
+        {
+            using var game = Games.Fresh();
+            game.Play(ToTheMap);
+            game.Play("wait 2.5");
+
+            var theme = SoundManager.Instance.GetComponents<AudioSource>().Single(s => s.isPlaying && s.clip != null && s.clip.name == "Meadow map");
+            var row = Object.FindObjectsOfType<SerializedAudioMixerParameter>(true).Single(p => p.name == "MusicVolume");
+            var group = theme.outputAudioMixerGroup;
+            Assert.NotNull(group);
+            Assert.Same(Field(row, "_mixer"), group.audioMixer);
+            Assert.Equal(Field(row, "_parameterName"), group.name + "Volume");
+            Assert.Equal("Sounds", SoundManager.Instance.GetComponent<AudioSource>().outputAudioMixerGroup.name);
+        }
+
+        private static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         [Fact]
         public void DeleteProgressHeldForItsFullTimeResetsTheMapAndTheSaveLetGoEarlyNothing()

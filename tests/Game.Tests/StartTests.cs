@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -15,6 +16,16 @@ namespace Game.Tests
             Assert.Contains("#y..y#", screen);
             Assert.Contains("mentor: move with the arrow keys", screen);
             Assert.Contains("scheme Gameplay", screen);
+        }
+
+        [Fact]
+        public void TheCountersShowTheFramesAndLateUpdatesOfTheLastSecond()
+        {
+            using var game = Games.Fresh();
+
+            var counts = Regex.Match(game.Play("wait 2.5"), @"fps (\d+) \| late updates (\d+)");
+            Assert.InRange(int.Parse(counts.Groups[1].Value), 29, 31);
+            Assert.InRange(int.Parse(counts.Groups[2].Value), 29, 31);
         }
     }
 }

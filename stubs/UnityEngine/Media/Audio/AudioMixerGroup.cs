@@ -3,5 +3,7 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
+        /// <summary>The mixer the group belongs to (set by the host, as the mixer asset holds its groups).</summary>
+        public AudioMixer audioMixer { get; set; }
     }
 }
