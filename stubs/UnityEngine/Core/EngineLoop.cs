@@ -392,24 +392,39 @@ namespace UnityEngine
                 }
                 yield break;
             }
-            foreach (GameObject go in GameObject.AllGameObjects)
+            // From each root down, leaving out inactive branches whole when they are not asked for.
+            var results = new List<Object>();
+            foreach (GameObject root in GameObject.Roots)
             {
-                if (!includeInactive && !go.activeInHierarchy)
+                Collect(root, type, includeInactive, results);
+            }
+            foreach (Object result in results)
+            {
+                yield return result;
+            }
+        }
+
+        private static void Collect(GameObject go, Type type, bool includeInactive, List<Object> results)
+        {
+            if (go._destroyed || !includeInactive && !go._activeSelf)
+            {
+                return;
+            }
+            if (type.IsInstanceOfType(go))
+            {
+                results.Add(go);
+            }
+            for (int i = 0; i < go._components.Count; i++)
+            {
+                Component component = go._components[i];
+                if (!component._destroyed && type.IsInstanceOfType(component))
                 {
-                    continue;
+                    results.Add(component);
                 }
-                if (type.IsInstanceOfType(go))
-                {
-                    yield return go;
-                }
-                for (int i = 0; i < go._components.Count; i++)
-                {
-                    Component component = go._components[i];
-                    if (!component._destroyed && type.IsInstanceOfType(component))
-                    {
-                        yield return component;
-                    }
-                }
+            }
+            foreach (Transform child in go.transform._children)
+            {
+                Collect(child.gameObject, type, includeInactive, results);
             }
         }
 

@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         internal static int CurrentSceneIndex;
         private static readonly List<GameObject> _all = new List<GameObject>();
+        private static readonly List<GameObject> _roots = new List<GameObject>();
 
         internal readonly List<Component> _components = new List<Component>();
         internal bool _activeSelf = true;
@@ -22,6 +23,7 @@ namespace UnityEngine
             this.name = name;
             _sceneIndex = CurrentSceneIndex;
             _all.Add(this);
+            _roots.Add(this);
             AttachTransform(new Transform());
             foreach (Type type in components)
             {
@@ -31,9 +33,32 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> AllGameObjects => _all.FindAll(go => !go._destroyed);
 
-        internal static void Unregister(GameObject go) => _all.Remove(go);
+        /// <summary>The objects without a parent, in the order they became roots.</summary>
+        internal static List<GameObject> Roots => _roots.FindAll(go => !go._destroyed);
 
-        internal static void ClearAll() => _all.Clear();
+        internal static void Unregister(GameObject go)
+        {
+            _all.Remove(go);
+            _roots.Remove(go);
+        }
+
+        internal static void ClearAll()
+        {
+            _all.Clear();
+            _roots.Clear();
+        }
+
+        internal static void ParentChanged(GameObject go, bool wasRoot, bool isRoot)
+        {
+            if (wasRoot && !isRoot)
+            {
+                _roots.Remove(go);
+            }
+            else if (isRoot && !wasRoot)
+            {
+                _roots.Add(go);
+            }
+        }
 
         internal int SceneIndex
         {

@@ -123,6 +123,7 @@ namespace UnityEngine
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
             gameObject.SceneIndex = gameObject.SceneIndex; // keeps the scene of its old root when it becomes a root
+            GameObject.ParentChanged(gameObject, _parent is null, parent is null);
             _parent?._children.Remove(this);
             _parent = parent;
             _parent?._children.Add(this);
@@ -152,6 +153,7 @@ namespace UnityEngine
 
         internal void SetParentRaw(Transform parent)
         {
+            GameObject.ParentChanged(gameObject, _parent is null, parent is null);
             _parent = parent;
             parent?._children.Add(this);
         }
