@@ -6,7 +6,7 @@ namespace Host
 {
     /// <summary>
     /// map.txt: the map's nodes by puzzle id ("node ID order N at X,Y [required IDS] [next IDS] [dependency IDS]"),
-    /// the start and the final puzzle.
+    /// the start, the final puzzle and the bonus puzzles ("bonus IDS").
     /// </summary>
     internal sealed class MapData
     {
@@ -23,6 +23,7 @@ namespace Host
 
         public long Start;
         public long Final;
+        public readonly List<long> Bonus = new List<long>();
         public readonly List<Node> Nodes = new List<Node>();
 
         public int IndexOf(long id) => Nodes.FindIndex(node => node.Id == id);
@@ -44,6 +45,12 @@ namespace Host
                         break;
                     case "final":
                         map.Final = long.Parse(words[1]);
+                        break;
+                    case "bonus":
+                        for (var i = 1; i < words.Length; i++)
+                        {
+                            map.Bonus.Add(long.Parse(words[i]));
+                        }
                         break;
                     case "node":
                         var node = new Node { Id = long.Parse(words[1]) };

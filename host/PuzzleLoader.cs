@@ -92,7 +92,8 @@ namespace Host
                             Set(go.GetComponent<GravityEffect>(), "_direction", symbol == '^' ? Vector2.up : symbol == 'v' ? Vector2.down : symbol == '<' ? Vector2.left : Vector2.right);
                             break;
                         default:
-                            go = Object.Instantiate(prefabs.Tiles[symbol].gameObject, root.transform);
+                            go = Object.Instantiate((prefabs.Tiles.TryGetValue(symbol, out var tile) ? tile : throw new System.FormatException(
+                                $"puzzle {data.Name}: no piece is written '{symbol}' (README, The puzzle files)")).gameObject, root.transform);
                             break;
                     }
                     if (go == null)

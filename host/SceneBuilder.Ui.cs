@@ -170,7 +170,7 @@ namespace Host
                 "_uiCursor", Add<UiCursor>(cursor, "_top", Add<RectTransform>(Go("Top", cursor.transform)), "_bottom", Add<RectTransform>(Go("Bottom", cursor.transform)),
                     "_soundEffect", _prefabs.Sfx("Select")));
             Add<AchievementsHandler>(Root("AchievementsHandler"), "_achievementBadgesContainer", badges, "_areaAchievement", _puzzles.Puzzles
-                .Where(p => p.Area != null && p.Id != _puzzles.Map.Final).GroupBy(p => p.Area)
+                .Where(p => p.Area != null && p.Id != _puzzles.Map.Final && !_puzzles.Map.Bonus.Contains(p.Id)).GroupBy(p => p.Area)
                 .Select((area, i) => New(Nested(typeof(AchievementsHandler), "AreaAchievement"), "Name", area.Key, "RequiredPuzzleIds", area.Select(p => p.Id).ToArray(),
                     "AchievementValue", (AchievementsHandler.AchievementValue)(1u << i))));
             return back;

@@ -223,7 +223,7 @@ namespace Host
             var edge = Prefab("MapEdge");
             Add<MapEdge>(edge, "_dot", Sprite("Dot", edge.transform).gameObject, "_distanceBetweenDots", 0.4f, "_soundEffect", _prefabs.Sfx("Dot"));
             var model = Go("Model", go.transform);
-            var areas = _puzzles.Puzzles.GroupBy(p => p.Area ?? "Map").Select(area => new PuzzleMapModel.Area
+            var areas = _puzzles.Puzzles.Where(p => !map.Bonus.Contains(p.Id)).GroupBy(p => p.Area ?? "Map").Select(area => new PuzzleMapModel.Area
             {
                 PuzzleIds = area.Select(p => p.Id).Where(id => id != map.Final).ToArray(),
                 Root = Sprite(area.Key, model.transform, false).gameObject,
@@ -236,7 +236,7 @@ namespace Host
                 "_puzzleMapModel", Add<PuzzleMapModel>(model, "_areas", areas, "_finalArea", Sprite("Final area", model.transform, false).gameObject),
                 "_selectedSpotMarker", Add<SpotSelectionMarker>(marker, "_circle", Sprite("Circle", marker.transform), "_circleShadow", Sprite("Shadow", marker.transform),
                     "_onMoveSoundEffect", _prefabs.Sfx("MarkerMoved")),
-                "_finalPuzzleId", map.Final, "_bonusPuzzleIds", new long[0], "_tutorials", Tutorials, "_mainMenuDisplay", MainMenuDisplay,
+                "_finalPuzzleId", map.Final, "_bonusPuzzleIds", map.Bonus, "_tutorials", Tutorials, "_mainMenuDisplay", MainMenuDisplay,
                 "_startNodeIdx", map.IndexOf(map.Start), "_area", new Rect(minX, minY, maxX - minX, maxY - minY),
                 "_nodes", map.Nodes.Select(n => New(node, "PuzzleId", n.Id, "Order", n.Order, "Position", new Vector2(n.X, n.Y),
                     "RequiredPuzzleIndices", Indices(n.Required), "NextPuzzleIndices", Indices(n.Next), "DependencyPuzzleIndices", Indices(n.Dependency))));

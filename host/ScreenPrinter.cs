@@ -157,11 +157,14 @@ namespace Host
             text.AppendLine($"MAP  stars {map.SolvedPuzzlesCount} of {map.TotalPuzzlesCount}");
             var selected = (MapSpot)Loader.Get(map, "_selectedSpot");
             var marker = ((Component)Loader.Get(map, "_selectedSpotMarker")).gameObject.activeInHierarchy;
-            foreach (var spot in ((MapSpot[])Loader.Get(map, "_mapSpots") ?? new MapSpot[0]).Where(s => s != null))
+            // a hidden spot is not on the screen
+            foreach (var spot in ((MapSpot[])Loader.Get(map, "_mapSpots") ?? new MapSpot[0]).Where(s => s != null && s.State != MapSpot.MapSpotState.Hidden))
             {
                 var node = _puzzles.Map.Nodes.Find(n => n.Id == spot.PuzzleId);
-                var state = spot.State == MapSpot.MapSpotState.Hidden ? "hidden" : spot.State == MapSpot.MapSpotState.LockedByDependency ? "locked" :
+                var state = spot.State == MapSpot.MapSpotState.LockedByDependency ? "locked" :
                     spot.State == MapSpot.MapSpotState.Ready ? "ready" : "finished";
+                // a ready spot shows its colour: the bonus colour for a bonus puzzle
+                state += spot.State == MapSpot.MapSpotState.Ready && ((SpriteRenderer)Loader.Get(spot, "_readyInnerSpot")).color.Equals(Loader.Get(spot, "_bonusColor")) ? " bonus" : "";
                 text.AppendLine($"{(spot == selected && marker ? ">" : " ")} {node.Order,2} {_puzzles.Find(spot.PuzzleId).Name,-20} {state}");
             }
             if (_scene.MenuButton.activeInHierarchy)

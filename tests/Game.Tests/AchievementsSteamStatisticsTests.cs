@@ -17,11 +17,14 @@ namespace Game.Tests
 {
     public class AchievementsSteamStatisticsTests
     {
-        // Puzzle 1 solved lands on the map with the cursor on puzzle 1; then puzzles 2, 3 and 4 of the Meadow area.
+        // Puzzle 1 solved lands on the map with the cursor on puzzle 1; then puzzles 2, 3, 5, 4, 6, 7 and 8 of the Meadow area, each
+        // reached with the arrow keys from the one before.
         private static readonly string[] SolveMeadow =
         {
             "left", "left", "right", "confirm", "left", "down", "left", "up", "up", "left", "up", "confirm", "left", "left", "left", "left",
-            "down", "down", "confirm", "right", "right", "right",
+            "right", "confirm", "up", "up", "right", "left", "down", "down", "confirm", "right", "right", "right",
+            "right", "confirm", "up", "right", "right", "right", "right", "confirm", "left", "left", "left", "up",
+            "right", "confirm", "up", "down", "down", "right",
         };
 
         private static readonly int StatisticsPort = FreePort();
@@ -76,6 +79,60 @@ namespace Game.Tests
             Assert.Contains("STAT_0=1", File.ReadAllLines(Steam("stats.txt")));
             Assert.True(File.Exists(Steam("cloud/003.data")));
             Assert.Contains("achievements 1: Area0Finished", game.Play("click MenuButton"));
+        }
+
+        /// <summary>Chooses the puzzle by its number on the map and plays its hint moves.</summary>
+        private static string Solve(GameHost game, int order) => game.Play(new[] { "click " + order }.Concat(Games.Hints(order)).ToArray());
+
+        [Fact]
+        public void The65thFinishedPuzzleFinishesTheGameAndWithoutAHintUsedThatIsAnAchievementToo()
+        {
+            using var game = GameHost.Start(Games.WithProgress(Games.Puzzles(1, 64)));
+            Assert.Contains(" 65 Final                ready", game.Screen());
+
+            Solve(game, 65);
+
+            var screen = game.Play("menu");
+            Assert.Contains("GameFinished", screen);
+            Assert.Contains("FinishedGameWithoutUsingHints", screen);
+        }
+
+        [Fact]
+        public void SolvingTheFinalOpensTheBonusPuzzlesInTheBonusColourAndSolvingThemAllIsAnAchievement()
+        {
+            using var game = GameHost.Start(Games.WithProgress(Games.Puzzles(1, 64), usedHints: 1));
+            Assert.DoesNotContain(" 66 ", game.Screen());
+
+            var map = Solve(game, 65);
+            foreach (var order in Enumerable.Range(66, 8))
+            {
+                Assert.Matches($"  {order} .* ready bonus\n", map);
+            }
+            var menu = game.Play("menu");
+            Assert.Contains("GameFinished", menu);
+            Assert.DoesNotContain("FinishedGameWithoutUsingHints", menu);
+            Assert.DoesNotContain("BonusPuzzlesSolved", menu);
+            game.Play("click Back");
+
+            foreach (var order in Enumerable.Range(66, 8))
+            {
+                Assert.Contains($" {order} ", Solve(game, order).Split('\n').Single(line => line.EndsWith(" finished") && line.Contains($" {order} ")));
+            }
+            Assert.Contains("MAP  stars 73 of 73", game.Screen());
+            Assert.Contains("BonusPuzzlesSolved", game.Play("menu"));
+        }
+
+        [Fact]
+        public void SolvingAFinishedPuzzleAgainWithOtherColoursCombinedIsAnAchievement()
+        {
+            using var game = GameHost.Start(Games.WithProgress(Games.Puzzles(1, 15)));
+
+            Solve(game, 16);
+            Assert.DoesNotContain("PuzzleFinishedSecondTimeWithDifferentColor", game.Play("menu", "click Back"));
+            // the hint moves combine the yellows; the other way round combines the blues
+            Assert.Contains(" 16 Two Ways             finished", game.Play("click 16", "left", "left", "left"));
+
+            Assert.Contains("PuzzleFinishedSecondTimeWithDifferentColor", game.Play("menu"));
         }
 
         [Fact]

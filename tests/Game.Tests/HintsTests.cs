@@ -49,7 +49,7 @@ namespace Game.Tests
                 Assert.Contains("hints next " + next, game.Play(move));
             }
             screen = game.Play("left");
-            Assert.Contains("MAP  stars 2 of 8", screen);
+            Assert.Contains("MAP  stars 2 of 73", screen);
             Assert.Contains("2 Two Colours          finished", screen);
         }
 

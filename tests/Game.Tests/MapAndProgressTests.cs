@@ -27,7 +27,7 @@ namespace Game.Tests
             using (var game = GameHost.Start(folder))
             {
                 var map = game.Play("left", "left");
-                Assert.Contains("stars 1 of 8", map);
+                Assert.Contains("stars 1 of 73", map);
                 Assert.Contains(">  1 First Steps          finished", map);
                 Assert.Contains("   2 Two Colours          ready", map);
 
@@ -37,16 +37,16 @@ namespace Game.Tests
                 Assert.Contains("buttons: Undo Restart Hints BackToMap", puzzle);
 
                 map = game.Play("left", "down", "left", "up", "up", "left");
-                Assert.Contains("stars 2 of 8", map);
+                Assert.Contains("stars 2 of 73", map);
                 Assert.Contains(">  2 Two Colours          finished", map);
                 Assert.Contains("   3 Sticky Block         ready", map);
                 Assert.Contains("   4 Cherry               ready", map);
-                Assert.Contains("   5 Baby Seed            hidden", map);
+                Assert.DoesNotContain(" 5 Around The Wall", map);
             }
             using (var game = GameHost.Start(folder))
             {
                 var map = game.Screen();
-                Assert.Contains("stars 2 of 8", map);
+                Assert.Contains("stars 2 of 73", map);
                 Assert.Contains("   1 First Steps          finished", map);
                 Assert.Contains(">  2 Two Colours          finished", map);
                 Assert.Contains("   4 Cherry               ready", map);
@@ -69,7 +69,7 @@ namespace Game.Tests
             var map = game.Play("left", "right", "confirm", "left", "click 4");
             Assert.Contains("   3 P3                   ready", map);
             Assert.Contains("   4 P4                   locked", map);
-            Assert.Contains("   5 P5                   hidden", map);
+            Assert.DoesNotContain(" 5 P5", map);
 
             map = game.Play("click 3", "left");
             Assert.Contains("   4 P4                   ready", map);

@@ -85,16 +85,16 @@ namespace Game.Tests
             using (var game = GameHost.Start(folder))
             {
                 game.Play(ToTheMap);
-                Assert.Contains("MAP  stars 1 of 8", game.Play("menu", "hold DeleteProgress 1", "click Back"));
+                Assert.Contains("MAP  stars 1 of 73", game.Play("menu", "hold DeleteProgress 1", "click Back"));
 
                 var screen = game.Play("menu", "hold DeleteProgress 3.2", "click Back");
-                Assert.Contains("MAP  stars 0 of 8", screen);
+                Assert.Contains("MAP  stars 0 of 73", screen);
                 Assert.Contains(">  1 First Steps          ready", screen);
-                Assert.Contains("2 Two Colours          hidden", screen);
+                Assert.DoesNotContain("2 Two Colours", screen);
             }
             using (var game = GameHost.Start(folder))
             {
-                Assert.Contains("MAP  stars 0 of 8", game.Screen());
+                Assert.Contains("MAP  stars 0 of 73", game.Screen());
             }
         }
 

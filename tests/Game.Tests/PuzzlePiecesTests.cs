@@ -85,7 +85,7 @@ namespace Game.Tests
         [Fact]
         public void ABlankTileThatMeetsASeedMakesTheSeedsTileAppear()
         {
-            using var game = Enter("05-baby-seed.txt");
+            using var game = Enter("09-baby-seed.txt");
 
             Assert.Contains("#.ws.y#", game.Send("right"));
             Assert.Contains("#..y.y#", game.Send("right"));
@@ -124,7 +124,7 @@ namespace Game.Tests
         [Fact]
         public void AnIceBlockMeltedInLavaFreesItsTileAndThePuzzleIsSolved()
         {
-            using var game = Enter("06-lava-and-ice.txt");
+            using var game = Enter("10-lava-and-ice.txt");
 
             Assert.Contains("#.YI~.#", game.Send("right"));
             Assert.Contains("#...=.#", game.Send("right"));
@@ -135,7 +135,7 @@ namespace Game.Tests
         [Fact]
         public void AGravityCellCarriesTheTileThatEndsAMoveOnIt()
         {
-            using var game = Enter("07-gravity.txt");
+            using var game = Enter("11-gravity.txt");
 
             Assert.Contains("#.yv..#\n#.....#", game.Send("right"));
             Assert.Contains("#..v..#\n#..y..#", game.Send("right"));
