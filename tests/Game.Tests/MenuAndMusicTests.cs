@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Data;
 using Assets.Game.Scripts.Visual;
@@ -71,12 +70,10 @@ namespace Game.Tests
             var row = Object.FindObjectsOfType<SerializedAudioMixerParameter>(true).Single(p => p.name == "MusicVolume");
             var group = theme.outputAudioMixerGroup;
             Assert.NotNull(group);
-            Assert.Same(Field(row, "_mixer"), group.audioMixer);
-            Assert.Equal(Field(row, "_parameterName"), group.name + "Volume");
+            Assert.Same(Fields.Get(row, "_mixer"), group.audioMixer);
+            Assert.Equal(Fields.Get(row, "_parameterName"), group.name + "Volume");
             Assert.Equal("Sounds", SoundManager.Instance.GetComponent<AudioSource>().outputAudioMixerGroup.name);
         }
-
-        private static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         [Fact]
         public void DeleteProgressHeldForItsFullTimeResetsTheMapAndTheSaveLetGoEarlyNothing()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.GameLogic;
 using Assets.Game.Scripts.PuzzleSystem;
@@ -42,22 +41,19 @@ namespace Game.Tests
         /// <summary>The cell at column c, row r of the puzzle's text (rows counted from the top).</summary>
         private static Cell At(int c, int r) => Puzzle.ToCell(new Vector2(c, Puzzle.NumberVertical - 1 - r));
 
-        private static object Field(object target, string name) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
         [Fact]
         public void AStickyBlockGluesTheTileItTouchesAndTheGroupMovesAsOne()
         {
             using var game = Enter("03-sticky-block.txt");
 
             var screen = game.Play("left", "left", "left");
-            var strand = ((StickyBlockContactsModel)Field(Puzzle.GetComponentInChildren<StickyBlockContactsModelManager>(), "_default")).Down;
+            var strand = ((StickyBlockContactsModel)Fields.Get(Puzzle.GetComponentInChildren<StickyBlockContactsModelManager>(), "_default")).Down;
 
             Assert.Contains("#..S...#\n#y.Y...#", screen);
-            Assert.True(((SpriteRenderer)Field(strand, "_target")).gameObject.activeSelf);
+            Assert.True(((SpriteRenderer)Fields.Get(strand, "_target")).gameObject.activeSelf);
             Assert.Contains("#...S..#\n#.y.Y..#", game.Send("right"));
             Assert.Contains("#..S...#\n#y..y..#", game.Play("undo", "undo"));
-            Assert.False(((SpriteRenderer)Field(strand, "_target")).gameObject.activeSelf);
+            Assert.False(((SpriteRenderer)Fields.Get(strand, "_target")).gameObject.activeSelf);
         }
 
         [Fact]
@@ -102,12 +98,12 @@ namespace Game.Tests
             var deco = At(3, 1).Properties.OfType<LavaTile>().Single().GetComponentInChildren<DecoLavaTile>();
 
             Assert.Contains("#.y=...#\n#.w~...#\n#.b~..b#\n#.~....#", screen);
-            Assert.True(((GameObject)Field(deco, "_inactiveState")).activeSelf);
-            Assert.False(((GameObject)Field(deco, "_activeState")).activeSelf);
+            Assert.True(((GameObject)Fields.Get(deco, "_inactiveState")).activeSelf);
+            Assert.False(((GameObject)Fields.Get(deco, "_activeState")).activeSelf);
             Assert.Contains("#..y...#", screen = game.Send("right"));
             Assert.Contains("#..~..b#", screen);
             Assert.Contains("#YS~...#\n#Ws~...#\n#BC~.+b#\n#y~....#", game.Play("undo", "undo"));
-            Assert.True(((GameObject)Field(deco, "_activeState")).activeSelf);
+            Assert.True(((GameObject)Fields.Get(deco, "_activeState")).activeSelf);
         }
 
         [Fact]
@@ -170,7 +166,7 @@ namespace Game.Tests
             Puzzle.AddProperty<CombinationBlocker>(blocked.Cell, null);
             GameplayFrame.Instance.GameRules.UpdateState(new List<ICellOccupant> { blocked });
 
-            Assert.Contains((List<SoundEffect>)Field(UnityEngine.Object.FindObjectOfType<SoundEffectsPlayer>(), "_soundEffectsToPlay"), sfx => sfx.name == "CombineFailed");
+            Assert.Contains((List<SoundEffect>)Fields.Get(UnityEngine.Object.FindObjectOfType<SoundEffectsPlayer>(), "_soundEffectsToPlay"), sfx => sfx.name == "CombineFailed");
             Assert.Contains("#..b..#\n#bb...#", game.Send("left"));
             Assert.Contains("#y.yb.#\n#bb...#", game.Send("undo"));
         }

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Data;
 using Assets.Game.Scripts.GameLogic;
@@ -23,7 +22,7 @@ namespace Game.Tests
         }
 
         private static byte Flags(Player player) =>
-            (byte)typeof(Player).GetField("_combinedColorsFlag", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
+            (byte)Fields.Get(player, "_combinedColorsFlag");
 
         private static string Grid(string screen) => string.Join("\n", screen.Split('\n').Select(l => l.TrimEnd()).Skip(2).Take(3));
 
