@@ -116,6 +116,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MusicSwitchedOffAndOnWhileTheMapThemeFadesToThePuzzleThemePlaysThePuzzleTheme()
+        {
+            using var game = Games.Fresh();
+            game.Play(ToTheMap);
+
+            game.Play("wait 2.5", "confirm", "music", "music", "wait 2.5");
+            Assert.StartsWith("Meadow puzzle,", Music());
+        }
+
+        [Fact]
         public void TheMusicIsTheThemeOfTheSelectedPuzzlesAreaOnTheMapAndInThePuzzle()
         {
             // Puzzle 2 moved to the second area

@@ -285,6 +285,11 @@ namespace Assets.Game.Scripts.Audio
 					}
 				}
 
+				if (_tempSource.clip != null)
+				{
+					_tempSource.UnPause();
+				}
+
 				_paused = false;
 			}
 
@@ -297,7 +302,7 @@ namespace Assets.Game.Scripts.Audio
 
 				if (_tempSource.clip != null && _tempSource.isPlaying)
 				{
-					_tempSource.Stop();
+					_tempSource.Pause();
 				}
 
 				_paused = true;
