@@ -79,6 +79,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APuzzleReloadedAgainWhileItIsStillLoadingIsInTheSceneOnce()
+        {
+            using var game = InPuzzleTwo();
+            var manager = GameplayFrame.Instance.PuzzleManager;
+
+            manager.Reload(null);
+            EngineLoop.Frame();
+            manager.Reload(null);
+
+            Assert.Contains("PUZZLE 2 \"Two Colours\"", game.Play("wait 1"));
+            Assert.Single(Object.FindObjectsOfType<Puzzle>());
+        }
+
+        [Fact]
         public void BackToMapUnloadsThePuzzleAndShowsTheMapWithTheCursorOnItAndTheMapTheme()
         {
             using var game = InPuzzleTwo();

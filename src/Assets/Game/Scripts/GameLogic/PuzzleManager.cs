@@ -77,6 +77,8 @@ namespace Assets.Game.Scripts.GameLogic
             {
                 StopCoroutine(_loading);
                 _loading = null;
+                if (_puzzle == null && _handle.IsValid())
+                    Addressables.Release(_handle);
             }
 
             _playableState = PuzzlePlayableState.Undefined;
