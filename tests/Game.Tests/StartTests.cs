@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -16,6 +17,16 @@ namespace Game.Tests
             Assert.Contains("#y..y#", screen);
             Assert.Contains("mentor: move with the arrow keys", screen);
             Assert.Contains("scheme Gameplay", screen);
+        }
+
+        [Fact]
+        public void TheCameraLooksAtTheMiddleOfThePuzzlesFloor()
+        {
+            using var game = Games.Fresh();
+
+            var position = Camera.main.transform.position;
+            Assert.Equal(2.5f, position.x);
+            Assert.Equal(1f, position.y);
         }
 
         [Fact]

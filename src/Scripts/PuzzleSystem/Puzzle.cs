@@ -111,10 +111,13 @@ namespace Assets.Game.Scripts.PuzzleSystem
                 Visual.BackgroundPatternManager.Instance.PuzzleShadowMaterial = null;
             }
 
-            Array.Clear(_grid, 0, _grid.Length);
-            Array.Clear(_ijGridOffset, 0, _ijGridOffset.Length);
-            Array.Clear(_gameplayObjects, 0, _gameplayObjects.Length);
-            _cellOccupants.Clear();
+            if (_grid != null)
+            {
+                Array.Clear(_grid, 0, _grid.Length);
+                Array.Clear(_ijGridOffset, 0, _ijGridOffset.Length);
+                Array.Clear(_gameplayObjects, 0, _gameplayObjects.Length);
+                _cellOccupants.Clear();
+            }
             
             Destroyed?.Invoke();
         }
@@ -193,10 +196,10 @@ namespace Assets.Game.Scripts.PuzzleSystem
         private void FindGameplayObjectsAndPlaceThemOnTheGrid()
         {
             _gameplayObjects = gameObject.GetComponentsInChildren<GameplayObject>();
+            _cellOccupants = new List<ICellOccupant>(_gameplayObjects.Length);
             if (_gameplayObjects.Length == 0)
                 return;
 
-            _cellOccupants = new List<ICellOccupant>(_gameplayObjects.Length);
             var cellWidth = _setup.CellWidth;
             var cellHeight = _setup.CellHeight;
             for (int i = 0, n = _gameplayObjects.Length; i < n; i++)
@@ -239,8 +242,8 @@ namespace Assets.Game.Scripts.PuzzleSystem
 
         private void CalculateCenter()
         {
-            var min = Vector2.zero;
-            var max = Vector2.zero;
+            var min = new Vector2(float.MaxValue, float.MaxValue);
+            var max = new Vector2(float.MinValue, float.MinValue);
             for (var j = 0; j < _jNumber; j++)
             {
                 for (var i = 0; i < _iNumber; i++)
