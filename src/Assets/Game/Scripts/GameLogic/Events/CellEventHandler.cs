@@ -14,6 +14,7 @@ namespace Assets.Game.Scripts.GameLogic
         [SerializeField] private bool _disableTriggeringObject;
 
         private bool _triggered;
+        private ICellOccupant _triggeringOccupant;
 
         public override void CreateSnapshot(ref IEntityStateSnapshot snapshot)
         {
@@ -42,10 +43,7 @@ namespace Assets.Game.Scripts.GameLogic
                 {
                     if (_disableTriggeringObject)
                     {
-                        for (int i = 0; i < _sources.Length; i++)
-                        {
-                            _sources[i].GameplayObject.gameObject.SetActive(false);
-                        }
+                        _triggeringOccupant.Behaviour.gameObject.SetActive(false);
                     }
 
                     Triggered();
@@ -81,6 +79,8 @@ namespace Assets.Game.Scripts.GameLogic
             {
                 return;
             }
+
+            _triggeringOccupant = occupant;
 
             switch (_condition)
             {
@@ -135,6 +135,8 @@ namespace Assets.Game.Scripts.GameLogic
             {
                 return;
             }
+
+            _triggeringOccupant = occupant;
 
             switch (_condition)
             {
