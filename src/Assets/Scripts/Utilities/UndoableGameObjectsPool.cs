@@ -101,6 +101,11 @@ namespace Assets.Game.Scripts.Utilities
 
             for (int i = 0; i < _inactive.Count; i++)
             {
+                for (int j = 0; j < _inactive[i].PoolableGameObjects.Length; j++)
+                {
+                    _inactive[i].PoolableGameObjects[j].Deinit();
+                }
+
                 _inactive[i].State = StorableStates.Stored;
                 _inactive[i].ActivatedVersion = -1;
                 _inactive[i].SuspendedVersion = -1;
@@ -122,7 +127,7 @@ namespace Assets.Game.Scripts.Utilities
             while (idx < _inactive.Count)
             {
                 Storable storable = _inactive[idx];
-                if (storable.ActivatedVersion >= minRestorableVersion)
+                if (storable.SuspendedVersion > minRestorableVersion)
                 {
                     break;
                 }
