@@ -31,7 +31,7 @@ namespace Assets.Game.Scripts.Audio
         /// </summary>
         public void Play()
         {
-            if (_soundEffectIdx != -1)
+            if (_soundEffectIdx != -1 && _soundManager != null)
             {
                 _soundManager.PlaySoundEffect(_soundEffectIdx);
                 return;

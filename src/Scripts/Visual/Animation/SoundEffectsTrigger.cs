@@ -35,7 +35,7 @@ namespace Assets.Game.Scripts.Visual.Animation
 
             for (var i = 0; i < _soundEffects.Length; i++)
             {
-                if (_soundEffects[i].name == soundEffectName)
+                if (_soundEffects[i] != null && _soundEffects[i].name == soundEffectName)
                 {
                     _soundEffects[i].Play();
 
