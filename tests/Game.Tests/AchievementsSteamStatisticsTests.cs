@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Assets.Game.Scripts.Data;
+using Assets.Game.Scripts.Visual.Effects;
 using Assets.Game.Scripts.Visual.UI;
 using Assets.Utilities.Data;
 using Assets.Utilities.Types.Encoded;
@@ -83,6 +84,19 @@ namespace Game.Tests
 
         /// <summary>Chooses the puzzle by its number on the map and plays its hint moves.</summary>
         private static string Solve(GameHost game, int order) => game.Play(new[] { "click " + order }.Concat(Games.Hints(order)).ToArray());
+
+        [Fact]
+        public void TheAchievementBadgeShowsItsSparkles()
+        {
+            using var game = Games.Fresh();
+            var badge = UnityEngine.Object.FindObjectOfType<AchievementUnlockedNotification>().transform.GetChild(0).gameObject;
+            var sparkles = Fields.Set(badge.GetComponentInChildren<SparkleParticles>(true), "_playOnEnable", true);
+
+            badge.SetActive(true);
+            game.Send("wait 0.6");
+
+            Assert.NotEmpty(sparkles.GetComponentsInChildren<UnityEngine.SpriteRenderer>());
+        }
 
         [Fact]
         public void The65thFinishedPuzzleFinishesTheGameAndWithoutAHintUsedThatIsAnAchievementToo()

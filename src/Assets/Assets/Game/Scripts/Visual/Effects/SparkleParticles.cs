@@ -147,7 +147,7 @@ namespace Assets.Game.Scripts.Visual.Effects
                         continue;
                     }
                     
-                    if (spawnTimeBefore > 0f && _spawnDelay[i] <= 0f)
+                    if (spawnTimeBefore >= 0f && _spawnDelay[i] <= 0f)
                     {
                         _sparkleSprites[i].gameObject.SetActiveSafe(true);
                     }
