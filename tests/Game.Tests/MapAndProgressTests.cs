@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Assets.Game.Scripts.Visual;
+using Assets.Game.Scripts.Visual.Effects;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -51,6 +52,18 @@ namespace Game.Tests
                 Assert.Contains(">  2 Two Colours          finished", map);
                 Assert.Contains("   4 Cherry               ready", map);
             }
+        }
+
+        [Fact]
+        public void WithNoEffectsCollectionInTheSceneAPuzzleIsStillSolvedAndTheMapShown()
+        {
+            using var game = Games.Fresh();
+            Object.Destroy(Object.FindObjectOfType<EffectsCollection>().gameObject);
+
+            var map = game.Play("left", "left");
+
+            Assert.Contains(">  1 First Steps          finished", map);
+            Assert.Contains("   2 Two Colours          ready", map);
         }
 
         [Fact]

@@ -111,26 +111,26 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 		public void PlayPuzzleFinishedEffect(Vector3 position)
 		{
-			_puzzleFinishedEffectInstance.gameObject.SetActiveSafe(true);
-			_grassParticleEffectInstance.gameObject.SetActiveSafe(true);
-			_puzzleFinishedEffectInstance.Play(position);
-			_grassParticleEffectInstance.Play(position, _puzzleFinishedGrassParticleColor);
+			_puzzleFinishedEffectInstance?.gameObject.SetActiveSafe(true);
+			_grassParticleEffectInstance?.gameObject.SetActiveSafe(true);
+			_puzzleFinishedEffectInstance?.Play(position);
+			_grassParticleEffectInstance?.Play(position, _puzzleFinishedGrassParticleColor);
 		}
 
 		public void PlayPuzzleChosenEffect(Vector3 position)
 		{
 			position.z = -8.1f;
-			_puzzleChosenEffectInstance.gameObject.SetActiveSafe(true);
+			_puzzleChosenEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_puzzleChosenEffectInstance.Play(position);
+			_puzzleChosenEffectInstance?.Play(position);
 		}
 
 		public void PlayGlitterParticleEffect(Vector3 position)
 		{
 			position.z = -8.0f;
-			_glitterParticleEffectInstance.gameObject.SetActiveSafe(true);
+			_glitterParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_glitterParticleEffectInstance.Play(position);
+			_glitterParticleEffectInstance?.Play(position);
 		}
 
 		public void PlayGlitterParticleEffect(Vector3[] offsets)
@@ -140,17 +140,17 @@ namespace Assets.Game.Scripts.Visual.Effects
 				offsets[i].z = -8.0f;
 			}
 
-			_glitterParticleEffectInstance.gameObject.SetActiveSafe(true);
+			_glitterParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_glitterParticleEffectInstance.Play(offsets, 7);
+			_glitterParticleEffectInstance?.Play(offsets, 7);
 		}
 
 		public void PlayCloudParticleEffect(Vector3 position, float depth = -8.0f)
 		{
 			position.z = depth;
-			_cloudParticleEffectInstance.gameObject.SetActiveSafe(true);
+			_cloudParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_cloudParticleEffectInstance.Play(position);
+			_cloudParticleEffectInstance?.Play(position);
 		}
 
 		public void PlayCloudParticleEffect(Vector3[] offsets, float depth = -8.0f)
@@ -160,15 +160,25 @@ namespace Assets.Game.Scripts.Visual.Effects
 				offsets[i].z = depth;
 			}
 
-			_cloudParticleEffectInstance.gameObject.SetActiveSafe(true);
+			_cloudParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_cloudParticleEffectInstance.Play(offsets, 10);
+			_cloudParticleEffectInstance?.Play(offsets, 10);
 		}
 
-		public void PlayWellDone(Action done) => _wellDoneEffectInstance?.Play(done);
+		public void PlayWellDone(Action done)
+		{
+			if (_wellDoneEffectInstance == null)
+			{
+				done?.Invoke();
+				return;
+			}
+
+			_wellDoneEffectInstance.Play(done);
+		}
+
 		public void HideWellDoneEffect() => _wellDoneEffectInstance?.Hide();
-		public void EmitLavaSparkleParticle(Vector3 position) => _lavaSparkleParticlesInstance.Emit(position);
-		public void EmitLavaSmokeParticle(Vector3 position) => _lavaSmokeParticlesInstance.Emit(position);
+		public void EmitLavaSparkleParticle(Vector3 position) => _lavaSparkleParticlesInstance?.Emit(position);
+		public void EmitLavaSmokeParticle(Vector3 position) => _lavaSmokeParticlesInstance?.Emit(position);
 
 		private EffectsCollection Init()
 		{
@@ -177,18 +187,18 @@ namespace Assets.Game.Scripts.Visual.Effects
 				return this;
 			}
 
-			_babySeedVaporizeEffectPool = PoolManager.Instance.Add(_babySeedVaporizeEffect.gameObject, _babySeedVaporizeEffect.name, 4, transform);
-			_blobVaporizeEffectPool = PoolManager.Instance.Add(_blobVaporizeEffect.gameObject, _blobVaporizeEffect.name, 4, transform);
-			_cherryCollectEffectPool = PoolManager.Instance.Add(_cherryCollectEffect.gameObject, _cherryCollectEffect.name, 4, transform);
-			_cherryVaporizeEffectPool = PoolManager.Instance.Add(_cherryVaporizeEffect.gameObject, _cherryVaporizeEffect.name, 4, transform);
-			_duplicateFailEffectPool = PoolManager.Instance.Add(_duplicateFailEffect.gameObject, _duplicateFailEffect.name, 4, transform);
-			_grassParticleEffectPool = PoolManager.Instance.Add(_grassParticleEffect.gameObject, _grassParticleEffect.name, 8, transform);
-			_iceVaporizeEffectPool = PoolManager.Instance.Add(_iceVaporizeEffect.gameObject, _iceVaporizeEffect.name, 8, transform);
-			_puzzleTileAppearCloudsPool = PoolManager.Instance.Add(_puzzleTileAppearClouds.gameObject, _puzzleTileAppearClouds.name, 8, transform);
-			_puzzleTileAppearSpeedSparklesPool = PoolManager.Instance.Add(_puzzleTileAppearSpeedSparkles.gameObject, _puzzleTileAppearSpeedSparkles.name, 8, transform);
-			_puzzleTileVaporizeEffectPool = PoolManager.Instance.Add(_puzzleTileVaporizeEffect.gameObject, _puzzleTileVaporizeEffect.name, 8, transform);
-			_snapshotAppearParticlesEffectPool = PoolManager.Instance.Add(_snapshotAppearParticlesEffect.gameObject, _snapshotAppearParticlesEffect.name, 8, transform);
-			_starParticleEffectPool = PoolManager.Instance.Add(_starParticleEffect.gameObject, _starParticleEffect.name, 8, transform);
+			_babySeedVaporizeEffectPool = _babySeedVaporizeEffect == null ? null : PoolManager.Instance.Add(_babySeedVaporizeEffect.gameObject, _babySeedVaporizeEffect.name, 4, transform);
+			_blobVaporizeEffectPool = _blobVaporizeEffect == null ? null : PoolManager.Instance.Add(_blobVaporizeEffect.gameObject, _blobVaporizeEffect.name, 4, transform);
+			_cherryCollectEffectPool = _cherryCollectEffect == null ? null : PoolManager.Instance.Add(_cherryCollectEffect.gameObject, _cherryCollectEffect.name, 4, transform);
+			_cherryVaporizeEffectPool = _cherryVaporizeEffect == null ? null : PoolManager.Instance.Add(_cherryVaporizeEffect.gameObject, _cherryVaporizeEffect.name, 4, transform);
+			_duplicateFailEffectPool = _duplicateFailEffect == null ? null : PoolManager.Instance.Add(_duplicateFailEffect.gameObject, _duplicateFailEffect.name, 4, transform);
+			_grassParticleEffectPool = _grassParticleEffect == null ? null : PoolManager.Instance.Add(_grassParticleEffect.gameObject, _grassParticleEffect.name, 8, transform);
+			_iceVaporizeEffectPool = _iceVaporizeEffect == null ? null : PoolManager.Instance.Add(_iceVaporizeEffect.gameObject, _iceVaporizeEffect.name, 8, transform);
+			_puzzleTileAppearCloudsPool = _puzzleTileAppearClouds == null ? null : PoolManager.Instance.Add(_puzzleTileAppearClouds.gameObject, _puzzleTileAppearClouds.name, 8, transform);
+			_puzzleTileAppearSpeedSparklesPool = _puzzleTileAppearSpeedSparkles == null ? null : PoolManager.Instance.Add(_puzzleTileAppearSpeedSparkles.gameObject, _puzzleTileAppearSpeedSparkles.name, 8, transform);
+			_puzzleTileVaporizeEffectPool = _puzzleTileVaporizeEffect == null ? null : PoolManager.Instance.Add(_puzzleTileVaporizeEffect.gameObject, _puzzleTileVaporizeEffect.name, 8, transform);
+			_snapshotAppearParticlesEffectPool = _snapshotAppearParticlesEffect == null ? null : PoolManager.Instance.Add(_snapshotAppearParticlesEffect.gameObject, _snapshotAppearParticlesEffect.name, 8, transform);
+			_starParticleEffectPool = _starParticleEffect == null ? null : PoolManager.Instance.Add(_starParticleEffect.gameObject, _starParticleEffect.name, 8, transform);
 
 			_initialized = true;
 
@@ -239,18 +249,18 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 		private void OnRestored()
 		{
-			_babySeedVaporizeEffectPool.StoreAll();
-			_blobVaporizeEffectPool.StoreAll();
-			_cherryCollectEffectPool.StoreAll();
-			_cherryVaporizeEffectPool.StoreAll();
-			_duplicateFailEffectPool.StoreAll();
-			_grassParticleEffectPool.StoreAll();
-			_iceVaporizeEffectPool.StoreAll();
-			_puzzleTileAppearCloudsPool.StoreAll();
-			_puzzleTileAppearSpeedSparklesPool.StoreAll();
-			_puzzleTileVaporizeEffectPool.StoreAll();
-			_snapshotAppearParticlesEffectPool.StoreAll();
-			_starParticleEffectPool.StoreAll();
+			_babySeedVaporizeEffectPool?.StoreAll();
+			_blobVaporizeEffectPool?.StoreAll();
+			_cherryCollectEffectPool?.StoreAll();
+			_cherryVaporizeEffectPool?.StoreAll();
+			_duplicateFailEffectPool?.StoreAll();
+			_grassParticleEffectPool?.StoreAll();
+			_iceVaporizeEffectPool?.StoreAll();
+			_puzzleTileAppearCloudsPool?.StoreAll();
+			_puzzleTileAppearSpeedSparklesPool?.StoreAll();
+			_puzzleTileVaporizeEffectPool?.StoreAll();
+			_snapshotAppearParticlesEffectPool?.StoreAll();
+			_starParticleEffectPool?.StoreAll();
 		}
 	}
 }
