@@ -67,7 +67,7 @@ namespace Assets.Game.Scripts.Visual.Effects {
         private void LateUpdate() {
             //Spawn new Particles
             if(!_done && _nextSpawnTimeStamp <= Time.time && _inActive.Count > 0) {
-                var idx = Random.Range(0, _inActive.Count - 1);
+                var idx = Random.Range(0, _inActive.Count);
                 var item = _inActive[idx];
                 item.Particle.transform.localPosition = new Vector3(Random.Range(-_size.x, _size.x), _size.y);
                 var scale = Random.Range(_minScale, _maxScale);

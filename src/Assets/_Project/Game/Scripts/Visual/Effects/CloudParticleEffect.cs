@@ -93,7 +93,7 @@ namespace Assets.Game.Scripts.Visual.Effects
                 _particles[i].transform.localPosition = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward) * offset;
                 _particles[i].transform.localScale = new Vector3(val, val, 1);
                 _particles[i].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
-                _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length-1)];
+                _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length)];
 
                 _rotationSpeed[i] = UnityEngine.Random.Range(_minRotationSpeed, _maxRotationSpeed);
                 _uprisingSpeed[i] = UnityEngine.Random.Range(_minUprisingSpeed, _maxUprisingSpeed);
@@ -144,7 +144,7 @@ namespace Assets.Game.Scripts.Visual.Effects
                 _particles[i].transform.position = positions[i % positions.Length] + Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward) * offset;
                 _particles[i].transform.localScale = new Vector3(val, val, 1);
                 _particles[i].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
-                _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length-1)];
+                _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length)];
 
                 _rotationSpeed[i] = UnityEngine.Random.Range(_minRotationSpeed, _maxRotationSpeed);
                 _uprisingSpeed[i] = UnityEngine.Random.Range(_minUprisingSpeed, _maxUprisingSpeed);
