@@ -129,10 +129,7 @@ namespace Assets.Game.Scripts.Visual.Effects
                     }
 
                     _nextFreeIdx--;
-                    if(i > 0)
-                    {
-                        i--;
-                    }
+                    i--;
                 }
             }
         }

@@ -93,9 +93,7 @@ namespace Assets.Game.Scripts.Visual.Effects {
                     }
 
                     _nextFreeIdx--;
-                    if(i > 0) {
-                        i--;
-                    }
+                    i--;
                 }
             }
         }
