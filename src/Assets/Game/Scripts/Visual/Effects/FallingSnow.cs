@@ -72,7 +72,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 			Array.Sort(_particles, (a, b) => a.LifeTime.CompareTo(b.LifeTime));
 
-			_nextParticleIdx = preWarmedCount >= _particles.Length - 1 ? 0 : preWarmedCount + 1;
+			_nextParticleIdx = 0;
 			_nextParticleSpawnTime = Time.time + Random.Range(_minSpawnDelay, _maxSpawnDelay);
 			_preWarm = false;
 		}
