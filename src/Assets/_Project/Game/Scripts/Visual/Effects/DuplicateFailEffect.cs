@@ -56,6 +56,11 @@ namespace Assets.Game.Scripts.Visual.Effects
             transform.position = position;
             gameObject.SetActiveSafe(true);
 
+            if (_coroutine != null)
+            {
+                StopCoroutine(_coroutine);
+            }
+
             _coroutine = StartCoroutine(Execute());
 
             if (_soundEffect != null)
