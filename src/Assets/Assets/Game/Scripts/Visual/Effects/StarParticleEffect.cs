@@ -111,7 +111,7 @@ namespace Assets.Game.Scripts.Visual.Effects
                 var position = new Vector3(0, normDistance, 0);
                 var scale = new Vector3(overallScale, overallScale, 1f);
                 var rotation = Quaternion.AngleAxis(angle, Vector3.forward);
-                var gradientColor = Color.Lerp(color, _gradient.Evaluate(normTime), normTime);
+                var gradientColor = Color.Lerp(color, _gradient.Evaluate(normTime), _colorGradientProportion.Evaluate(normTime));
                 for (var i = 0; i < _sprites.Length; i++)
                 {
                     _sprites[i].color = gradientColor;
