@@ -111,6 +111,15 @@ namespace Assets.Game.Scripts.Visual.Effects
                 camDirector.OrthographicSizeChanged += UpdateOffset;
             }
         }
+
+        private void OnDestroy()
+        {
+            CameraDirector camDirector = _mainCamera != null ? _mainCamera.GetComponent<CameraDirector>() : null;
+            if (camDirector != null)
+            {
+                camDirector.OrthographicSizeChanged -= UpdateOffset;
+            }
+        }
         #endregion
 
         #region Private Methods
@@ -128,10 +137,10 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             var position = _mainCamera.transform.position;
             _hand.transform.position = _hand.transform.position.SetXyKeepZ(position);
-            _flowerOutline.transform.position = _hand.transform.position.SetXyKeepZ(position);
+            _flowerOutline.transform.position = _flowerOutline.transform.position.SetXyKeepZ(position);
 
             _particlesLeft.transform.position = new Vector3(position.x - height, position.y - width, _particlesLeft.transform.position.z);
-            _particlesRight.transform.position = new Vector3(position.x + height, position.y - width, _particlesLeft.transform.position.z);
+            _particlesRight.transform.position = new Vector3(position.x + height, position.y - width, _particlesRight.transform.position.z);
 
             _hand.transform.localScale = new Vector3(_handOffsetScale.x * _zoomScale, _handOffsetScale.y * _zoomScale, 1);
             _flowerOutline.transform.localScale = new Vector3(_flowerOutlineOffsetScale.x * _zoomScale, _flowerOutlineOffsetScale.y * _zoomScale, 1);
