@@ -71,7 +71,7 @@ namespace Host
             var notification = Go("AchievementUnlockedNotification", t);
             var badge = Go("Badge", notification.transform, false);
             Animator(badge, "show", 2.5f, ("ShowSparkles", 0.5f), ("Done", 2.5f));
-            Add<AchievementUnlockNotificationBadge>(badge, "_particles", Effect<SparkleParticles>(Go("Sparkles", badge.transform, false), false), "_soundEffect", _prefabs.Sfx("Achievement"));
+            Add<AchievementUnlockNotificationBadge>(badge, "_particles", Effect<SparkleParticles>(Go("Sparkles", badge.transform, false), true), "_soundEffect", _prefabs.Sfx("Achievement"));
             Add<AchievementUnlockedNotification>(notification, "_badge", badge.GetComponent<Animator>(), "_delay", 1f);
             Add<SnapshotsRenderer>(Go("SnapshotsRenderer", t), "_singleSnapshotTemplate", Named(UnityEngine.Sprite.Create(new Texture2D(16, 12), new Rect(0, 0, 16, 12), Vector2.zero), "Snapshot"));
             Add<UiManager>(root, "_customMouseCursor", Add<CustomMouseCursor>(Go("MouseCursor", t)), "_inGameRightPanel", panel.GetComponent<PanelVisibilityBehaviour>(),

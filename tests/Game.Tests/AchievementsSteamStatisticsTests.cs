@@ -90,7 +90,7 @@ namespace Game.Tests
         {
             using var game = Games.Fresh();
             var badge = UnityEngine.Object.FindObjectOfType<AchievementUnlockedNotification>().transform.GetChild(0).gameObject;
-            var sparkles = Fields.Set(badge.GetComponentInChildren<SparkleParticles>(true), "_playOnEnable", true);
+            var sparkles = badge.GetComponentInChildren<SparkleParticles>(true);
 
             badge.SetActive(true);
             game.Send("wait 0.6");
