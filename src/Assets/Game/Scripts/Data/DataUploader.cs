@@ -191,12 +191,17 @@ namespace Assets.Game.Scripts.Data
                 var filePaths = Directory.GetFiles(StaticData.SessionStatisticsDirectory, "*.sts");
                 for (var i = 0; i < filePaths.Length; i++)
                 {
+                    if (!File.Exists(filePaths[i]))
+                    {
+                        continue;
+                    }
+
                     WWWForm form = CreateForm(File.ReadAllText(filePaths[i]));
                     yield return Upload(form, filePaths[i]);
                 }
 
                 done = filePaths.Length == 0;
-                if (done)
+                if (!done)
                 {
                     yield return new WaitForSeconds(60.0f);
                 }
