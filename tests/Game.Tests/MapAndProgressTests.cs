@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Assets.Game.Scripts.GameLogic;
 using Assets.Game.Scripts.Visual;
 using Host;
 using UnityEngine;
@@ -9,6 +10,12 @@ namespace Game.Tests
 {
     public class MapAndProgressTests
     {
+        private static System.Action _afterSceneLoad;
+
+        /// <summary>Runs once the host has built the scene, before its first frame (a scene's serialized values as Unity loads them).</summary>
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+        private static void AfterSceneLoad() => _afterSceneLoad?.Invoke();
+
         [Fact]
         public void ADirectionMovesEveryTileOneCellAndAWallStopsIt()
         {
@@ -83,6 +90,31 @@ namespace Game.Tests
             Assert.Contains("stars 5 of 5", map);
             Assert.Contains(">  5 P5                   finished", map);
             Assert.Equal(6f, credits.localPosition.y);
+        }
+
+        [Fact]
+        public void WithoutAMapThePuzzlesArePlayedOneAfterAnotherWithTheInGameButtons()
+        {
+            _afterSceneLoad = () =>
+            {
+                var frame = Object.FindObjectOfType<GameplayFrame>();
+                frame.PuzzleMap.gameObject.SetActive(false);
+                Fields.Set(frame, "_puzzleMap", null);
+            };
+            try
+            {
+                using var game = Games.Fresh();
+
+                var next = game.Play("left", "left");
+
+                Assert.Contains("PUZZLE 2 \"Two Colours\"", next);
+                Assert.Contains("buttons: Undo Restart Hints BackToMap", next);
+                Assert.Contains("snapshots 0", game.Play("left", "undo"));
+            }
+            finally
+            {
+                _afterSceneLoad = null;
+            }
         }
     }
 }

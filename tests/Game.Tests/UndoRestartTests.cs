@@ -64,6 +64,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithNoTutorialsAssignedHoldingUndoStillUndoesEveryMove()
+        {
+            using var game = InPuzzleTwo();
+            Fields.Set(Object.FindObjectOfType<GlobalController>(), "_tutorials", null);
+            game.Play("left", "down", "left");
+
+            Assert.Contains("snapshots 0", game.Send("hold undo 3"));
+        }
+
+        [Fact]
         public void RestartReloadsThePuzzleAsItStartedWithTheSnapshotsCleared()
         {
             using var game = InPuzzleTwo();

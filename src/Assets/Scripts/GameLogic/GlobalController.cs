@@ -82,7 +82,7 @@ namespace Assets.Game.Scripts.GameLogic
 
             if (_mainMenuDisplay != null)
             {
-                if (_mainMenuDisplay.IsOpen || _tutorials.IsRunning)
+                if (_mainMenuDisplay.IsOpen || _tutorials != null && _tutorials.IsRunning)
                     return;
 
                 if (_playerInput.InputEnabled &&
@@ -96,7 +96,7 @@ namespace Assets.Game.Scripts.GameLogic
             }
 
             if (!_gameRules.IsGameplayInputActive ||
-                !UserData.TutorialsCompleted && !_player.HasFinished(_puzzleMap.FirstPuzzleId))
+                !UserData.TutorialsCompleted && _puzzleMap != null && !_player.HasFinished(_puzzleMap.FirstPuzzleId))
             {
                 return;
             }
@@ -237,7 +237,7 @@ namespace Assets.Game.Scripts.GameLogic
 
         public void StartAutoUndo()
         {
-            if (_tutorials.IsRunning || !_gameRules.IsGameplayInputActive)
+            if (_tutorials != null && _tutorials.IsRunning || !_gameRules.IsGameplayInputActive)
                 return;
 
             if (_undoCoroutine != null)
@@ -334,7 +334,6 @@ namespace Assets.Game.Scripts.GameLogic
             if (_puzzleMap == null)
             {
                 _puzzleManager.Load(_puzzleIdx);
-                return;
             }
             else
             {
@@ -405,7 +404,7 @@ namespace Assets.Game.Scripts.GameLogic
             {
                 _playerInput.InputScheme = PlayerInput.InputSchemes.Gameplay;
                 source.gameObject.SetActive(false);
-                if (_player.HasFinished(_puzzleMap.FirstPuzzleId) || UserData.TutorialsCompleted)
+                if (_puzzleMap == null || _player.HasFinished(_puzzleMap.FirstPuzzleId) || UserData.TutorialsCompleted)
                 {
                     if (_startPuzzleWithHints)
                     {
@@ -458,7 +457,7 @@ namespace Assets.Game.Scripts.GameLogic
 
             if (succeeded)
             {
-                if (_puzzleMap.FinalPuzzleId == _puzzleManager.CurrentPuzzleId)
+                if (_puzzleMap != null && _puzzleMap.FinalPuzzleId == _puzzleManager.CurrentPuzzleId)
                 {
                     EffectsCollection.Instance.PlayWellDone(() => { });
                     Credits.Instance.Play(BlendOut);

@@ -218,7 +218,7 @@ namespace Assets.Game.Scripts.Data
             {
                 var puzzleMap = gameplayFrame.PuzzleMap;
 
-                if (gameplayFrame.PuzzleManager.CurrentPuzzleId == puzzleMap.FinalPuzzleId)
+                if (puzzleMap != null && gameplayFrame.PuzzleManager.CurrentPuzzleId == puzzleMap.FinalPuzzleId)
                 {
                     if (player.GetFlags(puzzleMap.FinalPuzzleId) == PuzzleTileIdToColorFlagMap.Instance.ColorFlagSum)
                     {
