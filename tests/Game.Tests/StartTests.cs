@@ -1,4 +1,6 @@
 using System.Text.RegularExpressions;
+using Assets.Game.Scripts.GameLogic;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -26,6 +28,18 @@ namespace Game.Tests
             var counts = Regex.Match(game.Play("wait 2.5"), @"fps (\d+) \| late updates (\d+)");
             Assert.InRange(int.Parse(counts.Groups[1].Value), 29, 31);
             Assert.InRange(int.Parse(counts.Groups[2].Value), 29, 31);
+        }
+
+        [Fact]
+        public void AGameplayFrameBuiltAgainAfterTheOldOneIsDestroyedIsTheOneFound()
+        {
+            using var game = Games.Fresh();
+            Object.Destroy(GameplayFrame.Instance.gameObject);
+            game.Send("wait 0.1");
+
+            var frame = new GameObject("GameplayFrame").AddComponent<GameplayFrame>();
+
+            Assert.Same(frame, GameplayFrame.Instance);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Assets.Game.Scripts.GameLogic
         public PuzzleMap PuzzleMap => _puzzleMap;
         public SnapshotManager SnapshotManager => _snapshotManager;
         public SpawnableManager SpawnableManager => _spawnableManager;
-        public static GameplayFrame Instance => _gameplayFrame ?? (_gameplayFrame = FindObjectOfType<GameplayFrame>());
+        public static GameplayFrame Instance => _gameplayFrame != null ? _gameplayFrame : (_gameplayFrame = FindObjectOfType<GameplayFrame>());
         
         #endregion
     }
