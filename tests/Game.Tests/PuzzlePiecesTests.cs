@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Game.Scripts.Audio;
+using Assets.Game.Scripts.Data;
 using Assets.Game.Scripts.GameLogic;
 using Assets.Game.Scripts.PuzzleSystem;
 using Assets.Game.Scripts.PuzzleSystem.PuzzleTiles;
@@ -169,6 +170,21 @@ namespace Game.Tests
             Assert.Contains((List<SoundEffect>)Fields.Get(UnityEngine.Object.FindObjectOfType<SoundEffectsPlayer>(), "_soundEffectsToPlay"), sfx => sfx.name == "CombineFailed");
             Assert.Contains("#..b..#\n#bb...#", game.Send("left"));
             Assert.Contains("#y.yb.#\n#bb...#", game.Send("undo"));
+        }
+
+        [Fact]
+        public void ADestroyedTilesObserverIsToldOfNoFurtherPuzzles()
+        {
+            using var game = Games.Fresh();
+            var observer = PuzzleTilesObserver.Instance;
+            observer.AddIdToObserve(UnityEngine.Object.FindObjectOfType<PuzzleTile>().Id);
+            var changes = 0;
+            observer.Changed += (id, count) => changes++;
+            UnityEngine.Object.Destroy(observer.gameObject);
+
+            game.Play("left", "left", "right", "confirm", "left");
+
+            Assert.Equal(0, changes);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Assets.Game.Scripts.Data
             
             _list = new List<IdCountPair>();
             
-            var frame = GameplayFrame.Instance;
+            var frame = _frame = GameplayFrame.Instance;
             frame.PuzzleManager.PuzzleLoaded += PuzzleManagerOnPuzzleLoaded;
             frame.PuzzleManager.PuzzleUnloaded += PuzzleManagerOnPuzzleUnloaded;
             
@@ -117,6 +117,15 @@ namespace Assets.Game.Scripts.Data
             {
                 _instance = null;
             }
+
+            if (_initialized)
+            {
+                _frame.PuzzleManager.PuzzleLoaded -= PuzzleManagerOnPuzzleLoaded;
+                _frame.PuzzleManager.PuzzleUnloaded -= PuzzleManagerOnPuzzleUnloaded;
+                _frame.SnapshotManager.Restored -= UpdateList;
+                _frame.BeatBasedActionManager.FinishDecoStates -= UpdateList;
+                SpawnableManager.SpawningNewElementsFinished -= UpdateList;
+            }
         }
         
         private void PuzzleManagerOnPuzzleLoaded(Puzzle puzzle)
@@ -152,6 +161,7 @@ namespace Assets.Game.Scripts.Data
         private static PuzzleTilesObserver _instance;
         private static bool _quitting;
 
+        private GameplayFrame _frame;
         private IGridAccessor _gridAccessor;
         private List<IdCountPair> _list;
         
