@@ -58,6 +58,7 @@ namespace Assets.Game.Scripts.Data
         {
             if (_player.HasFinished(puzzle.Id))
             {
+                _recording = false;
                 return;
             }
             
