@@ -45,7 +45,7 @@ namespace Assets.Game.Scripts.Data
             {
                 _userName = value;
                 _userNameBytes = string.IsNullOrEmpty(value) ? new byte[] { 0 } : System.Text.Encoding.ASCII.GetBytes(_userName);
-                _setUserNameTimeStamp = DateTime.Now.Ticks;
+                _setUserNameTimeStamp = DateTime.UtcNow.Ticks;
                 _progressFilePath = null;
                 _achievementsFilePath = null;
                 _gameDataFilePath = null;
@@ -341,6 +341,10 @@ namespace Assets.Game.Scripts.Data
                     }
                 }
             }
+            catch (Exception e)
+            {
+                Debug.LogWarning(e);
+            }
             finally
             {
                 UserName = activeUserName;
@@ -612,7 +616,7 @@ namespace Assets.Game.Scripts.Data
 
         private static byte[] AddHeaderAndPack(byte[] bytes, long playTime)
         {
-            long now = DateTime.Now.Ticks;
+            long now = DateTime.UtcNow.Ticks;
             List<byte[]> enc = new List<byte[]>();
             enc.Add(_userNameBytes);
             enc.Add(BitConverter.GetBytes(now));
@@ -866,7 +870,7 @@ namespace Assets.Game.Scripts.Data
                 Directory.CreateDirectory(StaticData.DirectoryPath);
             }
 
-            long now = DateTime.Now.Ticks;
+            long now = DateTime.UtcNow.Ticks;
             // Reset game data
             _progressHeader = new Header(_userNameBytes, now, 0);
             _packedProgress = null;
