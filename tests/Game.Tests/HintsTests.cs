@@ -2,7 +2,9 @@ using System.IO;
 using System.Linq;
 using Assets.Game.Scripts.Data;
 using Assets.Game.Scripts.GameLogic;
+using Assets.Game.Scripts.Visual.Effects;
 using Assets.Game.Scripts.Visual.Models;
+using Assets.Game.Scripts.Visual.UI;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -99,6 +101,34 @@ namespace Game.Tests
 
             Assert.Equal(screen, game.Play("hint"));
             Assert.False(UserData.IsHintUnlocked(TwoColours).Value);
+        }
+
+        [Fact]
+        public void APuzzleSolvedWhileTheNextKeyIsStillPointedOutLeavesTheMapFreeAndTheKeysAtTheirSize()
+        {
+            using var game = Games.Fresh();
+            game.Play("left", "left", "right", "confirm");
+            var display = Object.FindObjectOfType<HintsDisplay>(true);
+            Fields.Set(display, "_pointOutDuration", 1f);
+
+            Assert.Contains("MAP  stars 2 of 73", game.Play(new[] { "hint" }.Concat(Games.Hints(2)).ToArray()));
+
+            Assert.Equal(Vector3.one, ((GameObject)Fields.Get(display, "_movementKeys")).transform.localScale);
+            Assert.Contains(">  4 Cherry", game.Play("down"));
+        }
+
+        [Fact]
+        public void HintsAskedForAgainWhileTheyStillSlideOutComeBack()
+        {
+            using var game = Games.Fresh();
+            game.Play("left", "left", "right", "confirm", "hint");
+            foreach (var blend in Object.FindObjectsOfType<SceneBlend>(true))
+            {
+                Fields.Set(blend, "_duration", 0.1f);
+            }
+            Fields.Set(Object.FindObjectOfType<HintsDisplay>(true), "_showHideDuration", 1f);
+
+            Assert.Contains("hints next LEFT", game.Play("back", "hint"));
         }
     }
 }

@@ -25,14 +25,17 @@ namespace Assets.Game.Scripts.Visual.UI
         private Transform _target;
         private UiSpriteLabel _label;
         private Coroutine _coroutine;
+        private Vector3 _movementKeysScale;
+        private bool _isHiding;
 
         public void Show()
         {
-            if (gameObject.activeInHierarchy)
+            if (gameObject.activeInHierarchy && !_isHiding)
             {
                 return;
             }
             
+            _isHiding = false;
             gameObject.SetActive(true);
 
             if (_coroutine != null)
@@ -61,6 +64,7 @@ namespace Assets.Game.Scripts.Visual.UI
             var position = _target.transform.localPosition;
             position.y = _yVisible;
             _target.transform.localPosition = position;
+            _isHiding = true;
             _coroutine = StartCoroutine(ExecuteHide());
         }
 
@@ -99,6 +103,17 @@ namespace Assets.Game.Scripts.Visual.UI
         {
             _target = transform.GetChild(0);
             _label = transform.GetComponentInChildren<UiSpriteLabel>(true);
+            _movementKeysScale = _movementKeys != null ? _movementKeys.transform.localScale : Vector3.one;
+        }
+
+        private void OnDisable()
+        {
+            // a point-out stopped with the object ends here: the keys get their size back and input is let through
+            if (_movementKeys != null)
+            {
+                _movementKeys.transform.localScale = _movementKeysScale;
+            }
+            CriticalInstancesInActionCollection.Remove(this);
         }
 
         private IEnumerator ExecuteShow()
@@ -182,8 +197,8 @@ namespace Assets.Game.Scripts.Visual.UI
 
         private IEnumerator ExecutePointOutCorrectDirection(System.Action done)
         {
-            var originalScale = _movementKeys.transform.localScale;
-            var targetScale = _movementKeys.transform.localScale * 1.5f;
+            var originalScale = _movementKeysScale;
+            var targetScale = _movementKeysScale * 1.5f;
 
             var t = 0f;
             while (t < _pointOutDuration)
