@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Data;
 using Assets.Game.Scripts.GameLogic;
 using Assets.Game.Scripts.PuzzleSystem;
+using Assets.Game.Scripts.Visual.Effects;
+using Assets.Game.Scripts.Visual.UI;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -90,6 +93,35 @@ namespace Game.Tests
             Assert.Empty(Object.FindObjectsOfType<Puzzle>());
             var music = Object.FindObjectOfType<MusicThemePlayer>().GetComponents<AudioSource>().Where(s => s.isPlaying && s.volume > 0f);
             Assert.Contains("Meadow map", music.Select(s => s.clip.name));
+        }
+
+        [Fact]
+        public void RestartWithQuickBlendsBringsBackTheButtonsThatWereStillSlidingOut()
+        {
+            using var game = InPuzzleTwo();
+            foreach (var blend in Object.FindObjectsOfType<SceneBlend>(true))
+            {
+                Fields.Set(blend, "_duration", 0.1f);
+            }
+
+            Assert.Contains("buttons: Undo Restart Hints BackToMap", game.Play("left", "restart", "wait 1"));
+        }
+
+        [Fact]
+        public void WithARendererThatHasNoSnapshotTemplateMovesAndUndoGoOnAndItsEndRaisesNothing()
+        {
+            using var game = InPuzzleTwo();
+            var exceptions = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => exceptions.AddRange(type == LogType.Exception ? new[] { message } : new string[0]);
+            Object.Destroy(Object.FindObjectOfType<SnapshotsRenderer>().gameObject);
+            game.Play("wait 0.1");
+            var renderer = SnapshotsRenderer.Instance;
+
+            Assert.Contains("moves 1 | snapshots 1", game.Play("wait 0.1", "left"));
+            Assert.Contains("snapshots 0", game.Play("undo"));
+            Object.Destroy(renderer.gameObject);
+            game.Play("wait 0.1");
+            Assert.Empty(exceptions);
         }
     }
 }

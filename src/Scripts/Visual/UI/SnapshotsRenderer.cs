@@ -54,7 +54,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
         public void Apply(int idx, SnapshotItem item)
         {
-            if (!_initialized) return;
+            if (!_initialized || _atlas == null) return;
 
             idx %= _snapshotManager.MaxNumberOfSnapshots;
 
@@ -103,7 +103,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
         private void OnDestroy()
         {
-            if (_initialized)
+            if (_initialized && _atlas != null)
             {
                 _snapshotManager = null;
                 _renderTexture.Release();
@@ -118,6 +118,8 @@ namespace Assets.Game.Scripts.Visual.UI
 
         private void CreateSnapshot()
         {
+            if (_atlas == null) return;
+
             var camera = Camera.main;
             var originalMask = camera.cullingMask;
             camera.cullingMask = _layerMask.value;

@@ -43,6 +43,7 @@ namespace Assets.Game.Scripts.Visual.UI
         private Entity[] _entities;
 
         private Coroutine _coroutine;
+        private bool _isHiding;
 
         public float FadeDuration => _durationPerButton + _delayPerButton * (_entities.Length - 1);
         
@@ -58,9 +59,10 @@ namespace Assets.Game.Scripts.Visual.UI
 
         public void Show(bool displayHintsButton = true)
         {
-            if(gameObject.activeInHierarchy)
+            if(gameObject.activeInHierarchy && !_isHiding)
                 return;
             
+            _isHiding = false;
             gameObject.SetActive(true);
 
             if (_coroutine != null)
@@ -197,6 +199,7 @@ namespace Assets.Game.Scripts.Visual.UI
                 _entities[index].Delay = _delayPerButton * index;
             }
             
+            _isHiding = true;
             _coroutine = StartCoroutine(ExecuteHide());
         }
         
