@@ -20,9 +20,9 @@ namespace Game.Tests
 
         /// <summary>
         /// A player who has finished the puzzles (as the game saves them: with yellow combined) and been through the
-        /// tutorials: the data folder to start the game on.
+        /// tutorials, with the puzzle last played: the data folder to start the game on.
         /// </summary>
-        public static string WithProgress(IEnumerable<long> finished, int usedHints = 0)
+        public static string WithProgress(IEnumerable<long> finished, int usedHints = 0, long lastPlayed = 0)
         {
             var folder = NewDataFolder();
             using (GameHost.Start(folder))
@@ -34,6 +34,7 @@ namespace Game.Tests
                 });
                 UserData.UndoExplained = true;
                 UserData.MapControlsExplained = true;
+                UserData.LastPlayedPuzzle = lastPlayed;
             }
             return folder;
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Visual;
 using Host;
 using UnityEngine;
@@ -9,6 +10,19 @@ namespace Game.Tests
 {
     public class MapAndProgressTests
     {
+        /// <summary>A puzzles folder with the map and as many one-move puzzles (ids 1..count).</summary>
+        private static string Puzzles(string map, int count)
+        {
+            var puzzles = Path.Combine(Games.NewDataFolder(), "puzzles");
+            Directory.CreateDirectory(puzzles);
+            File.WriteAllText(Path.Combine(puzzles, "map.txt"), map);
+            foreach (var id in Enumerable.Range(1, count))
+            {
+                File.WriteAllText(Path.Combine(puzzles, $"{id}.txt"), $"id {id}\nname P{id}\ngrid\n#####\n#y.y#\n#####\n");
+            }
+            return puzzles;
+        }
+
         [Fact]
         public void ADirectionMovesEveryTileOneCellAndAWallStopsIt()
         {
@@ -56,14 +70,8 @@ namespace Game.Tests
         [Fact]
         public void ADependencyLockedSpotOpensOnlyOnceItsDependencyIsSolvedAndTheFinalPuzzlePlaysTheCredits()
         {
-            var puzzles = Path.Combine(Games.NewDataFolder(), "puzzles");
-            Directory.CreateDirectory(puzzles);
-            File.WriteAllText(Path.Combine(puzzles, "map.txt"), "start 1\nfinal 5\nnode 1 order 1 at 0,0 next 2\nnode 2 order 2 at 2,0 required 1 next 3 4\n" +
-                "node 3 order 3 at 2,2 required 2\nnode 4 order 4 at 4,0 required 2 dependency 3 next 5\nnode 5 order 5 at 6,0 required 4\n");
-            foreach (var id in Enumerable.Range(1, 5))
-            {
-                File.WriteAllText(Path.Combine(puzzles, $"{id}.txt"), $"id {id}\nname P{id}\ngrid\n#####\n#y.y#\n#####\n");
-            }
+            var puzzles = Puzzles("start 1\nfinal 5\nnode 1 order 1 at 0,0 next 2\nnode 2 order 2 at 2,0 required 1 next 3 4\n" +
+                "node 3 order 3 at 2,2 required 2\nnode 4 order 4 at 4,0 required 2 dependency 3 next 5\nnode 5 order 5 at 6,0 required 4\n", 5);
             using var game = GameHost.Start(Games.NewDataFolder(), puzzles);
 
             var map = game.Play("left", "right", "confirm", "left", "click 4");
@@ -83,6 +91,33 @@ namespace Game.Tests
             Assert.Contains("stars 5 of 5", map);
             Assert.Contains(">  5 P5                   finished", map);
             Assert.Equal(6f, credits.localPosition.y);
+        }
+
+        [Fact]
+        public void AfterARestartTheFinalPuzzleListedBeforeAnUnsolvedPuzzleStaysHidden()
+        {
+            var puzzles = Puzzles("start 1\nfinal 3\nnode 1 order 1 at 0,0 next 2\nnode 3 order 3 at 4,0 required 2\nnode 2 order 2 at 2,0 required 1 next 3\n", 3);
+            var folder = Games.NewDataFolder();
+            using (var game = GameHost.Start(folder, puzzles))
+            {
+                game.Play("left");
+            }
+            using (var game = GameHost.Start(folder, puzzles))
+            {
+                var map = game.Screen();
+                Assert.Contains("   2 P2                   ready", map);
+                Assert.DoesNotContain(" 3 P3", map);
+            }
+        }
+
+        [Fact]
+        public void ALastPlayedPuzzleThatTheMapNoLongerHasLeavesTheCursorOnTheFirstPuzzleWithItsMusic()
+        {
+            using var game = GameHost.Start(Games.WithProgress(Games.Puzzles(1, 2), lastPlayed: 150));
+
+            Assert.Contains(">  1 First Steps          finished", game.Play("wait 2.5"));
+            var music = Object.FindObjectOfType<MusicThemePlayer>().GetComponents<AudioSource>().Where(s => s.isPlaying && s.volume > 0f);
+            Assert.Contains("Meadow map", music.Select(s => s.clip.name));
         }
     }
 }

@@ -564,7 +564,8 @@ namespace Assets.Game.Scripts.Visual.UI
 					bool unlockable = false;
 					if (node.PuzzleId == _finalPuzzleId)
 					{
-						_isFinalPuzzleUnlocked = unlockable = ReadyToUnlockFinalPuzzle();
+						// every other regular puzzle solved, the nodes after this one included
+						_isFinalPuzzleUnlocked = unlockable = Array.TrueForAll(_nodes, n => n.PuzzleId == _finalPuzzleId || IsBonusPuzzle(n.PuzzleId) || player.HasFinished(n.PuzzleId));
                     }
                     else if (IsBonusPuzzle(node.PuzzleId))
 					{
@@ -690,7 +691,7 @@ namespace Assets.Game.Scripts.Visual.UI
 			{
 				long puzzleId = UserData.LastPlayedPuzzle;
 
-				if (!UserData.MapControlsExplained || puzzleId == 0)
+				if (!UserData.MapControlsExplained || puzzleId == 0 || !_idToIdxMap.ContainsKey(puzzleId))
 				{
 					puzzleId = _nodes[_startNodeIdx].PuzzleId;
                 }
