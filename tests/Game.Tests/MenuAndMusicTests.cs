@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Assets.Game.Scripts.Audio;
 using Assets.Game.Scripts.Data;
+using Assets.Game.Scripts.Utilities;
 using Assets.Game.Scripts.Visual;
+using Assets.Game.Scripts.Visual.UI;
 using Host;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -83,6 +86,10 @@ namespace Game.Tests
             {
                 game.Play(ToTheMap);
                 Assert.Contains("MAP  stars 1 of 73", game.Play("menu", "hold DeleteProgress 1", "click Back"));
+                var button = Object.FindObjectOfType<MultiStepConfirmationButton>(true);
+                Fields.Set(button, "_interactable", false);
+                Assert.Contains("MAP  stars 1 of 73", game.Play("menu", "hold DeleteProgress 3.2", "click Back"));
+                Fields.Set(button, "_interactable", true);
 
                 var screen = game.Play("menu", "hold DeleteProgress 3.2", "click Back");
                 Assert.Contains("MAP  stars 0 of 73", screen);
@@ -134,6 +141,20 @@ namespace Game.Tests
             Assert.StartsWith("Volcano map,", Music());
             game.Play("confirm", "wait 2.5");
             Assert.StartsWith("Volcano puzzle,", Music());
+        }
+
+        [Fact]
+        public void ADestroyedStarsCounterIsLetGoOfByTheResolutionChange()
+        {
+            using var game = Games.Fresh();
+            game.Play(ToTheMap);
+            var display = Object.FindObjectOfType<CollectedStarsDisplay>(true);
+
+            Object.Destroy(display.gameObject);
+            game.Play("wait 0.1");
+
+            var handlers = (Delegate)typeof(VideoSettings).GetField(nameof(VideoSettings.ResolutionChanged), BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(handlers.GetInvocationList(), h => ReferenceEquals(h.Target, display));
         }
     }
 }

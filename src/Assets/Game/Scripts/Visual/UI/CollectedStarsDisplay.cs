@@ -151,6 +151,11 @@ namespace Assets.Game.Scripts.Visual.UI
       _initialized = true;
     }
 
+    private void OnDestroy()
+    {
+      VideoSettings.ResolutionChanged -= VideoSettingsOnResolutionChanged;
+    }
+
     private IEnumerator ChangeLabelValueAnimation(uint solvedPuzzlesCount)
     {
       _labelChangedEffect?.SetActiveSafe(true);

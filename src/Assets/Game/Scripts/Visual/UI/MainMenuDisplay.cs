@@ -82,6 +82,11 @@ namespace Assets.Game.Scripts.Visual.UI
             Init();
         }
 
+        private void OnDestroy()
+        {
+            VideoSettings.ResolutionChanged -= VideoSettingsOnResolutionChanged;
+        }
+
         private void Init()
         {
             if (_initialized)

@@ -73,7 +73,7 @@ namespace Assets.Game.Scripts.Visual.UI
         {
             base.OnPointerDown(eventData);
 
-            if(_coroutine != null)
+            if(_coroutine != null || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left)
                 return;
 
             _coroutine = StartCoroutine(ExecuteDelete());
@@ -128,6 +128,7 @@ namespace Assets.Game.Scripts.Visual.UI
         {
             State = 0f;
             StopAllCoroutines();
+            _coroutine = null;
             base.OnDisable();
         }
         
@@ -139,7 +140,7 @@ namespace Assets.Game.Scripts.Visual.UI
         
         private void LateUpdate()
         {
-            if (currentSelectionState == SelectionState.Normal)
+            if (currentSelectionState == SelectionState.Normal || !IsInteractable())
             {
                 if(_coroutine == null)
                     return;
