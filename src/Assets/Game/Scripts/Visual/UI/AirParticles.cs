@@ -93,7 +93,8 @@ namespace Assets.Game.Scripts.Visual.Effects
                 return a.LifeTime.CompareTo(b.LifeTime);
             });
 
-            _nextParticleIdx = particlesForPrewarm >= _particles.Length - 1 ? 0 : particlesForPrewarm + 1;
+            // the sort puts the particles not spawned yet (no lifetime) first
+            _nextParticleIdx = 0;
             _nextParticleSpawnTime = Time.time + UnityEngine.Random.Range(_minSpawnDelay, _maxSpawnDelay);
             _preWarm = false;
         }

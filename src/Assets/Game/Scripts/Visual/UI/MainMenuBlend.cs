@@ -56,6 +56,7 @@ namespace Assets.Game.Scripts.Visual.UI
                     _time[i] += Time.deltaTime;
                     if (_time[i] < 0)
                     {
+                        toUpdate++;
                         continue;
                     }
                     
@@ -95,6 +96,7 @@ namespace Assets.Game.Scripts.Visual.UI
                     _time[i] += Time.deltaTime;
                     if (_time[i] < 0)
                     {
+                        toUpdate++;
                         continue;
                     }
 

@@ -66,7 +66,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
             pos.x = _contentPanel.anchoredPosition.x;
             pos.y = v - (selectedRect.localPosition.y + selectedRect.rect.height / 2f);
-            pos.y = Mathf.Clamp(pos.y, 0f, _contentPanel.sizeDelta.y - _scrollRectTransform.sizeDelta.y);
+            pos.y = Mathf.Clamp(pos.y, 0f, Mathf.Max(0f, _contentPanel.sizeDelta.y - _scrollRectTransform.sizeDelta.y));
             _contentPanel.anchoredPosition = pos;
             _lastSelected = selected;
         }

@@ -95,9 +95,9 @@ namespace Assets.Game.Scripts.Visual.UI
                 Vector3 position = new Vector3((1f - yVariation * 0.5f) * x, yVariation * y, 0f);
                 transform.localPosition = startPosition + position;
                 transform.localRotation = Quaternion.AngleAxis(startAngle + tNormalized * angle, Vector3.forward);
-                if(remainingFadeInDelay > 0f && !colorBlended)
+                if(remainingFadeInDelay <= 0f && !colorBlended)
                 {
-                    float tNormalizedSquared = t / _colorFadeInDuration;
+                    float tNormalizedSquared = (t - _colorFadeInDelay) / _colorFadeInDuration;
                     if(tNormalizedSquared >= 1f)
                     {
                         colorBlended = true;
