@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         #region Fields
 
@@ -77,6 +77,11 @@ namespace UnityEngine.Networking
 
             using var response = await _client.SendAsync(request).ConfigureAwait(false);
             return (long)response.StatusCode;
+        }
+
+        /// <summary>Nothing native to release here: Send disposes its message and response.</summary>
+        public void Dispose()
+        {
         }
 
         #endregion

@@ -152,7 +152,7 @@ namespace Assets.Game.Scripts.Data
             bool retry = false;
             do
             {
-                var request = UnityWebRequest.Post(StaticData.StatisticsUploaderUrl, form);
+                using var request = UnityWebRequest.Post(StaticData.StatisticsUploaderUrl, form);
                 yield return request.SendWebRequest();
 
                 if (request.isHttpError || request.isNetworkError)
