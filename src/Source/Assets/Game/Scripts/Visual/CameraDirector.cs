@@ -103,6 +103,7 @@ namespace Assets.Game.Scripts.Visual
                 _startDragMousePosition = mousePositionInWorld - pointerMoveDirection;
                 //shift camera position, clamp it so it will stay inside boundaries and send event
                 _targetPosition = transform.position = ClampPosition(transform.position - pointerMoveDirection);
+                PositionUpdated?.Invoke(transform.position);
             }
             else if (_dragSpeed > 0.1f)
             {
@@ -112,6 +113,7 @@ namespace Assets.Game.Scripts.Visual
                 var position = transform.position - _dragDirection * _dragSpeed * Time.deltaTime;
                 //clamp it and set as target position
                 _targetPosition = transform.position = ClampPosition(position);
+                PositionUpdated?.Invoke(transform.position);
             }
             else if (_moveToSelectedSpotPosition)
             {
