@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Assets.Game.Scripts.Visual;
+using Assets.Game.Scripts.Visual.Animation;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -83,6 +84,49 @@ namespace Game.Tests
             Assert.Contains("stars 5 of 5", map);
             Assert.Contains(">  5 P5                   finished", map);
             Assert.Equal(6f, credits.localPosition.y);
+        }
+
+        [Fact]
+        public void WithTheCollectedStarGoneASolvedPuzzleStillOpensTheNextSpot()
+        {
+            using var game = Games.Fresh();
+            Object.Destroy(Object.FindObjectOfType<CollectedStar>().gameObject);
+
+            var map = game.Play("left", "left");
+
+            Assert.Contains(">  1 First Steps          finished", map);
+            Assert.Contains("   2 Two Colours          ready", map);
+        }
+
+        [Fact]
+        public void DraggingTheMapMovesTheCameraAndItsListenersFollowWhileItDragsAndCoasts()
+        {
+            using var game = GameHost.Start(Games.WithProgress(Games.Puzzles(1, 1)));
+            var camera = Camera.main;
+            var start = camera.transform.position;
+            var reported = start;
+            CameraDirector.PositionUpdated += position => reported = position;
+
+            MouseAt(new Vector3(1.5f, 1f, 0f));
+            EngineLoop.SetMouseButton(0, true);
+            game.Send("wait 0");
+            MouseAt(new Vector3(1f, 1f, 0f));
+            EngineLoop.Frame();
+            var dragged = camera.transform.position;
+            Assert.Equal(start.x + 0.5f, dragged.x, 3);
+            Assert.Equal(dragged, reported);
+
+            MouseAt(new Vector3(0.5f, 1f, 0f));
+            EngineLoop.SetMouseButton(0, false);
+            game.Send("wait 1");
+            Assert.True(camera.transform.position.x > dragged.x + 1f);
+            Assert.Equal(camera.transform.position, reported);
+        }
+
+        private static void MouseAt(Vector3 world)
+        {
+            var viewport = Camera.main.WorldToViewportPoint(world);
+            EngineLoop.SetMousePosition(new Vector2(viewport.x * Camera.main.pixelWidth, viewport.y * Camera.main.pixelHeight));
         }
     }
 }

@@ -75,6 +75,14 @@ namespace Assets.Game.Scripts.Visual.Animation
 
         public void Show(Vector3 position, Action done)
         {
+            if (!_body)
+            {
+                // A star made without its parts (none in the scene) shows nothing and is done at once.
+                Finished?.Invoke(this);
+                done?.Invoke();
+                return;
+            }
+
             CriticalInstancesInActionCollection.Add(this);
 
             position.z = -9;
@@ -191,7 +199,7 @@ namespace Assets.Game.Scripts.Visual.Animation
 
         private CollectedStar Init()
         {
-            if (_initialized)
+            if (_initialized || !_body)
             {
                 return this;
             }
