@@ -41,7 +41,7 @@ namespace Assets.Game.Scripts.Visual.Models
             _offsets = new Vector3[_renderer.Length];
             for(int i = 0; i < _renderer.Length; i++)
             {
-                _startPositions[i] = _spritesPerPosition[i % _renderer.Length].StartPosition.position - _spawnPositions[i].position;
+                _startPositions[i] = _spritesPerPosition[i % _spritesPerPosition.Length].StartPosition.position - _spawnPositions[i].position;
                 _offsets[i] = _renderer[i][0].transform.localPosition;
             }
         }
@@ -86,7 +86,7 @@ namespace Assets.Game.Scripts.Visual.Models
 
                         color.a = a;
 
-                        SpritesPerPosition s = _spritesPerPosition[i % _renderer.Length];
+                        SpritesPerPosition s = _spritesPerPosition[i % _spritesPerPosition.Length];
 
                         if(a > 0.95f)
                         {
