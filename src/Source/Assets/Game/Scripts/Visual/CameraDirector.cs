@@ -362,7 +362,7 @@ namespace Assets.Game.Scripts.Visual
                 if (amount > 1f) amount = 1f;
 
                 action(amount);
-                yield return new WaitForEndOfFrame();
+                yield return null;
             }
 
             done?.Invoke();
