@@ -102,10 +102,10 @@ namespace Assets.Game.Scripts.Visual.Models
 
             _orientationHelper = GetComponentsInChildren<CompensateOrientationOverTime>(true);
 
-            _rootLocalZ = _root.localPosition.z;
-            _faceShapeLocalZ = _faceShape.localPosition.z;
-            _faceElementsLocalZ = _faceElements.localPosition.z;
-            _glassesLocalZ = _glasses.localPosition.z;
+            _rootLocalZ = _root != null ? _root.localPosition.z : 0f;
+            _faceShapeLocalZ = _faceShape != null ? _faceShape.localPosition.z : 0f;
+            _faceElementsLocalZ = _faceElements != null ? _faceElements.localPosition.z : 0f;
+            _glassesLocalZ = _glasses != null ? _glasses.localPosition.z : 0f;
         }
 
         private void OnEnable()
