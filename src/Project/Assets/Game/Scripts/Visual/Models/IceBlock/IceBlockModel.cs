@@ -266,6 +266,8 @@ namespace Assets.Game.Scripts.Visual.Models
             if (_iceBlock.HasPuzzleTileToSpawn)
             {
                 StopAllCoroutines();
+                transform.localPosition = Vector3.zero;
+                transform.localRotation = Quaternion.identity;
             }
         }
 
@@ -477,24 +479,24 @@ namespace Assets.Game.Scripts.Visual.Models
         private void ResetBorder()
         {
             _upBase.gameObject.SetActive(true);
-            _upBase.sprite = _outer;
+            _upBase.sprite = _short;
             _upExtension.gameObject.SetActive(true);
-            _upExtension.sprite = _short;
+            _upExtension.sprite = _outer;
 
             _rightBase.gameObject.SetActive(true);
-            _rightBase.sprite = _outer;
+            _rightBase.sprite = _short;
             _rightExtension.gameObject.SetActive(true);
-            _rightExtension.sprite = _short;
+            _rightExtension.sprite = _outer;
 
             _downBase.gameObject.SetActive(true);
-            _downBase.sprite = _outer;
+            _downBase.sprite = _short;
             _downExtension.gameObject.SetActive(true);
-            _downExtension.sprite = _short;
+            _downExtension.sprite = _outer;
 
             _leftBase.gameObject.SetActive(true);
-            _leftBase.sprite = _outer;
+            _leftBase.sprite = _short;
             _leftExtension.gameObject.SetActive(true);
-            _leftExtension.sprite = _short;
+            _leftExtension.sprite = _outer;
 
             if (_backgroundQuadBlendElement.gameObject.activeInHierarchy)
             {
