@@ -61,6 +61,8 @@ namespace Assets.Game.Scripts.Visual
         private static float _forceStrength;
         /// <summary>Is force source enabled</summary>
         private static bool _hasForceSource;
+        /// <summary>Frame in which the force was last weakened</summary>
+        private static int _forceDecayFrame;
         /// <summary>Start vector from game object to target point.</summary>
         private Vector3 _startToPoint;
         /// <summary>Last frame vector from game object to target point.</summary>
@@ -103,7 +105,6 @@ namespace Assets.Game.Scripts.Visual
         {
             _toPoint = _startToPoint;
             _point.position = transform.position + _startToPoint;
-            _hasForceSource = false;
             
             if (_substractParentMovement && transform.parent != null)
             {
@@ -123,8 +124,12 @@ namespace Assets.Game.Scripts.Visual
                 var forceDirection = (transform.position - _forceSource).normalized;
                 //shift point on that direction by force
                 _point.position += forceDirection * _forceStrength * Time.deltaTime;
-                //make force smoothly disappear over time
-                _forceStrength *= 0.995f;
+                //make force smoothly disappear over time, once a frame for all instances
+                if (_forceDecayFrame != Time.frameCount)
+                {
+                    _forceDecayFrame = Time.frameCount;
+                    _forceStrength *= 0.995f;
+                }
 
                 if (_forceStrength < 0.01f)
                 {
