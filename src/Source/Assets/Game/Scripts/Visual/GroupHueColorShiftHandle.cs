@@ -14,7 +14,7 @@ namespace Assets.Game.Scripts.Visual
         [SerializeField] private float _vShift;
         
         private Hsv[] _hsvColors;
-        private float _previousShift;
+        private Vector3 _previousShift;
 
         private void Awake()
         {
@@ -25,15 +25,15 @@ namespace Assets.Game.Scripts.Visual
                 _hsvColors[i] = new Hsv(_targets[i].color);
             }
 
-            _previousShift = _hShift + _sShift + _vShift;
+            _previousShift = Vector3.zero;
         }
 
         private void LateUpdate()
         {
-            var shift = _hShift + _sShift + _vShift;
+            var shift = new Vector3(_hShift, _sShift, _vShift);
             
             //if there is no changes
-            if (Math.Abs(shift - _previousShift) < 0.000001f)
+            if (Vector3.Distance(shift, _previousShift) < 0.000001f)
             {
                 //do nothing
                 return;
