@@ -22,7 +22,7 @@ namespace Assets.Game.Scripts.Visual
                 _transforms[i] = transform.GetChild(i);
 
                 _leafEndPoints[i].Position = _transforms[i].position + _transforms[i].up;
-                _leafEndPoints[i].Direction = _transforms[i].up;
+                _leafEndPoints[i].Direction = Quaternion.Inverse(transform.rotation) * _transforms[i].up;
             }
         }
 
