@@ -105,6 +105,7 @@ namespace Assets.Game.Scripts.Visual
         {
             _toPoint = _startToPoint;
             _point.position = transform.position + _startToPoint;
+            _hasForceSource = false;
             
             if (_substractParentMovement && transform.parent != null)
             {
