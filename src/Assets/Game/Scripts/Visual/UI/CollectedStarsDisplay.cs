@@ -245,7 +245,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
 	action.Invoke(progress);
 
-	yield return new WaitForEndOfFrame();
+	yield return null;
       }
 
       done?.Invoke();
