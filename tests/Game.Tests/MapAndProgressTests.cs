@@ -77,18 +77,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WithNoEffectsCollectionInTheSceneAPuzzleIsStillSolvedAndTheMapShown()
-        {
-            using var game = Games.Fresh();
-            Object.Destroy(Object.FindObjectOfType<EffectsCollection>().gameObject);
-
-            var map = game.Play("left", "left");
-
-            Assert.Contains(">  1 First Steps          finished", map);
-            Assert.Contains("   2 Two Colours          ready", map);
-        }
-
-        [Fact]
         public void ADependencyLockedSpotOpensOnlyOnceItsDependencyIsSolvedAndTheFinalPuzzlePlaysTheCredits()
         {
             var puzzles = Puzzles("start 1\nfinal 5\nnode 1 order 1 at 0,0 next 2\nnode 2 order 2 at 2,0 required 1 next 3 4\n" +
@@ -167,9 +155,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WithTheCollectedStarGoneASolvedPuzzleStillOpensTheNextSpot()
+        public void WithTheEffectsAndTheCollectedStarGoneASolvedPuzzleStillOpensTheNextSpot()
         {
             using var game = Games.Fresh();
+            Object.Destroy(Object.FindObjectOfType<EffectsCollection>().gameObject);
             Object.Destroy(Object.FindObjectOfType<CollectedStar>().gameObject);
 
             var map = game.Play("left", "left");
