@@ -187,22 +187,28 @@ namespace Assets.Game.Scripts.Visual.Effects
 				return this;
 			}
 
-			_babySeedVaporizeEffectPool = _babySeedVaporizeEffect == null ? null : PoolManager.Instance.Add(_babySeedVaporizeEffect.gameObject, _babySeedVaporizeEffect.name, 4, transform);
-			_blobVaporizeEffectPool = _blobVaporizeEffect == null ? null : PoolManager.Instance.Add(_blobVaporizeEffect.gameObject, _blobVaporizeEffect.name, 4, transform);
-			_cherryCollectEffectPool = _cherryCollectEffect == null ? null : PoolManager.Instance.Add(_cherryCollectEffect.gameObject, _cherryCollectEffect.name, 4, transform);
-			_cherryVaporizeEffectPool = _cherryVaporizeEffect == null ? null : PoolManager.Instance.Add(_cherryVaporizeEffect.gameObject, _cherryVaporizeEffect.name, 4, transform);
-			_duplicateFailEffectPool = _duplicateFailEffect == null ? null : PoolManager.Instance.Add(_duplicateFailEffect.gameObject, _duplicateFailEffect.name, 4, transform);
-			_grassParticleEffectPool = _grassParticleEffect == null ? null : PoolManager.Instance.Add(_grassParticleEffect.gameObject, _grassParticleEffect.name, 8, transform);
-			_iceVaporizeEffectPool = _iceVaporizeEffect == null ? null : PoolManager.Instance.Add(_iceVaporizeEffect.gameObject, _iceVaporizeEffect.name, 8, transform);
-			_puzzleTileAppearCloudsPool = _puzzleTileAppearClouds == null ? null : PoolManager.Instance.Add(_puzzleTileAppearClouds.gameObject, _puzzleTileAppearClouds.name, 8, transform);
-			_puzzleTileAppearSpeedSparklesPool = _puzzleTileAppearSpeedSparkles == null ? null : PoolManager.Instance.Add(_puzzleTileAppearSpeedSparkles.gameObject, _puzzleTileAppearSpeedSparkles.name, 8, transform);
-			_puzzleTileVaporizeEffectPool = _puzzleTileVaporizeEffect == null ? null : PoolManager.Instance.Add(_puzzleTileVaporizeEffect.gameObject, _puzzleTileVaporizeEffect.name, 8, transform);
-			_snapshotAppearParticlesEffectPool = _snapshotAppearParticlesEffect == null ? null : PoolManager.Instance.Add(_snapshotAppearParticlesEffect.gameObject, _snapshotAppearParticlesEffect.name, 8, transform);
-			_starParticleEffectPool = _starParticleEffect == null ? null : PoolManager.Instance.Add(_starParticleEffect.gameObject, _starParticleEffect.name, 8, transform);
+			_babySeedVaporizeEffectPool = AddPool(_babySeedVaporizeEffect, 4);
+			_blobVaporizeEffectPool = AddPool(_blobVaporizeEffect, 4);
+			_cherryCollectEffectPool = AddPool(_cherryCollectEffect, 4);
+			_cherryVaporizeEffectPool = AddPool(_cherryVaporizeEffect, 4);
+			_duplicateFailEffectPool = AddPool(_duplicateFailEffect, 4);
+			_grassParticleEffectPool = AddPool(_grassParticleEffect, 8);
+			_iceVaporizeEffectPool = AddPool(_iceVaporizeEffect, 8);
+			_puzzleTileAppearCloudsPool = AddPool(_puzzleTileAppearClouds, 8);
+			_puzzleTileAppearSpeedSparklesPool = AddPool(_puzzleTileAppearSpeedSparkles, 8);
+			_puzzleTileVaporizeEffectPool = AddPool(_puzzleTileVaporizeEffect, 8);
+			_snapshotAppearParticlesEffectPool = AddPool(_snapshotAppearParticlesEffect, 8);
+			_starParticleEffectPool = AddPool(_starParticleEffect, 8);
 
 			_initialized = true;
 
 			return this;
+		}
+
+		/// <summary>A pool of the prefab's copies; none where the prefab is not assigned.</summary>
+		private GameObjectsPool AddPool(Component prefab, int initialCount)
+		{
+			return prefab == null ? null : PoolManager.Instance.Add(prefab.gameObject, prefab.name, initialCount, transform);
 		}
 
 
