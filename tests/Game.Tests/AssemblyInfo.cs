@@ -10,8 +10,11 @@ namespace Game.Tests
 {
     internal static class TestData
     {
-        /// <summary>The game's data folder (GAME_DATA_DIR) for this test run: a fresh temporary folder.</summary>
-        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>
+        /// The game's data folder (GAME_DATA_DIR) for this test run: a fresh temporary folder, whose path holds the
+        /// numbers of the save files' names (000, 001, 003), as a player's folder may.
+        /// </summary>
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "game-tests-000-001-003-" + Guid.NewGuid().ToString("N"));
 
         [ModuleInitializer]
         internal static void Init()

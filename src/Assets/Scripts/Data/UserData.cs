@@ -222,7 +222,7 @@ namespace Assets.Game.Scripts.Data
                 _progressFilePath = StaticData.UserDataFilePath;
                 if (!string.IsNullOrEmpty(_userName))
                 {
-                    _progressFilePath = _progressFilePath.Replace("000", BaseNumEncoding.Encode(_userName) + "_000");
+                    _progressFilePath = $"{StaticData.DirectoryPath}/{StaticData.UserDataFileName.Replace("000", BaseNumEncoding.Encode(_userName) + "_000")}";
                 }
                 return _progressFilePath;
             }
@@ -239,7 +239,7 @@ namespace Assets.Game.Scripts.Data
                 _gameDataFilePath = StaticData.GameDataFilePath;
                 if (!string.IsNullOrEmpty(_userName))
                 {
-                    _gameDataFilePath = _gameDataFilePath.Replace("001", BaseNumEncoding.Encode(_userName) + "_001");
+                    _gameDataFilePath = $"{StaticData.DirectoryPath}/{StaticData.GameDataFileName.Replace("001", BaseNumEncoding.Encode(_userName) + "_001")}";
                 }
                 return _gameDataFilePath;
             }
@@ -256,7 +256,7 @@ namespace Assets.Game.Scripts.Data
                 _achievementsFilePath = StaticData.AchievementsFilePath;
                 if (!string.IsNullOrEmpty(_userName))
                 {
-                    _achievementsFilePath = _achievementsFilePath.Replace("003", BaseNumEncoding.Encode(_userName) + "_003");
+                    _achievementsFilePath = $"{StaticData.DirectoryPath}/{StaticData.AchievementsFileName.Replace("003", BaseNumEncoding.Encode(_userName) + "_003")}";
                 }
                 return _achievementsFilePath;
             }
