@@ -86,7 +86,7 @@ namespace Assets.Game.Scripts.GameLogic
                 return;
             }
 
-            _snapshots.Seek()?.AnySnapshots.Add(snapshot);
+            _snapshots.Peek()?.AnySnapshots.Add(snapshot);
         }
 
         public void Remove(IEntityState entityState)

@@ -57,9 +57,7 @@ namespace Assets.Game.Scripts.GameLogic
                 item.Clear();
             }
 
-            var result = _list[_current];
-
-            return result;
+            return _list[_current];
         }
 
         /// <summary>
@@ -81,7 +79,7 @@ namespace Assets.Game.Scripts.GameLogic
         /// <summary>
         /// Returns current snapshot
         /// </summary>
-        public T Seek()
+        public T Peek()
         {
             if (_current < 0)
             {
