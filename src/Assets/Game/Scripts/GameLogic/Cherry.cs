@@ -94,7 +94,7 @@ namespace Assets.Game.Scripts.GameLogic
 			var gridAccessor = GameplayFrame.Instance.PuzzleManager.GridAccessor;
 
 			for (var i = 0; i < _targetPositions.Length; i++)
-				_targetCells[i] = gridAccessor.ToCell((Vector2)_targetPositions[i].position);
+				_targetCells[i] = gridAccessor.ToCell(_targetPositions[i].position);
 
 			for (var i = 0; i < _targetCells.Length; i++)
 				if (_targetCells[i].IsBlocked || _targetCells[i].Occupant != null)

@@ -291,8 +291,8 @@ namespace Assets.Game.Scripts.GameLogic
 		public void AddTo(List<ICellOccupant> list)
 		{
 			for (var i = 0; i < _entities.Count; i++)
-				if (!list.Contains((ICellOccupant)_entities[i]))
-					list.Add((ICellOccupant)_entities[i]);
+				if (!list.Contains(_entities[i]))
+					list.Add(_entities[i]);
 		}
 
 		public List<Cell> SelectNextCells(Func<Cell, Cell> nextCell)

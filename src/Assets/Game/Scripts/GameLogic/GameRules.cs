@@ -77,7 +77,7 @@ namespace Assets.Game.Scripts.GameLogic
 
             for (int i = 0; i < movedEntities.Count; i++)
             {
-                PuzzleTile puzzleTile = movedEntities[i].Behaviour as PuzzleTile ?? movedEntities[i].Behaviour as SpawnablePuzzleTile;
+                PuzzleTile puzzleTile = movedEntities[i].Behaviour as PuzzleTile;
                 if (puzzleTile == null)
                 {
                     if (movedEntities[i].Behaviour is StickyBlock stickyBlock)

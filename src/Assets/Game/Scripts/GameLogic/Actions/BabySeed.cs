@@ -44,7 +44,7 @@ namespace Assets.Game.Scripts.GameLogic
 
         protected override void ApplyCell(Cell value)
         {
-            if (Game.Scripts.GameLogic.GameplayFrame.Instance.GameRules.WillBeCollected(this))
+            if (GameplayFrame.Instance.GameRules.WillBeCollected(this))
             {
                 return;
             }

@@ -52,7 +52,7 @@ namespace Assets.Game.Scripts.GameLogic
             }
 
             _isPuzzleTile = AssociatedGameplayObject is PuzzleTile;
-            _beatBasedActionManager = Game.Scripts.GameLogic.GameplayFrame.Instance.BeatBasedActionManager;
+            _beatBasedActionManager = GameplayFrame.Instance.BeatBasedActionManager;
         }
 
         protected virtual void OnEnable()
