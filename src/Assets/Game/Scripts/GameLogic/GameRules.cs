@@ -59,7 +59,7 @@ namespace Assets.Game.Scripts.GameLogic
 
             if ((occupant is PuzzleTile tile && ((tile.IsBlank && targetCell.Occupant is BabySeed) || (!tile.IsBlank && targetCell.Occupant is Cherry))) || 
                 (occupant is Cherry && targetCell.Occupant is PuzzleTile puzzleTile && !puzzleTile.IsBlank) || 
-                (occupant is BabySeed && targetCell.Occupant is PuzzleTile tile2 && tile2.IsBlank)) 
+                (occupant is BabySeed && targetCell.Occupant is PuzzleTile blankTile && blankTile.IsBlank)) 
                 return MovementDecision.Move;
 
             return MovementDecision.Default;

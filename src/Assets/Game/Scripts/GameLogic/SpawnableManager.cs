@@ -149,9 +149,9 @@ namespace Assets.Game.Scripts.GameLogic
                             var entity = _newEntities[i];
                             var spawnablePuzzleTile = entity.Behaviour as SpawnablePuzzleTile;
                             var isNull = spawnablePuzzleTile == null;
-                            var go = entity.Behaviour;
+                            var behaviour = entity.Behaviour;
 
-                            if (go.gameObject.activeInHierarchy == false)
+                            if (behaviour.gameObject.activeInHierarchy == false)
                             {
                                 if (isNull ||
                                     (spawnablePuzzleTile.AlreadyCombined == false && spawnablePuzzleTile.AlreadyVaporized == false))

@@ -115,13 +115,13 @@ namespace Assets.Game.Scripts.GameLogic
                     {
                         return; // If it has not been triggered yet no evaluation is required...
                     }
-                    bool allExited = true;
-                    for (int i = 0; allExited && i < _sources.Length; i++)
+                    bool allOccupied = true;
+                    for (int i = 0; allOccupied && i < _sources.Length; i++)
                     {
                         // Just in case condition is defined as inverted... (Although currently unused)
-                        allExited &= _sources[i].Trigger.IsOccupied;
+                        allOccupied &= _sources[i].Trigger.IsOccupied;
                     }
-                    UpdateTriggeredState(!allExited);
+                    UpdateTriggeredState(!allOccupied);
                     break;
                 case EventCondition.Specific:
                     TestForSpecificStates();

@@ -46,16 +46,16 @@ namespace Assets.Game.Scripts.GameLogic
             }
         }
 
-        public event Action<CellEventTrigger, ICellOccupant> Enter = (source, trigger) => { };
-        public event Action<CellEventTrigger, ICellOccupant> Exit = (source, trigger) => { };
+        public event Action<CellEventTrigger, ICellOccupant> Enter = (trigger, occupant) => { };
+        public event Action<CellEventTrigger, ICellOccupant> Exit = (trigger, occupant) => { };
 
         public override void CreateSnapshot(ref IEntityStateSnapshot snapshot)
         {
-            if (snapshot is CellEventTriggerSnapshot cellEventTrigger)
+            if (snapshot is CellEventTriggerSnapshot cellEventTriggerSnapshot)
             {
-                cellEventTrigger.IsActive = gameObject.activeInHierarchy;
-                cellEventTrigger.Occupant = _occupant;
-                cellEventTrigger.Trigger = this;
+                cellEventTriggerSnapshot.IsActive = gameObject.activeInHierarchy;
+                cellEventTriggerSnapshot.Occupant = _occupant;
+                cellEventTriggerSnapshot.Trigger = this;
             }
             else
             {
