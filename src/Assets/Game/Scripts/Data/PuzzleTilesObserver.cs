@@ -35,29 +35,29 @@ namespace Assets.Game.Scripts.Data
 
         public void AddIdToObserve(long id)
         {
-            for (int i = 0; i < _list.Count; ++i)
+            for (int i = 0; i < _idCounts.Count; ++i)
             {
-                if (_list[i].Id == id)
+                if (_idCounts[i].Id == id)
                 {
                     return;
                 }
             }
             
-            _list.Add(new IdCountPair(id));
+            _idCounts.Add(new IdCountPair(id));
         }
 
         public int GetCount(long id)
         {
-            if (_list == null || _list.Count == 0)
+            if (_idCounts == null || _idCounts.Count == 0)
             {
                 return -1;
             }
             
-            for (int i = 0; i < _list.Count; ++i)
+            for (int i = 0; i < _idCounts.Count; ++i)
             {
-                if (_list[i].Id == id)
+                if (_idCounts[i].Id == id)
                 {
-                    return _list[i].Count;
+                    return _idCounts[i].Count;
                 }
             }
             
@@ -74,7 +74,7 @@ namespace Assets.Game.Scripts.Data
                 return this;
             }
             
-            _list = new List<IdCountPair>();
+            _idCounts = new List<IdCountPair>();
             
             var frame = _frame = GameplayFrame.Instance;
             frame.PuzzleManager.PuzzleLoaded += PuzzleManagerOnPuzzleLoaded;
@@ -137,7 +137,7 @@ namespace Assets.Game.Scripts.Data
         private void PuzzleManagerOnPuzzleUnloaded()
         {
             _gridAccessor = null;
-            _list.Clear();
+            _idCounts.Clear();
         }
 
         private void UpdateList()
@@ -147,11 +147,11 @@ namespace Assets.Game.Scripts.Data
                 return;
             }
             
-            _gridAccessor.Count<PuzzleTile>(_list);
+            _gridAccessor.Count<PuzzleTile>(_idCounts);
 
-            for (int i = 0; i < _list.Count; ++i)
+            for (int i = 0; i < _idCounts.Count; ++i)
             {
-                Changed?.Invoke(_list[i].Id, _list[i].Count);
+                Changed?.Invoke(_idCounts[i].Id, _idCounts[i].Count);
             }
         }
         
@@ -163,7 +163,7 @@ namespace Assets.Game.Scripts.Data
 
         private GameplayFrame _frame;
         private IGridAccessor _gridAccessor;
-        private List<IdCountPair> _list;
+        private List<IdCountPair> _idCounts;
         
         private bool _initialized;
     }

@@ -328,16 +328,16 @@ namespace Assets.Game.Scripts.Data
                 }
 
                 // Unpack active user file
-                IList<byte[]> pA = DataPacker.Unpack(BaseNumEncoding.FastDecoding(File.ReadAllText(StaticData.ActiveUserFilePath)));
-                if (pA.Count == 2)
+                IList<byte[]> userNames = DataPacker.Unpack(BaseNumEncoding.FastDecoding(File.ReadAllText(StaticData.ActiveUserFilePath)));
+                if (userNames.Count == 2)
                 {
                     // The first byte array is the name in ascii and the second is the same name reversed
-                    string un = System.Text.Encoding.ASCII.GetString(pA[0]);
-                    string unReversed = System.Text.Encoding.ASCII.GetString(pA[1]).Reverse();
+                    string userName = System.Text.Encoding.ASCII.GetString(userNames[0]);
+                    string userNameReversed = System.Text.Encoding.ASCII.GetString(userNames[1]).Reverse();
 
-                    if (un == unReversed)
+                    if (userName == userNameReversed)
                     {
-                        activeUserName = un;
+                        activeUserName = userName;
                     }
                 }
             }
@@ -363,12 +363,11 @@ namespace Assets.Game.Scripts.Data
                 byte[] userNameBytes = System.Text.Encoding.ASCII.GetBytes(_userName);
                 byte[] userNameReversedBytes = System.Text.Encoding.ASCII.GetBytes(_userName.Reverse());
 
-                List<byte[]> un = new List<byte[]>();
-                un.Add(userNameBytes);
-                un.Add(userNameReversedBytes);
+                List<byte[]> userNames = new List<byte[]>();
+                userNames.Add(userNameBytes);
+                userNames.Add(userNameReversedBytes);
 
-                string str = BaseNumEncoding.FastEncoding(DataPacker.Pack(un));
-                File.WriteAllText(StaticData.ActiveUserFilePath, str);
+                File.WriteAllText(StaticData.ActiveUserFilePath, BaseNumEncoding.FastEncoding(DataPacker.Pack(userNames)));
             }
             catch (Exception e)
             {
@@ -384,10 +383,10 @@ namespace Assets.Game.Scripts.Data
         {
             try
             {
-                IList<byte[]> u = DataPacker.Unpack(packed);
+                IList<byte[]> unpacked = DataPacker.Unpack(packed);
 
                 // If the given packed bytes are invalid
-                if (u == null || u.Count != 4)
+                if (unpacked == null || unpacked.Count != 4)
                 {
                     // Create an invalid header
                     header = Header.Invalid;
@@ -396,8 +395,8 @@ namespace Assets.Game.Scripts.Data
                     return false;
                 }
 
-                header = new Header(u[0], BitConverter.ToInt64(u[1], 0), BitConverter.ToInt64(u[2], 0));
-                bytes = u[3];
+                header = new Header(unpacked[0], BitConverter.ToInt64(unpacked[1], 0), BitConverter.ToInt64(unpacked[2], 0));
+                bytes = unpacked[3];
                 return true;
             }
             catch
@@ -617,12 +616,12 @@ namespace Assets.Game.Scripts.Data
         private static byte[] AddHeaderAndPack(byte[] bytes, long playTime)
         {
             long now = DateTime.UtcNow.Ticks;
-            List<byte[]> enc = new List<byte[]>();
-            enc.Add(_userNameBytes);
-            enc.Add(BitConverter.GetBytes(now));
-            enc.Add(BitConverter.GetBytes(playTime + (now - _setUserNameTimeStamp)));
-            enc.Add(bytes);
-            return DataPacker.Pack(enc);
+            List<byte[]> data = new List<byte[]>();
+            data.Add(_userNameBytes);
+            data.Add(BitConverter.GetBytes(now));
+            data.Add(BitConverter.GetBytes(playTime + (now - _setUserNameTimeStamp)));
+            data.Add(bytes);
+            return DataPacker.Pack(data);
         }
 
         #endregion
