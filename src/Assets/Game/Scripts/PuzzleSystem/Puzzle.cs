@@ -149,15 +149,15 @@ namespace Assets.Game.Scripts.PuzzleSystem
             _jNumber = maxIJ[1] - minIJ[1] + 1;
             _grid = new CheckableCell[_iNumber, _jNumber];
 
-            var w = minIJ[0] * cellWidth;
-            var h = minIJ[1] * cellHeight;
+            var xOffset = minIJ[0] * cellWidth;
+            var yOffset = minIJ[1] * cellHeight;
             for (var i = 0; i < _templateCells.Length; i++)
             {
-                var backCell = _templateCells[i];
-                var gridI = backCell.I - minIJ[0];
-                var gridJ = backCell.J - minIJ[1];
-                cellPosition.x = gridI * cellWidth + w;
-                cellPosition.y = gridJ * cellHeight + h;
+                var templateCell = _templateCells[i];
+                var gridI = templateCell.I - minIJ[0];
+                var gridJ = templateCell.J - minIJ[1];
+                cellPosition.x = gridI * cellWidth + xOffset;
+                cellPosition.y = gridJ * cellHeight + yOffset;
                 _grid[gridI, gridJ] = new CheckableCell(this, ref cellPosition, gridI, gridJ, true);
             }
 
@@ -168,8 +168,8 @@ namespace Assets.Game.Scripts.PuzzleSystem
                     if (_grid[i, j] != null)
                         continue;
 
-                    cellPosition.x = i * cellWidth + w;
-                    cellPosition.y = j * cellHeight + h;
+                    cellPosition.x = i * cellWidth + xOffset;
+                    cellPosition.y = j * cellHeight + yOffset;
                     _grid[i, j] = new CheckableCell(this, ref cellPosition, i, j, false);
                 }
             }
@@ -296,15 +296,15 @@ namespace Assets.Game.Scripts.PuzzleSystem
             if (setup == null)
                 return;
 
-            var size = new Vector3();
+            var position = new Vector3();
             var cellSize = setup.CellSize;
             Gizmos.color = new Color(1f, 0.45f, 0.95f, 0.25f);
             for (int i = 0, n = _templateCells.Length; i < n; i++)
             {
                 var templateCell = _templateCells[i];
-                size.x = templateCell.I * cellSize.x;
-                size.y = templateCell.J * cellSize.y;
-                Gizmos.DrawCube(size, cellSize);
+                position.x = templateCell.I * cellSize.x;
+                position.y = templateCell.J * cellSize.y;
+                Gizmos.DrawCube(position, cellSize);
             }
         }
 

@@ -26,21 +26,21 @@ namespace Assets.Game.Scripts.PuzzleSystem
         {
             get
             {
-                var numberOfNonDefaultIds = 0;
+                var numberOfDefaultIds = 0;
                 var ids = new Int64[_puzzlePaths.Length];
                 for (int i = 0, n = _puzzlePaths.Length; i < n; i++)
                 {
                     if (_puzzlePaths[i].Id == 0L)
-                        ++numberOfNonDefaultIds;
+                        ++numberOfDefaultIds;
                     else
-                        ids[i - numberOfNonDefaultIds] = _puzzlePaths[i].Id;
+                        ids[i - numberOfDefaultIds] = _puzzlePaths[i].Id;
                 }
 
-                if (numberOfNonDefaultIds == 0)
+                if (numberOfDefaultIds == 0)
                     return ids;
-                if (numberOfNonDefaultIds == ids.Length)
+                if (numberOfDefaultIds == ids.Length)
                     return null;
-                var newIds = new Int64[ids.Length - numberOfNonDefaultIds];
+                var newIds = new Int64[ids.Length - numberOfDefaultIds];
                 Array.Copy(ids, newIds, newIds.Length);
                 return newIds;
             }
@@ -78,9 +78,9 @@ namespace Assets.Game.Scripts.PuzzleSystem
             return null;
         }
 
-        public bool HasPuzzleWithIdx(uint puzzleId)
+        public bool HasPuzzleWithIdx(uint idx)
         {
-            return puzzleId < _puzzlePaths.Length;
+            return idx < _puzzlePaths.Length;
         }
     }
 }
