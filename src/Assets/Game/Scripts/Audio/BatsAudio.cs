@@ -61,22 +61,22 @@ namespace Assets.Game.Scripts.Audio
 
         private void UpdateAudioSourceState()
         {
-            Vector2 a = _target.position;
-            Vector2 b = transform.position;
-            float dis = Vector2.Distance(a, b);
-            bool enabled = dis < _range;
-            if (_enabled != enabled)
+            Vector2 targetPosition = _target.position;
+            Vector2 position = transform.position;
+            float distance = Vector2.Distance(targetPosition, position);
+            bool inRange = distance < _range;
+            if (_enabled != inRange)
             {
-                _enabled = enabled;
+                _enabled = inRange;
                 _audioSource.gameObject.SetActive(_enabled);
                 if (_enabled && !_audioSource.isPlaying)
                 {
                     _audioSource.Play();
                 }
             }
-            if (enabled)
+            if (inRange)
             {
-                float t = dis / _range;
+                float t = distance / _range;
                 t = t * t * t * t;
                 float dB = t * -80f;
                 _audioSource.volume = AudioMath.dBToVolume(dB);

@@ -1,3 +1,4 @@
+using Assets.Game.Scripts.Utilities;
 using Assets.Utilities.Audio;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -77,7 +78,7 @@ namespace Assets.Game.Scripts.Audio
 
         private void SoundManagerOnEnablingAudioListener()
         {
-            SceneManager.MoveGameObjectToScene(gameObject, SceneManager.GetSceneByBuildIndex(1));
+            SceneManager.MoveGameObjectToScene(gameObject, SceneManager.GetSceneByBuildIndex((int)GameScenes.Game));
             SoundManager.EnablingAudioListener -= SoundManagerOnEnablingAudioListener;
             if (_audioListener != null)
             {

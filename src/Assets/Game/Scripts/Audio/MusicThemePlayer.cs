@@ -74,10 +74,10 @@ namespace Assets.Game.Scripts.Audio
 			if (!_enabled && theme != null)
 			{
 				_mainTheme.Set(theme.MainThemeLoop, theme.MainThemeVolume, null);
-				MusicTheme.VolumeVariationHandle h0 = theme.Ambient0UseConstantVolume ? null : theme.Ambient0VolumeVariation.CreateVolumeVariationHandle();
-				_ambient0.Set(theme.AmbientLoop0, theme.Ambient0Volume, h0);
-				MusicTheme.VolumeVariationHandle h1 = theme.Ambient1UseConstantVolume ? null : theme.Ambient1VolumeVariation.CreateVolumeVariationHandle();
-				_ambient1.Set(theme.AmbientLoop1, theme.Ambient1Volume, h1);
+				MusicTheme.VolumeVariationHandle ambient0Handle = theme.Ambient0UseConstantVolume ? null : theme.Ambient0VolumeVariation.CreateVolumeVariationHandle();
+				_ambient0.Set(theme.AmbientLoop0, theme.Ambient0Volume, ambient0Handle);
+				MusicTheme.VolumeVariationHandle ambient1Handle = theme.Ambient1UseConstantVolume ? null : theme.Ambient1VolumeVariation.CreateVolumeVariationHandle();
+				_ambient1.Set(theme.AmbientLoop1, theme.Ambient1Volume, ambient1Handle);
 			}
 			else if (theme == null)
 			{
@@ -93,14 +93,14 @@ namespace Assets.Game.Scripts.Audio
 					{
 						_fadeCoroutine[0] = null;
 					}));
-				MusicTheme.VolumeVariationHandle h0 = theme.Ambient0UseConstantVolume ? null : theme.Ambient0VolumeVariation.CreateVolumeVariationHandle();
-				_fadeCoroutine[1] = StartCoroutine(_ambient0.FadeFromTo(theme.AmbientLoop0, theme.Ambient0Volume, h0,
+				MusicTheme.VolumeVariationHandle ambient0Handle = theme.Ambient0UseConstantVolume ? null : theme.Ambient0VolumeVariation.CreateVolumeVariationHandle();
+				_fadeCoroutine[1] = StartCoroutine(_ambient0.FadeFromTo(theme.AmbientLoop0, theme.Ambient0Volume, ambient0Handle,
 					_fadeDuration, () =>
 					{
 						_fadeCoroutine[1] = null;
 					}));
-				MusicTheme.VolumeVariationHandle h1 = theme.Ambient1UseConstantVolume ? null : theme.Ambient1VolumeVariation.CreateVolumeVariationHandle();
-				_fadeCoroutine[2] = StartCoroutine(_ambient1.FadeFromTo(theme.AmbientLoop1, theme.Ambient1Volume, h1,
+				MusicTheme.VolumeVariationHandle ambient1Handle = theme.Ambient1UseConstantVolume ? null : theme.Ambient1VolumeVariation.CreateVolumeVariationHandle();
+				_fadeCoroutine[2] = StartCoroutine(_ambient1.FadeFromTo(theme.AmbientLoop1, theme.Ambient1Volume, ambient1Handle,
 					_fadeDuration, () =>
 					{
 						_fadeCoroutine[2] = null;
