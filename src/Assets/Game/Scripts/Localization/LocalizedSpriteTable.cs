@@ -16,7 +16,7 @@ namespace Assets.Game.Scripts.Localization
         private static Dictionary<string, Dictionary<string, int>> _map;
         private static Dictionary<string, int> _languageMap;
         private static string _language;
-        private static LocalizedSpriteTable _ref;
+        private static LocalizedSpriteTable _activeTable;
         private static bool _initialized;
 
         public static event Action LanguageChanged;
@@ -32,7 +32,7 @@ namespace Assets.Game.Scripts.Localization
                 return null;
             }
 
-            return _ref._sprites[_languageMap[key]];
+            return _activeTable._sprites[_languageMap[key]];
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Assets.Game.Scripts.Localization
 
             _language = GetSystemLanguage();
             _languageMap = _map.TryGetValue(_language, out var languageMap) ? languageMap : _map["English"];
-            _ref = this;
+            _activeTable = this;
             _initialized = true;
         }
 

@@ -68,10 +68,10 @@ namespace Assets.Game.Scripts.Utilities
             _snapshotManager.Restored += SnapshotManagerOnRestored;
 
             _minRestorableVersion = _snapshotManager.MinRestorableVersion;
-            int specialScale = _snapshotManager.MaxPossibleNumberOfSnapshots + 1;
+            int capacityFactor = _snapshotManager.MaxPossibleNumberOfSnapshots + 1;
 
-            _stored = new List<Storable>(_initialCount * specialScale);
-            _inactive = new List<Storable>(_initialCount * specialScale);
+            _stored = new List<Storable>(_initialCount * capacityFactor);
+            _inactive = new List<Storable>(_initialCount * capacityFactor);
             _inUse = new List<Storable>(_initialCount);
 
             for (int i = 0; i < _stored.Capacity; i++)

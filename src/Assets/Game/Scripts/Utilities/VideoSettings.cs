@@ -46,22 +46,22 @@ namespace Assets.Game.Scripts.Utilities
         private static List<Resolution> SelectResolutions(Resolution[] resolutions)
         {
             List<Resolution> selection = new(resolutions.Length);
-            Dictionary<int, List<Resolution>> same = new(resolutions.Length);
+            Dictionary<int, List<Resolution>> groups = new(resolutions.Length);
 
             // Group resolutions by width and height; entries in one group differ in refresh rate only
             for (int i = 0; i < resolutions.Length; i++)
             {
                 int hash = resolutions[i].width * 10_000 + resolutions[i].height;
-                if (!same.ContainsKey(hash))
+                if (!groups.ContainsKey(hash))
                 {
-                    same[hash] = new List<Resolution>();
+                    groups[hash] = new List<Resolution>();
                 }
 
-                same[hash].Add(resolutions[i]);
+                groups[hash].Add(resolutions[i]);
             }
 
             // Select one resolution from each group, preferring 60 Hz, then the lowest rate above 60 Hz, then the highest rate
-            foreach (var keyValuePair in same)
+            foreach (var keyValuePair in groups)
             {
                 List<Resolution> values = keyValuePair.Value;
                 if (values.Count < 2)
