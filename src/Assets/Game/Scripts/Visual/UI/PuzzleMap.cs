@@ -50,7 +50,7 @@ namespace Assets.Game.Scripts.Visual.UI
 		private Transform _spotsRoot;
 		private Transform _edgesRoot;
 
-		private Dictionary<long, MapNodeState> _idToIdxMap;
+		private Dictionary<long, MapNodeState> _idToNodeState;
 		private Dictionary<int, List<int>> _dependencies;
 
 		private MapSpot[] _mapSpots;
@@ -103,10 +103,10 @@ namespace Assets.Game.Scripts.Visual.UI
 		{
 			get
 			{
-				if (_idToIdxMap == null || _idToIdxMap.Count == 0) { return 0; }
+				if (_idToNodeState == null || _idToNodeState.Count == 0) { return 0; }
 
 				uint count = 0;
-				foreach (MapNodeState mapNodeState in _idToIdxMap.Values)
+				foreach (MapNodeState mapNodeState in _idToNodeState.Values)
 				{
 					if (mapNodeState.PuzzleState == PuzzleState.Solved)
 					{
@@ -131,9 +131,9 @@ namespace Assets.Game.Scripts.Visual.UI
 		{
 			get
 			{
-				if (_idToIdxMap == null || _idToIdxMap.Count == 0) { return false; }
+				if (_idToNodeState == null || _idToNodeState.Count == 0) { return false; }
 				
-				foreach (MapNodeState mapNodeState in _idToIdxMap.Values)
+				foreach (MapNodeState mapNodeState in _idToNodeState.Values)
 				{
 					if (mapNodeState.PuzzleState == PuzzleState.Locked)
 					{
@@ -165,14 +165,14 @@ namespace Assets.Game.Scripts.Visual.UI
 			}
 			else
 			{
-				if (_idToIdxMap == null)
+				if (_idToNodeState == null)
 				{
 					Debug.LogError("Map not initialized! (check if the mal is enabled in hierarchy)");
 					Debug.Break();
 					return;
                 }
 
-				_selectedSpot = _idToIdxMap[_nodes[_startNodeIdx].PuzzleId].MapSpot;
+				_selectedSpot = _idToNodeState[_nodes[_startNodeIdx].PuzzleId].MapSpot;
 				ShowSelectedSpotMarker();
 
 				PlaceSelectedSpotMarker(_selectedSpot);
@@ -189,32 +189,32 @@ namespace Assets.Game.Scripts.Visual.UI
 		/// </summary>
 		public int IdToOrder(long puzzleId)
 		{
-			if (!_idToIdxMap.ContainsKey(puzzleId))
+			if (!_idToNodeState.ContainsKey(puzzleId))
 			{
 				return -1;
             }
 			
-			return _nodes[_idToIdxMap[puzzleId].NodeIdx].Order;
+			return _nodes[_idToNodeState[puzzleId].NodeIdx].Order;
 		}
 
 		public bool IsLocked(long puzzleId)
 		{
-			if (!_idToIdxMap.ContainsKey(puzzleId))
+			if (!_idToNodeState.ContainsKey(puzzleId))
 			{
 				return false;
             }
 			
-			return _idToIdxMap[puzzleId].PuzzleState == PuzzleState.Locked;
+			return _idToNodeState[puzzleId].PuzzleState == PuzzleState.Locked;
 		}
 
 		public bool IsSolved(long puzzleId)
 		{
-			if (!_idToIdxMap.ContainsKey(puzzleId))
+			if (!_idToNodeState.ContainsKey(puzzleId))
 			{
 				return false;
             }
 			
-			return _idToIdxMap[puzzleId].PuzzleState == PuzzleState.Solved;
+			return _idToNodeState[puzzleId].PuzzleState == PuzzleState.Solved;
 		}
 
 		public void ManagedLateUpdate()
@@ -229,7 +229,7 @@ namespace Assets.Game.Scripts.Visual.UI
 					return;
                 }
 
-				MapNodeState state = _idToIdxMap[_solvedPuzzleId];
+				MapNodeState state = _idToNodeState[_solvedPuzzleId];
 				if (state.PuzzleState == PuzzleState.Solved)
 				{
 					// The managed calling could happen after the document saves for the unlocked puzzle, but before the current puzzle is marked as 'solved'
@@ -251,7 +251,7 @@ namespace Assets.Game.Scripts.Visual.UI
 				);
 
 				_unlocking = true;
-				_idToIdxMap[_solvedPuzzleId] = state;
+				_idToNodeState[_solvedPuzzleId] = state;
 				_solvedPuzzleId = 0;
 			}
 
@@ -289,13 +289,13 @@ namespace Assets.Game.Scripts.Visual.UI
 				MapNode bestNode = null;
 				float dirSimilarityToBestNode = -1.0f;
 
-				MapNodeState selectedNodeState = _idToIdxMap[_selectedSpot.PuzzleId];
+				MapNodeState selectedNodeState = _idToNodeState[_selectedSpot.PuzzleId];
 				MapNode selectedNode = _nodes[selectedNodeState.NodeIdx];
 
 				for (int i = 0; i < selectedNode.NextPuzzleIndices.Length; i++)
 				{
 					MapNode node = _nodes[selectedNode.NextPuzzleIndices[i]];
-					if (_idToIdxMap[node.PuzzleId].PuzzleState != PuzzleState.Locked)
+					if (_idToNodeState[node.PuzzleId].PuzzleState != PuzzleState.Locked)
 					{
 						Vector2 nodeNormDir = (node.Position - selectedNode.Position).normalized;
 						float dirSimilarityToNode = Vector2.Dot(cursorDirection, nodeNormDir);
@@ -310,7 +310,7 @@ namespace Assets.Game.Scripts.Visual.UI
 				for (int i = 0; i < selectedNode.RequiredPuzzleIndices.Length; i++)
 				{
 					MapNode node = _nodes[selectedNode.RequiredPuzzleIndices[i]];
-					if (_idToIdxMap[node.PuzzleId].PuzzleState != PuzzleState.Locked)
+					if (_idToNodeState[node.PuzzleId].PuzzleState != PuzzleState.Locked)
 					{
 						Vector2 nodeNormDir = (node.Position - selectedNode.Position).normalized;
 						float dirSimilarityToNode = Vector2.Dot(cursorDirection, nodeNormDir);
@@ -324,7 +324,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
 				if (bestNode != null && dirSimilarityToBestNode > 0.7f)
 				{
-					PlaceSelectedSpotMarker(_idToIdxMap[bestNode.PuzzleId].MapSpot);
+					PlaceSelectedSpotMarker(_idToNodeState[bestNode.PuzzleId].MapSpot);
 				}
 
 				if (_dragging)
@@ -432,13 +432,13 @@ namespace Assets.Game.Scripts.Visual.UI
 
 				if (i == _startNodeIdx)
 				{
-					_idToIdxMap[node.PuzzleId].PuzzleState = PuzzleState.Unlocked;
+					_idToNodeState[node.PuzzleId].PuzzleState = PuzzleState.Unlocked;
 					_mapSpots[i].ReInitState(MapSpot.MapSpotState.Ready);
 					firstSpot = _mapSpots[i];
 				}
 				else
 				{
-					_idToIdxMap[node.PuzzleId].PuzzleState = PuzzleState.Locked;
+					_idToNodeState[node.PuzzleId].PuzzleState = PuzzleState.Locked;
 					_mapSpots[i].ReInitState(MapSpot.MapSpotState.Hidden);
 				}
 			}
@@ -535,7 +535,7 @@ namespace Assets.Game.Scripts.Visual.UI
 			bool isProgress = false;
 			Player player = GameplayFrame.Player;
 
-			_idToIdxMap = new Dictionary<long, MapNodeState>(_nodes.Length);
+			_idToNodeState = new Dictionary<long, MapNodeState>(_nodes.Length);
 			_mapSpots = new MapSpot[_nodes.Length];
 			_edges = new HashSet<Edge>();
 			
@@ -650,20 +650,20 @@ namespace Assets.Game.Scripts.Visual.UI
 					mapSpot.FinishInit();
 				}
 
-				_idToIdxMap[node.PuzzleId] = new MapNodeState(i, state, mapSpot);
+				_idToNodeState[node.PuzzleId] = new MapNodeState(i, state, mapSpot);
 				_mapSpots[i] = mapSpot;
 			}
 
 			for (int i = 0; i < _nodes.Length; i++)
 			{
 				MapNode node = _nodes[i];
-				MapNodeState nodeState = _idToIdxMap[node.PuzzleId];
+				MapNodeState nodeState = _idToNodeState[node.PuzzleId];
 
 				if (node.NextPuzzleIndices != null && node.NextPuzzleIndices.Length > 0)
 				{
 					for (int j = 0; j < node.NextPuzzleIndices.Length; j++)
 					{
-						if (_idToIdxMap[_nodes[node.NextPuzzleIndices[j]].PuzzleId].PuzzleState == PuzzleState.Locked)
+						if (_idToNodeState[_nodes[node.NextPuzzleIndices[j]].PuzzleId].PuzzleState == PuzzleState.Locked)
 						{
 							continue;
                         }
@@ -677,7 +677,7 @@ namespace Assets.Game.Scripts.Visual.UI
 					for (int j = 0; j < node.DependencyPuzzleIndices.Length; j++)
 					{
 						MapNode depNode = _nodes[node.DependencyPuzzleIndices[j]];
-						nodeState.MapSpot.AddDependencyLinkTo(_idToIdxMap[depNode.PuzzleId].MapSpot);
+						nodeState.MapSpot.AddDependencyLinkTo(_idToNodeState[depNode.PuzzleId].MapSpot);
 					}
 				}
 			}
@@ -691,15 +691,15 @@ namespace Assets.Game.Scripts.Visual.UI
 			{
 				long puzzleId = UserData.LastPlayedPuzzle;
 
-				if (!UserData.MapControlsExplained || puzzleId == 0 || !_idToIdxMap.ContainsKey(puzzleId))
+				if (!UserData.MapControlsExplained || puzzleId == 0 || !_idToNodeState.ContainsKey(puzzleId))
 				{
 					puzzleId = _nodes[_startNodeIdx].PuzzleId;
                 }
 
 				ShowSelectedSpotMarker();
 
-				PlaceSelectedSpotMarker(_idToIdxMap[puzzleId].MapSpot);
-				UpdateMusicTheme(_idToIdxMap[puzzleId].MapSpot);
+				PlaceSelectedSpotMarker(_idToNodeState[puzzleId].MapSpot);
+				UpdateMusicTheme(_idToNodeState[puzzleId].MapSpot);
 			}
 			else
 			{
@@ -738,7 +738,7 @@ namespace Assets.Game.Scripts.Visual.UI
 			
 			long solvedId = GameplayFrame.PuzzleManager.CurrentPuzzleId;
 
-			if (!_idToIdxMap.ContainsKey(solvedId))
+			if (!_idToNodeState.ContainsKey(solvedId))
 			{
 				return;
             }
@@ -751,7 +751,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
 			if (_selectedSpot == null)
 			{
-				MapSpot startSpot = _idToIdxMap[_nodes[_startNodeIdx].PuzzleId].MapSpot;
+				MapSpot startSpot = _idToNodeState[_nodes[_startNodeIdx].PuzzleId].MapSpot;
 				PlaceSelectedSpotMarker(startSpot);
 			}
 		}
@@ -771,7 +771,7 @@ namespace Assets.Game.Scripts.Visual.UI
 				for (int i = 0; i < affectedNodes.Count; i++)
 				{
 					MapNode affectedNode = _nodes[affectedNodes[i]];
-					MapNodeState affectedState = _idToIdxMap[affectedNode.PuzzleId];
+					MapNodeState affectedState = _idToNodeState[affectedNode.PuzzleId];
 					if (affectedState.PuzzleState != PuzzleState.LockedByDependency)
 					{
 						continue;
@@ -784,7 +784,7 @@ namespace Assets.Game.Scripts.Visual.UI
 						int fullfullledDependencies = 0;
 						for (int j = 0; j < dependencies.Length; j++)
 						{
-							MapNodeState depState = _idToIdxMap[_nodes[dependencies[j]].PuzzleId];
+							MapNodeState depState = _idToNodeState[_nodes[dependencies[j]].PuzzleId];
 							if (depState.PuzzleState == PuzzleState.Solved)
 							{
 								affectedState.MapSpot.RemoveDependencyLinkTo(depState.MapSpot);
@@ -828,13 +828,13 @@ namespace Assets.Game.Scripts.Visual.UI
 						continue;
                     }
 					
-					if (!_idToIdxMap.ContainsKey(nextMapNode.PuzzleId))
+					if (!_idToNodeState.ContainsKey(nextMapNode.PuzzleId))
 					{
 						// Saved puzzles could contain different lists of the puzzles
 						continue;
                     }
 					
-					MapNodeState nextMapNodeState = _idToIdxMap[nextMapNode.PuzzleId];
+					MapNodeState nextMapNodeState = _idToNodeState[nextMapNode.PuzzleId];
 
 					if (nextMapNodeState.PuzzleState != PuzzleState.Locked)
 					{
@@ -851,7 +851,7 @@ namespace Assets.Game.Scripts.Visual.UI
 						int fullfilledDependency = 0;
 						for (int j = 0; j < dependencies.Length; j++)
 						{
-							MapNodeState otherState = _idToIdxMap[_nodes[dependencies[j]].PuzzleId];
+							MapNodeState otherState = _idToNodeState[_nodes[dependencies[j]].PuzzleId];
 							if (otherState.PuzzleState == PuzzleState.Solved)
 							{
 								nextMapNodeState.MapSpot.RemoveDependencyLinkTo(otherState.MapSpot);
@@ -930,7 +930,7 @@ namespace Assets.Game.Scripts.Visual.UI
 					info.MapNodeState.MapSpot.State = MapSpot.MapSpotState.LockedByDependency;
 				}
 
-				_idToIdxMap[info.MapNode.PuzzleId] = info.MapNodeState;
+				_idToNodeState[info.MapNode.PuzzleId] = info.MapNodeState;
 
 				if (willCreateDots)
 				{
@@ -943,7 +943,7 @@ namespace Assets.Game.Scripts.Visual.UI
 
 		private IEnumerator UnlockFinalPuzzle(MapNodeState sourceMapSpotState)
 		{
-			MapNodeState finalMapNodeState = _idToIdxMap[_finalPuzzleId];
+			MapNodeState finalMapNodeState = _idToNodeState[_finalPuzzleId];
 			MapNode finalMapNode = _nodes[finalMapNodeState.NodeIdx];
 			
 			MapSpot finalMapSpot = finalMapNodeState.MapSpot;
@@ -981,7 +981,7 @@ namespace Assets.Game.Scripts.Visual.UI
             
 			finalMapNodeState.PuzzleState = PuzzleState.Unlocked;
 			finalMapNodeState.MapSpot.State = MapSpot.MapSpotState.Ready;
-			_idToIdxMap[finalMapNode.PuzzleId] = finalMapNodeState;
+			_idToNodeState[finalMapNode.PuzzleId] = finalMapNodeState;
 
 			if (willCreateDots)
 			{
@@ -996,7 +996,7 @@ namespace Assets.Game.Scripts.Visual.UI
 		{
 			for (int i = _bonusPuzzleIds.Length - 1; i >= 0; i--)
 			{
-				MapNodeState state = _idToIdxMap[_bonusPuzzleIds[i]];
+				MapNodeState state = _idToNodeState[_bonusPuzzleIds[i]];
 				MapNode mapNode = _nodes[state.NodeIdx];
 				MapSpot spot = state.MapSpot;
 				
@@ -1029,13 +1029,13 @@ namespace Assets.Game.Scripts.Visual.UI
 
 		private bool ReadyToUnlockFinalPuzzle()
 		{
-			if (_idToIdxMap.ContainsKey(_finalPuzzleId) && _idToIdxMap[_finalPuzzleId].PuzzleState != PuzzleState.Locked)
+			if (_idToNodeState.ContainsKey(_finalPuzzleId) && _idToNodeState[_finalPuzzleId].PuzzleState != PuzzleState.Locked)
 			{
 				// Unlocked or Solved
 				return false;
             }
 			
-			foreach (KeyValuePair<long, MapNodeState> idToMapNodeState in _idToIdxMap)
+			foreach (KeyValuePair<long, MapNodeState> idToMapNodeState in _idToNodeState)
 			{
 				if (!IsBonusPuzzle(idToMapNodeState.Key) &&
 					idToMapNodeState.Value.PuzzleState != PuzzleState.Solved &&
@@ -1062,7 +1062,7 @@ namespace Assets.Game.Scripts.Visual.UI
 				int reqIdx = node.RequiredPuzzleIndices[i];
 				MapNode reqNode = _nodes[reqIdx];
 
-				if (_idToIdxMap[reqNode.PuzzleId].PuzzleState == PuzzleState.Locked)
+				if (_idToNodeState[reqNode.PuzzleId].PuzzleState == PuzzleState.Locked)
 				{
 					continue;
                 }
@@ -1159,8 +1159,8 @@ namespace Assets.Game.Scripts.Visual.UI
 
 			if (_selectedSpotMarker.gameObject.activeInHierarchy)
 			{
-				bool lockedInteraction = spot.State == MapSpot.MapSpotState.Ready || spot.State == MapSpot.MapSpotState.Finished;
-				_selectedSpotMarker.SetPosition(spot.transform.position, lockedInteraction);
+				bool puzzleCanBePlayed = spot.State == MapSpot.MapSpotState.Ready || spot.State == MapSpot.MapSpotState.Finished;
+				_selectedSpotMarker.SetPosition(spot.transform.position, puzzleCanBePlayed);
 			}
 			else
 			{
