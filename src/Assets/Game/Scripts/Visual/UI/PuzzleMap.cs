@@ -1199,8 +1199,7 @@ namespace Assets.Game.Scripts.Visual.UI
 			{
 				if (obj is null) { return false; }
 
-                object objAsPart = obj;
-				return objAsPart is Edge other && Equals(other);
+				return obj is Edge other && Equals(other);
 			}
 
 			public override int GetHashCode() => Id0.GetHashCode() ^ Id1.GetHashCode();
