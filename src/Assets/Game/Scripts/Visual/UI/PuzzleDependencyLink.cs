@@ -10,7 +10,7 @@ namespace Assets.Game.Scripts.Visual.UI
         [SerializeField] private GameObject _particle;
         [SerializeField] private float _distanceBetweenDots;
 
-        private List<SpriteRenderer> _list;
+        private List<SpriteRenderer> _dots;
 
         public void Place(Vector3 from, Vector3 to)
         {
@@ -30,15 +30,15 @@ namespace Assets.Game.Scripts.Visual.UI
                 return;
             }
 
-            var calcs = Mathf.FloorToInt(distance / _distanceBetweenDots);
+            var dotCount = Mathf.FloorToInt(distance / _distanceBetweenDots);
             // Too close to show anything
-            if (calcs < 2)
+            if (dotCount < 2)
             {
                 _particle.gameObject.SetActiveSafe(false);
                 return;
             }
             // Only single particle fit
-            if (calcs == 2)
+            if (dotCount == 2)
             {
                 _particle.transform.position = (from + to) / 2;
                 _particle.gameObject.SetActiveSafe(true);
@@ -51,39 +51,39 @@ namespace Assets.Game.Scripts.Visual.UI
             if (Vector3.Dot(up, Vector3.right) > 0)
                 angle = 360 - angle;
 
-            _list = new List<SpriteRenderer>(32);
+            _dots = new List<SpriteRenderer>(32);
 
             // Position each dot
-            var d = (to - from) / (float)calcs;
-            _particle.transform.localPosition = d * 2;
+            var step = (to - from) / dotCount;
+            _particle.transform.localPosition = step * 2;
             _particle.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
             _particle.transform.localScale = new Vector3(1.25f, 2.5f, 1f);
             _particle.gameObject.SetActiveSafe(true);
-            _list.Add(_particle.GetComponentInChildren<SpriteRenderer>());
-            for (var i = 3; i < calcs - 1; i++)
+            _dots.Add(_particle.GetComponentInChildren<SpriteRenderer>());
+            for (var i = 3; i < dotCount - 1; i++)
             {
                 var dot = Instantiate(_particle.gameObject, transform);
-                dot.transform.localPosition = d * i;
+                dot.transform.localPosition = step * i;
                 dot.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
                 dot.transform.localScale = new Vector3(1.25f, 2.5f, 1f);
                 dot.SetActiveSafe(true);
 
-                _list.Add(dot.GetComponentInChildren<SpriteRenderer>());
+                _dots.Add(dot.GetComponentInChildren<SpriteRenderer>());
             }
         }
 
         private void LateUpdate()
         {
-            if (_list == null)
+            if (_dots == null)
                 return;
 
-            for (var i = 0; i < _list.Count; i++)
+            for (var i = 0; i < _dots.Count; i++)
             {
-                var k = 1f - Mathf.Abs(Mathf.Sin(i - Time.time * 3.14159265f));
+                var k = 1f - Mathf.Abs(Mathf.Sin(i - Time.time * Mathf.PI));
                 var color = _colors.Evaluate(k);
                 color.a = k;
-                _list[i].color = color;
-                _list[i].transform.localScale = new Vector3(k, k, 1);
+                _dots[i].color = color;
+                _dots[i].transform.localScale = new Vector3(k, k, 1);
             }
         }
     }
