@@ -157,25 +157,25 @@ namespace Assets.Game.Scripts.Visual.UI
 
             var maxNumberOfSnapshots = _snapshotManager.MaxPossibleNumberOfSnapshots;
 
-            var t = _singleSnapshotTemplate.texture;
-            _cellWidth = t.width + this._padding * 2; // [(w + padding)]
-            _cellHeight = t.height + this._padding * 2; // [(h + padding)]
+            var template = _singleSnapshotTemplate.texture;
+            _cellWidth = template.width + this._padding * 2; // [(w + padding)]
+            _cellHeight = template.height + this._padding * 2; // [(h + padding)]
 
-            var c = Mathf.Log(2);
-            var wPowerTmp = Mathf.Ceil(Mathf.Log(Mathf.Sqrt(maxNumberOfSnapshots) * _cellWidth) / c);
-            var wPower = Mathf.CeilToInt(Mathf.Pow(2, wPowerTmp));
+            var ln2 = Mathf.Log(2);
+            var wExponent = Mathf.Ceil(Mathf.Log(Mathf.Sqrt(maxNumberOfSnapshots) * _cellWidth) / ln2);
+            var wPower = Mathf.CeilToInt(Mathf.Pow(2, wExponent));
 
             _xMaxNum = Mathf.FloorToInt((float) wPower / this._cellWidth); // [w]
             _yMaxNum = Mathf.CeilToInt((float) maxNumberOfSnapshots / _xMaxNum); // [h]
 
 
-            var hPowerTmp = Mathf.Ceil(Mathf.Log(_yMaxNum * _cellHeight) / c);
-            var hPower = Mathf.CeilToInt(Mathf.Pow(2, hPowerTmp));
+            var hExponent = Mathf.Ceil(Mathf.Log(_yMaxNum * _cellHeight) / ln2);
+            var hPower = Mathf.CeilToInt(Mathf.Pow(2, hExponent));
 
-            _pictureWidth = Mathf.RoundToInt(t.width * _relativePictureWidth);
-            _pictureHeight = Mathf.RoundToInt(t.height * _relativePictureHeight);
-            if (_pictureWidth % 2 != t.width % 2) _pictureWidth++;
-            if (_pictureHeight % 2 != t.height % 2) _pictureHeight++;
+            _pictureWidth = Mathf.RoundToInt(template.width * _relativePictureWidth);
+            _pictureHeight = Mathf.RoundToInt(template.height * _relativePictureHeight);
+            if (_pictureWidth % 2 != template.width % 2) _pictureWidth++;
+            if (_pictureHeight % 2 != template.height % 2) _pictureHeight++;
             _pictureXOffset = Mathf.FloorToInt((_cellWidth - _pictureWidth) / 2.0f);
             _pictureYOffset = Mathf.FloorToInt((_cellHeight - _pictureHeight) / 2.0f);
             if (_pictureXOffset < _pictureYOffset) _pictureYOffset = _pictureXOffset;
@@ -188,9 +188,9 @@ namespace Assets.Game.Scripts.Visual.UI
                 pixels[i] = placeholder;
             _atlas.SetPixels(pixels);
 
-            var snapWidth = t.width;
-            var snapHeight = t.height;
-            var colors = t.GetPixels(0, 0, snapWidth, snapHeight, 0);
+            var snapWidth = template.width;
+            var snapHeight = template.height;
+            var colors = template.GetPixels(0, 0, snapWidth, snapHeight, 0);
 
             var snapIdx = 0;
             for (var y = 0; snapIdx < maxNumberOfSnapshots && y < _yMaxNum; y++)
