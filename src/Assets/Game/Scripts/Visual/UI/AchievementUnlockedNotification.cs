@@ -39,12 +39,12 @@ namespace Assets.Game.Scripts.Visual.UI
       }
 
       _inProgress = true;
-      void InitParticles()
+      void ShowBadge()
       {
 	_badge?.gameObject.SetActiveSafe(true);
 	_inProgress = false;
       }
-      this.ExecuteWithDelay(InitParticles, _delay);
+      this.ExecuteWithDelay(ShowBadge, _delay);
     }
 
     private void UpdateOffset(float activeOrthographicSize, float defaultOrthographicSize)

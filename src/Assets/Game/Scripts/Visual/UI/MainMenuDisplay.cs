@@ -143,8 +143,8 @@ namespace Assets.Game.Scripts.Visual.UI
         private void VideoSettingsOnResolutionChanged(int width, int height)
         {
             var cameraSize = Camera.main.orthographicSize;
-            var newY = cameraSize / height * width;
-            transform.localPosition = new Vector3(newY, cameraSize, _mainMenuButton.transform.localPosition.z);
+            var newX = cameraSize / height * width;
+            transform.localPosition = new Vector3(newX, cameraSize, _mainMenuButton.transform.localPosition.z);
         }
     }
 }

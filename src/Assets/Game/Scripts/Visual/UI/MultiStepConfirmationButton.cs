@@ -87,12 +87,12 @@ namespace Assets.Game.Scripts.Visual.UI
             while (passedTime < _confirmationDuration)
             {
                 passedTime += Time.deltaTime;
-                float calculatedValue = passedTime / _confirmationDuration;
+                float progress = passedTime / _confirmationDuration;
 
-                if (calculatedValue > 1f)
-                    calculatedValue = 1f;
+                if (progress > 1f)
+                    progress = 1f;
 
-                State = 1f - (1f - calculatedValue) * (1f - calculatedValue);
+                State = 1f - (1f - progress) * (1f - progress);
                 yield return new WaitForEndOfFrame();
             }
             

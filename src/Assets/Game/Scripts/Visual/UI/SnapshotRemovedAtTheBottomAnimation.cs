@@ -78,8 +78,8 @@ namespace Assets.Game.Scripts.Visual.UI
                     tNormalized = 1f;
                 }
 
-                float speed = tNormalized * tNormalized;
-                transform.localPosition = startPosition + new Vector3(0f, -_fallDistance * speed, 0f);
+                float fallProgress = tNormalized * tNormalized;
+                transform.localPosition = startPosition + new Vector3(0f, -_fallDistance * fallProgress, 0f);
                 transform.localRotation = Quaternion.AngleAxis(startAngle + tNormalized * angle, Vector3.forward);
                 _card.sortingOrder = Mathf.RoundToInt(_picture.transform.position.y * 100f + 10000f);
                 _picture.sortingOrder = _card.sortingOrder + 1;

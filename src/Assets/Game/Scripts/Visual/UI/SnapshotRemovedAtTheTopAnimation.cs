@@ -97,13 +97,13 @@ namespace Assets.Game.Scripts.Visual.UI
                 transform.localRotation = Quaternion.AngleAxis(startAngle + tNormalized * angle, Vector3.forward);
                 if(remainingFadeInDelay <= 0f && !colorBlended)
                 {
-                    float tNormalizedSquared = (t - _colorFadeInDelay) / _colorFadeInDuration;
-                    if(tNormalizedSquared >= 1f)
+                    float colorFadeProgress = (t - _colorFadeInDelay) / _colorFadeInDuration;
+                    if(colorFadeProgress >= 1f)
                     {
                         colorBlended = true;
-                        tNormalizedSquared = 1f;
+                        colorFadeProgress = 1f;
                     }
-                    _picture.color = Color.Lerp(Color.white, _pictureColor, tNormalizedSquared);
+                    _picture.color = Color.Lerp(Color.white, _pictureColor, colorFadeProgress);
                 }
                 remainingFadeInDelay -= Time.deltaTime;
                 _card.sortingOrder = Mathf.RoundToInt(_picture.transform.position.y * 100f + 10000f);

@@ -327,9 +327,9 @@ namespace Assets.Game.Scripts.Visual.UI
                     tNormalized = 1f;
                 }
 
-                float speed = -tNormalized * tNormalized * (2f * tNormalized - 3f);   // smooth step
+                float progress = -tNormalized * tNormalized * (2f * tNormalized - 3f);   // smooth step
                 Vector3 position = _stackBackground.transform.position;
-                position.x = Mathf.Lerp(xFrom, xTo, speed);
+                position.x = Mathf.Lerp(xFrom, xTo, progress);
                 _stackBackground.transform.position = position;
 
                 yield return new WaitForEndOfFrame();
