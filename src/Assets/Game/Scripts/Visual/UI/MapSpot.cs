@@ -138,38 +138,38 @@ namespace Assets.Game.Scripts.Visual.UI
             {
                 if (value == MapSpotState.Finished)
                 {
-                    IList<long> puzzleIds = null;
+                    IList<long> puzzleTileIds = null;
                     var flags = GameplayFrame.Instance.Player.GetFlags(_puzzleId);
-                    PuzzleTileIdToColorFlagMap.Instance.ToPuzzleTileIds(flags, ref puzzleIds);
+                    PuzzleTileIdToColorFlagMap.Instance.ToPuzzleTileIds(flags, ref puzzleTileIds);
 
-                    if (puzzleIds == null || puzzleIds.Count == 0  || _flowerCollection == null)
+                    if (puzzleTileIds == null || puzzleTileIds.Count == 0  || _flowerCollection == null)
                     {
                         for (int index = 0; index < _flowers.Length; index++)
                             _flowers[index].gameObject.SetActiveSafe(false);
                     }
                     else
                     {
-                        if (puzzleIds.Count == 1)
+                        if (puzzleTileIds.Count == 1)
                         {
-                            var flowers = _flowerCollection.Get(puzzleIds[0]);
+                            var flowers = _flowerCollection.Get(puzzleTileIds[0]);
                             _flowers[0].sprite = flowers[0];
                             _flowers[1].sprite = flowers[1];
                         }
-                        else if (puzzleIds.Count == 2)
+                        else if (puzzleTileIds.Count == 2)
                         {
-                            _flowers[0].sprite = _flowerCollection.Get(puzzleIds[0])[0];
-                            _flowers[1].sprite = _flowerCollection.Get(puzzleIds[1])[1];
+                            _flowers[0].sprite = _flowerCollection.Get(puzzleTileIds[0])[0];
+                            _flowers[1].sprite = _flowerCollection.Get(puzzleTileIds[1])[1];
                         }
                         else
                         {
-                            _flowers[0].sprite = _flowerCollection.Get(puzzleIds[0])[0];
-                            _flowers[1].sprite = _flowerCollection.Get(puzzleIds[1])[1];
-                            _flowers[2].sprite = _flowerCollection.Get(puzzleIds[2])[1];
+                            _flowers[0].sprite = _flowerCollection.Get(puzzleTileIds[0])[0];
+                            _flowers[1].sprite = _flowerCollection.Get(puzzleTileIds[1])[1];
+                            _flowers[2].sprite = _flowerCollection.Get(puzzleTileIds[2])[1];
                         }
 
                         _flowers[0].gameObject.SetActiveSafe(true);
                         _flowers[1].gameObject.SetActiveSafe(true);
-                        _flowers[2].gameObject.SetActiveSafe(puzzleIds.Count == 3);
+                        _flowers[2].gameObject.SetActiveSafe(puzzleTileIds.Count == 3);
                     }
                 }
                 
