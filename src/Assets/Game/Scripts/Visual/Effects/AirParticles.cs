@@ -126,17 +126,17 @@ namespace Assets.Game.Scripts.Visual.Effects
 
                 if (particle.Time < particle.LifeTime)
                 {
-                    var time = particle.Time / particle.LifeTime * 2.0f - 1.0f;
-                    var speed = 1.0f - time * time * time * time;
+                    var normTime = particle.Time / particle.LifeTime * 2.0f - 1.0f;
+                    var intensity = 1.0f - normTime * normTime * normTime * normTime;
                     var color = particle.Renderer.color;
-                    color.a = speed * particle.Size;
+                    color.a = intensity * particle.Size;
                     particle.Renderer.color = color;
                     particle.Renderer.sortingOrder = Mathf.RoundToInt(1000 * particle.Renderer.transform.position.y);
 
                     float seed = particle.Renderer.transform.position.x + particle.Renderer.transform.position.y;
-                    var direction = (Mathf.PerlinNoise(seed * _frequency, 0) - 0.5f) * 2 * _angle;
+                    var angle = (Mathf.PerlinNoise(seed * _frequency, 0) - 0.5f) * 2 * _angle;
 
-                    particle.Direction = Quaternion.AngleAxis(direction, Vector3.forward) * particle.Direction;
+                    particle.Direction = Quaternion.AngleAxis(angle, Vector3.forward) * particle.Direction;
                     particle.Renderer.transform.position += particle.Direction * Mathf.PerlinNoise(0, seed) * _speed * deltaTime;
                 }
                 else if (_particles[i].Renderer.gameObject.activeInHierarchy)

@@ -29,11 +29,11 @@ namespace Assets.Game.Scripts.Visual.Effects
 
         private void OnEnable()
         {
-            float o = -_ringScaleDuration / _times.Length;
+            float timeStep = -_ringScaleDuration / _times.Length;
             for (int i = 0; i < _rings.Length; i++)
             {
                 _rings[i].gameObject.SetActiveSafe(i == 0);
-                _times[i] = i * o;
+                _times[i] = i * timeStep;
             }
         }
 

@@ -169,16 +169,16 @@ namespace Assets.Game.Scripts.Visual.Effects
             var overallScale = true;
             var nextScaleChangeTimer = 0f;
 
-            var _tRing = 0f;
+            var tRing = 0f;
             int toUpdateCounter;
 
             do
             {
-                if (_tRing < _ringLifeTime)
+                if (tRing < _ringLifeTime)
                 {
-                    _tRing += Time.deltaTime;
+                    tRing += Time.deltaTime;
 
-                    var t = _tRing / _ringLifeTime;
+                    var t = tRing / _ringLifeTime;
 
                     if (t < 1f)
                     {
@@ -211,12 +211,12 @@ namespace Assets.Game.Scripts.Visual.Effects
                         v = 1f;
                     }
 
-                    float f = v - 1;
-                    var v1 = 1f - f * f * f * f;
+                    float tt = v - 1;
+                    var easeOut = 1f - tt * tt * tt * tt;
 
-                    _sprites[i].transform.localPosition = _direction[i] * Mathf.Lerp(_startRange, _range[i], v1);
-                    var v2 = (v - 0.5f) * 2f;
-                    var alpha = 1f - (v2 * v2);
+                    _sprites[i].transform.localPosition = _direction[i] * Mathf.Lerp(_startRange, _range[i], easeOut);
+                    var centeredT = (v - 0.5f) * 2f;
+                    var alpha = 1f - (centeredT * centeredT);
 
                     var color = _sprites[i].color;
                     color.a = alpha * (overallScale ? 1f : 0.15f);

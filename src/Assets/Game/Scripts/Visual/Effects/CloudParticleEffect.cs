@@ -88,10 +88,10 @@ namespace Assets.Game.Scripts.Visual.Effects
             {
                 offset.y = UnityEngine.Random.Range(_minSpawnRange, _maxSpawnRange);
 
-                var val = UnityEngine.Random.Range(_minScale, _maxScale);
+                var scale = UnityEngine.Random.Range(_minScale, _maxScale);
                 _particles[i].gameObject.SetActiveSafe(false);
                 _particles[i].transform.localPosition = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward) * offset;
-                _particles[i].transform.localScale = new Vector3(val, val, 1);
+                _particles[i].transform.localScale = new Vector3(scale, scale, 1);
                 _particles[i].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
                 _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length)];
 
@@ -140,9 +140,9 @@ namespace Assets.Game.Scripts.Visual.Effects
 
                 offset.y = UnityEngine.Random.Range(_minSpawnRange, _maxSpawnRange);
 
-                var val = UnityEngine.Random.Range(_minScale, _maxScale);
+                var scale = UnityEngine.Random.Range(_minScale, _maxScale);
                 _particles[i].transform.position = positions[i % positions.Length] + Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward) * offset;
-                _particles[i].transform.localScale = new Vector3(val, val, 1);
+                _particles[i].transform.localScale = new Vector3(scale, scale, 1);
                 _particles[i].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
                 _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length)];
 

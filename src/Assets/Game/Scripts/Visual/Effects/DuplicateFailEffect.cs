@@ -106,27 +106,27 @@ namespace Assets.Game.Scripts.Visual.Effects
                     v = 1f;
                 }
 
-                var s = (v - 1f);
-                s *= s;
-                var o = 1f - s;
+                var fromEnd = (v - 1f);
+                fromEnd *= fromEnd;
+                var easeOut = 1f - fromEnd;
 
-                var s1 = (o * 2.5f - 1f);
-                s1 *= s1;
-                var o1 = 1f - s1;
+                var fromPeak = (easeOut * 2.5f - 1f);
+                fromPeak *= fromPeak;
+                var arc = 1f - fromPeak;
 
                 var color = Color.white;
                 color.a = Mathf.Round(1f - v * v % (1f/_blinkSpeed) * _blinkSpeed);
 
-                var pos = new Vector3(_distance.x * o, _distance.y * o1, 0f);
+                var pos = new Vector3(_distance.x * easeOut, _distance.y * arc, 0f);
                 
                 _rightCherry.transform.localPosition = _startPositionRight + pos;
-                _rightCherry.transform.localRotation = Quaternion.AngleAxis(o * -180f, Vector3.forward);
+                _rightCherry.transform.localRotation = Quaternion.AngleAxis(easeOut * -180f, Vector3.forward);
                 _rightCherry.color = color;
 
                 pos.x *= -1f;
 
                 _leftCherry.transform.localPosition = _startPositionLeft + pos;
-                _leftCherry.transform.localRotation = Quaternion.AngleAxis(o * 180f, Vector3.forward);
+                _leftCherry.transform.localRotation = Quaternion.AngleAxis(easeOut * 180f, Vector3.forward);
                 _leftCherry.color = color;
 
                 yield return new WaitForEndOfFrame();

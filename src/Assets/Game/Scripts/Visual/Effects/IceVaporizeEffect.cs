@@ -143,17 +143,17 @@ namespace Assets.Game.Scripts.Visual.Effects {
                     var t = _time[i] / _lifeTime[i];
                     if(t > 1f) t = 1f;
 
-                    var tt1 = 1 - (t - 1) * (t - 1);
-                    var tt = tt1 - 1;
+                    var easeOutQuad = 1 - (t - 1) * (t - 1);
+                    var tt = easeOutQuad - 1;
                     var easeOut = 1 - tt * tt;
 
                     var easeXScale = _xScaleMultiplier * (1f - t);
                     _sprites[i].transform.localPosition = _direction[i] * Mathf.Lerp(_startRange, _range[i], easeOut) +
-                                                          new Vector3(0f, tt1 * tt1);
+                                                          new Vector3(0f, easeOutQuad * easeOutQuad);
                     _sprites[i].transform.localScale = new Vector3(_scale[i] * easeOut * easeXScale, _scale[i] * (1f + _speedScale * tt * tt * tt * tt), 1f);
 
-                    var targetColor = Color.Lerp(_startColor, _targetColors[i], tt1);
-                    targetColor.a = 1 + tt1 * tt1 * (2 * tt1 - 3);
+                    var targetColor = Color.Lerp(_startColor, _targetColors[i], easeOutQuad);
+                    targetColor.a = 1 + easeOutQuad * easeOutQuad * (2 * easeOutQuad - 3);
                     _sprites[i].color = targetColor;
 
                     toUpdateCounter++;

@@ -123,9 +123,9 @@ namespace Assets.Game.Scripts.Visual.Effects
                     var lastAlive = _nextFreeIdx - 1;
                     if (i < lastAlive)
                     {
-                        var m = _particles[lastAlive];
+                        var tmp = _particles[lastAlive];
                         _particles[lastAlive] = _particles[i];
-                        _particles[i] = m;
+                        _particles[i] = tmp;
                     }
 
                     _nextFreeIdx--;

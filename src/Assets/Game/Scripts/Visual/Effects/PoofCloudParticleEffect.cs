@@ -170,14 +170,14 @@ namespace Assets.Game.Scripts.Visual.Effects
                         t = 1;
                     }
 
-                    var t1 = t - 1f;
-                    var t2 = 1f - (t1 * t1 * t1 * t1);
-                    var position = _direction[i] * Mathf.Lerp(_startRange, _range[i], t2);
+                    var tt = t - 1f;
+                    var easeOut = 1f - (tt * tt * tt * tt);
+                    var position = _direction[i] * Mathf.Lerp(_startRange, _range[i], easeOut);
                     position.z += position.y * 0.0001f;
                     _sprites[i].transform.localPosition = position;
 
                     var c = _sprites[i].color;
-                    c.a = 1f - t2;
+                    c.a = 1f - easeOut;
                     _sprites[i].color = c;
 
                     toUpdateCounter++;

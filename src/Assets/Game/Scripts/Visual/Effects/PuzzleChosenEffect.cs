@@ -131,9 +131,9 @@ namespace Assets.Game.Scripts.Visual.Effects
                     normalizedT = 1f;
                 }
 
-                var t1 = normalizedT * 0.5f + 0.5f;
-                float distance = _movementDistance * (1f - (t1 - 1f) * (t1 - 1f));
-                float scale = _starScale * t1;
+                var growth = normalizedT * 0.5f + 0.5f;
+                float distance = _movementDistance * (1f - (growth - 1f) * (growth - 1f));
+                float scale = _starScale * growth;
                 angle += _angleRotationSpeed * Time.deltaTime;
 
                 var localPosition = new Vector3(0, distance);

@@ -146,16 +146,16 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             bool overallScale = true;
             float nextScaleChangeTimer = 0f;
-            var _tRing = 0f;
+            var tRing = 0f;
 
             int toUpdateCounter;
             do
             {
-                if (_tRing < _ringLifeTime)
+                if (tRing < _ringLifeTime)
                 {
-                    _tRing += Time.deltaTime;
+                    tRing += Time.deltaTime;
 
-                    var t = _tRing / _ringLifeTime;
+                    var t = tRing / _ringLifeTime;
                     if(t < 1f)
                     {
                         ringColor.a = 1f - t;
@@ -185,20 +185,20 @@ namespace Assets.Game.Scripts.Visual.Effects
                         t = 1;
                     }
 
-                    var t1 = t - 1f;
-                    var t2 = 1f - (t1 * t1 * t1 * t1);
-                    var position = _direction[i] * Mathf.Lerp(_startRange, _range[i], t2);
+                    var tt = t - 1f;
+                    var easeOut = 1f - (tt * tt * tt * tt);
+                    var position = _direction[i] * Mathf.Lerp(_startRange, _range[i], easeOut);
                     _sparkles[i].transform.localPosition = position;
 
-                    var t3 = (t - 0.5f) * 2f;
-                    var c = 1f - (t3 * t3);
+                    var centeredT = (t - 0.5f) * 2f;
+                    var alpha = 1f - (centeredT * centeredT);
                     _hue[i] += Time.deltaTime * _hueShiftSpeed;
                     if(_hue[i] > 1f)
                     {
                         _hue[i] = _hue[i] - 1f;
                     }
                     var color = Color.HSVToRGB(_hue[i], _s, _v);
-                    color.a = c * (overallScale ? 1f : 0.15f);
+                    color.a = alpha * (overallScale ? 1f : 0.15f);
                     _sparkles[i].color = color;
 
                     toUpdateCounter++;

@@ -116,14 +116,14 @@ namespace Assets.Game.Scripts.Visual.Effects
                     SpriteRenderer particle = _particles[i];
                     Vector3 oldLocation = particle.transform.position;
                     float t = _time[i] / _lifeTime[i];
-                    float t2 = (t - 1) * (t - 1);
-                    Color temp = _colorOverLifeTime.Evaluate(t);
-                    temp.a = t2;
-                    particle.color = temp;
+                    float fadeOut = (t - 1) * (t - 1);
+                    Color color = _colorOverLifeTime.Evaluate(t);
+                    color.a = fadeOut;
+                    particle.color = color;
                     float wave = (Mathf.PerlinNoise(particle.transform.position.x, particle.transform.position.y) - 0.5f) * 2 * Time.deltaTime;
                     particle.transform.position += new Vector3(wave * _xDrift, _speed[i] * Time.deltaTime);
                    
-                    float scale = _size[i] * (1 - t2);
+                    float scale = _size[i] * (1 - fadeOut);
                     if (System.Math.Abs(_scaleBySpeed - 1) > 0.01f)
                     {
                         particle.transform.localScale = new Vector3(scale, scale * _scaleBySpeed, 1);
