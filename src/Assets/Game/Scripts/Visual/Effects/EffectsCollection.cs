@@ -96,14 +96,14 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 		public void PlaySnapshotAppearParticlesEffectEffect(Vector3 position, float scale)
 		{
-			GameObject gameObject = _snapshotAppearParticlesEffectPool?.Get(true);
-			if (gameObject == null)
+			GameObject effect = _snapshotAppearParticlesEffectPool?.Get(true);
+			if (effect == null)
 			{
 				return;
 			}
 
-			gameObject.GetComponent<SpeedSparkleParticleEffect>().Play(position, Color.white);
-			gameObject.transform.localScale = new Vector3(scale, scale, 1f);
+			effect.GetComponent<SpeedSparkleParticleEffect>().Play(position, Color.white);
+			effect.transform.localScale = new Vector3(scale, scale, 1f);
 		}
 
 		public void PlayStarParticleEffect(Vector3 position, Color color) => _starParticleEffectPool?.Get(true).GetComponent<StarParticleEffect>().Play(position, color);

@@ -32,12 +32,12 @@ namespace Assets.Game.Scripts.Visual.Effects {
             particle.Speed = Random.Range(_minSpeed, _maxSpeed);
             particle.RotationAngleSpeed = Random.Range(_minRotationSpeed, _maxRotationSpeed) * Mathf.Sign(0.5f - Time.time % 1f);
             particle.RotationAngle = Random.Range(0f, 360f);
-            var go = particle.Renderer;
-            go.sprite = _particleSprites[Random.Range(0, _particleSprites.Length)];
-            go.transform.position = position;
-            go.transform.localScale = new Vector3(0f, 0f, 1f);
-            go.transform.localRotation = Quaternion.AngleAxis(particle.RotationAngle, Vector3.forward);
-            go.gameObject.SetActiveSafe(true);
+            var spriteRenderer = particle.Renderer;
+            spriteRenderer.sprite = _particleSprites[Random.Range(0, _particleSprites.Length)];
+            spriteRenderer.transform.position = position;
+            spriteRenderer.transform.localScale = new Vector3(0f, 0f, 1f);
+            spriteRenderer.transform.localRotation = Quaternion.AngleAxis(particle.RotationAngle, Vector3.forward);
+            spriteRenderer.gameObject.SetActiveSafe(true);
             _nextFreeIdx++;
         }
 

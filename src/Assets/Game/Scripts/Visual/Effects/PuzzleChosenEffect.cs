@@ -67,15 +67,15 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             for (int i = 1; i < _numberOfStars; i++)
             {
-                var star = Object.Instantiate(_star.gameObject);
-                _stars[i] = star.GetComponent<SpriteRenderer>();
-                star.transform.SetParent(transform);
-                star.SetActive(false);
+                var clone = Object.Instantiate(_star.gameObject);
+                _stars[i] = clone.GetComponent<SpriteRenderer>();
+                clone.transform.SetParent(transform);
+                clone.SetActive(false);
 
-                star = Object.Instantiate(_starShadow.gameObject);
-                _starShadows[i] = star.GetComponent<SpriteRenderer>();
-                star.transform.SetParent(transform);
-                star.SetActive(false);
+                clone = Object.Instantiate(_starShadow.gameObject);
+                _starShadows[i] = clone.GetComponent<SpriteRenderer>();
+                clone.transform.SetParent(transform);
+                clone.SetActive(false);
             }
 
             _stars[0] = _star;

@@ -80,8 +80,8 @@ namespace Assets.Game.Scripts.Visual.Effects
             }
             for (int i = _particlePresets.Length; i < _particles.Length; i++)
             {
-                GameObject gameObject = Instantiate(_particlePresets[i % _particlePresets.Length].gameObject, transform);
-                _particles[i] = gameObject.GetComponent<SpriteRenderer>();
+                GameObject clone = Instantiate(_particlePresets[i % _particlePresets.Length].gameObject, transform);
+                _particles[i] = clone.GetComponent<SpriteRenderer>();
             }
         }
 

@@ -70,14 +70,14 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             if (transform.position != _lastPosition)
             {
-                Vector2 movenentDirection = transform.position - _lastPosition;
-                if (Mathf.Abs(movenentDirection.x) > 0f)
+                Vector2 movementDirection = transform.position - _lastPosition;
+                if (Mathf.Abs(movementDirection.x) > 0f)
                 {
-                    _axis = movenentDirection.x > 0f ? Vector3.down : Vector3.up;
+                    _axis = movementDirection.x > 0f ? Vector3.down : Vector3.up;
                 }
                 else
                 {
-                    _axis = movenentDirection.y > 0f ? Vector3.right : Vector3.left;
+                    _axis = movementDirection.y > 0f ? Vector3.right : Vector3.left;
                 }
 
                 _state = State.InitRotation;

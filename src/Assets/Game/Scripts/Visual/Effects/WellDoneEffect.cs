@@ -132,15 +132,15 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             _zoomScale = activeOrthographicSize / defaultOrthographicSize;
 
-            var height = activeOrthographicSize / Screen.height * Screen.width - _offset.x * _zoomScale;
-            var width = activeOrthographicSize - _offset.y * _zoomScale;
+            var xDistance = activeOrthographicSize / Screen.height * Screen.width - _offset.x * _zoomScale;
+            var yDistance = activeOrthographicSize - _offset.y * _zoomScale;
 
             var position = _mainCamera.transform.position;
             _hand.transform.position = _hand.transform.position.SetXyKeepZ(position);
             _flowerOutline.transform.position = _flowerOutline.transform.position.SetXyKeepZ(position);
 
-            _particlesLeft.transform.position = new Vector3(position.x - height, position.y - width, _particlesLeft.transform.position.z);
-            _particlesRight.transform.position = new Vector3(position.x + height, position.y - width, _particlesRight.transform.position.z);
+            _particlesLeft.transform.position = new Vector3(position.x - xDistance, position.y - yDistance, _particlesLeft.transform.position.z);
+            _particlesRight.transform.position = new Vector3(position.x + xDistance, position.y - yDistance, _particlesRight.transform.position.z);
 
             _hand.transform.localScale = new Vector3(_handOffsetScale.x * _zoomScale, _handOffsetScale.y * _zoomScale, 1);
             _flowerOutline.transform.localScale = new Vector3(_flowerOutlineOffsetScale.x * _zoomScale, _flowerOutlineOffsetScale.y * _zoomScale, 1);
