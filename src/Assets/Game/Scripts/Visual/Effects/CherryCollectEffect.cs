@@ -166,8 +166,8 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             _ring.gameObject.SetActiveSafe(true);
 
-            var overallScale = true;
-            var nextScaleChangeTimer = 0f;
+            var blinkOn = true;
+            var blinkTimer = 0f;
 
             var tRing = 0f;
             int toUpdateCounter;
@@ -219,18 +219,18 @@ namespace Assets.Game.Scripts.Visual.Effects
                     var alpha = 1f - (centeredT * centeredT);
 
                     var color = _sprites[i].color;
-                    color.a = alpha * (overallScale ? 1f : 0.15f);
+                    color.a = alpha * (blinkOn ? 1f : 0.15f);
 
                     _sprites[i].color = color;
 
                     toUpdateCounter++;
                 }
 
-                nextScaleChangeTimer += Time.deltaTime;
-                if (nextScaleChangeTimer > _blinkStateDuration)
+                blinkTimer += Time.deltaTime;
+                if (blinkTimer > _blinkStateDuration)
                 {
-                    nextScaleChangeTimer = 0f;
-                    overallScale = !overallScale;
+                    blinkTimer = 0f;
+                    blinkOn = !blinkOn;
                 }
 
                 yield return new WaitForEndOfFrame();

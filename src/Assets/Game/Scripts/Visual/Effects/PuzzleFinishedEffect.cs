@@ -144,8 +144,8 @@ namespace Assets.Game.Scripts.Visual.Effects
             _ring.transform.localScale = new Vector3(_ringStartScale, _ringStartScale, 1f);
             _ring.gameObject.SetActiveSafe(true);
 
-            bool overallScale = true;
-            float nextScaleChangeTimer = 0f;
+            bool blinkOn = true;
+            float blinkTimer = 0f;
             var tRing = 0f;
 
             int toUpdateCounter;
@@ -198,17 +198,17 @@ namespace Assets.Game.Scripts.Visual.Effects
                         _hue[i] = _hue[i] - 1f;
                     }
                     var color = Color.HSVToRGB(_hue[i], _s, _v);
-                    color.a = alpha * (overallScale ? 1f : 0.15f);
+                    color.a = alpha * (blinkOn ? 1f : 0.15f);
                     _sparkles[i].color = color;
 
                     toUpdateCounter++;
                 }
 
-                nextScaleChangeTimer += Time.deltaTime;
-                if(nextScaleChangeTimer > _blinkStateDuration)
+                blinkTimer += Time.deltaTime;
+                if(blinkTimer > _blinkStateDuration)
                 {
-                    nextScaleChangeTimer = 0f;
-                    overallScale = !overallScale;
+                    blinkTimer = 0f;
+                    blinkOn = !blinkOn;
                 }
 
                 yield return new WaitForEndOfFrame();

@@ -129,8 +129,8 @@ namespace Assets.Game.Scripts.Visual.Effects
 
         private IEnumerator Execute()
         {
-            var overallScale = true;
-            var nextScaleChangeTimer = 0f;
+            var blinkOn = true;
+            var blinkTimer = 0f;
             int toUpdateCounter;
             do
             {
@@ -165,16 +165,16 @@ namespace Assets.Game.Scripts.Visual.Effects
                     var alpha = (1 - x * x);
 
                     var color = _sparkleSprites[i].color;
-                    color.a = alpha * (overallScale? 1 : 0.15f);
+                    color.a = alpha * (blinkOn? 1 : 0.15f);
                     _sparkleSprites[i].color = color;
                     toUpdateCounter++;
                 }
 
-                nextScaleChangeTimer += Time.deltaTime;
-                if (nextScaleChangeTimer > _blinkStateDuration)
+                blinkTimer += Time.deltaTime;
+                if (blinkTimer > _blinkStateDuration)
                 {
-                    nextScaleChangeTimer = 0f;
-                    overallScale = !overallScale;
+                    blinkTimer = 0f;
+                    blinkOn = !blinkOn;
                 }
                 
                 yield return new WaitForEndOfFrame();
