@@ -77,7 +77,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             var scale = _pixelPerUnit / 100.0f;
             var height = _camera.orthographicSize * scale / 2.0f;
-            var width = (((float)Screen.width) / ((float)Screen.height)) * height;
+            var width = (((float)Screen.width) / Screen.height) * height;
             _spriteRenderer.transform.localScale = new Vector3(width, height, 1.0f);
             _spriteRenderer.enabled = true;
             _latestOrthographicSize = _camera.orthographicSize;
@@ -116,7 +116,7 @@ namespace Assets.Game.Scripts.Visual.Effects
             {
                 var scale = _pixelPerUnit / 100.0f;
                 var height = _camera.orthographicSize * scale / 2.0f;
-                var width = (((float)Screen.width) / ((float)Screen.height)) * height;
+                var width = (((float)Screen.width) / Screen.height) * height;
                 _spriteRenderer.transform.localScale = new Vector3(width, height, 1.0f);
                 _latestOrthographicSize = _camera.orthographicSize;
             }

@@ -39,8 +39,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 			_snowParticle.gameObject.SetActiveSafe(false);
 			for (int i = 1; i < _particles.Length; ++i)
 			{
-				Particle tmpParticle = new(Instantiate(_snowParticle.gameObject, transform).GetComponent<SpriteRenderer>());
-				_particles[i] = tmpParticle;
+				_particles[i] = new(Instantiate(_snowParticle.gameObject, transform).GetComponent<SpriteRenderer>());
 			}
 		}
 
