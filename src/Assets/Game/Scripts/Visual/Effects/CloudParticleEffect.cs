@@ -60,7 +60,7 @@ namespace Assets.Game.Scripts.Visual.Effects
         private float[] _lifeTime;
         private float[] _time;
         private float[] _z;
-        private int _number;
+        private int _particlesInPlay;
         private Coroutine _coroutine;
         private IStorable _storable;
 
@@ -114,12 +114,12 @@ namespace Assets.Game.Scripts.Visual.Effects
                 _z[i] = _particles[i].transform.position.z;
             }
 
-            _number = _particles.Length;
+            _particlesInPlay = _particles.Length;
 
             _coroutine = StartCoroutine(Execute());
         }
 
-        public void Play(Vector3[] positions, int particlesPerOffset)
+        public void Play(Vector3[] positions, int particlesPerPosition)
         {
             if (_coroutine != null)
             {
@@ -127,13 +127,13 @@ namespace Assets.Game.Scripts.Visual.Effects
             }
 
             var offset = Vector3.up;
-            _number = Mathf.Min(_particles.Length, particlesPerOffset * positions.Length);
+            _particlesInPlay = Mathf.Min(_particles.Length, particlesPerPosition * positions.Length);
 
             for (var i = 0; i < _particles.Length; ++i)
             {
                 _particles[i].gameObject.SetActiveSafe(false);
 
-                if (i >= _number)
+                if (i >= _particlesInPlay)
                 {
                     continue;
                 }
@@ -221,7 +221,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 
         private IEnumerator Execute()
         {
-            for (var i = 0; i < _number; ++i)
+            for (var i = 0; i < _particlesInPlay; ++i)
             {
                 _particles[i].gameObject.SetActiveSafe(true);
             }
@@ -233,7 +233,7 @@ namespace Assets.Game.Scripts.Visual.Effects
             {
                 toUpdateCounter = 0;
 
-                for (var i = 0; i < _number; ++i)
+                for (var i = 0; i < _particlesInPlay; ++i)
                 {
                     _time[i] += Time.deltaTime;
 

@@ -133,16 +133,16 @@ namespace Assets.Game.Scripts.Visual.Effects
 			_glitterParticleEffectInstance?.Play(position);
 		}
 
-		public void PlayGlitterParticleEffect(Vector3[] offsets)
+		public void PlayGlitterParticleEffect(Vector3[] positions)
 		{
-			for (int i = 0; i < offsets.Length; i++)
+			for (int i = 0; i < positions.Length; i++)
 			{
-				offsets[i].z = -8.0f;
+				positions[i].z = -8.0f;
 			}
 
 			_glitterParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_glitterParticleEffectInstance?.Play(offsets, 7);
+			_glitterParticleEffectInstance?.Play(positions, 7);
 		}
 
 		public void PlayCloudParticleEffect(Vector3 position, float depth = -8.0f)
@@ -153,16 +153,16 @@ namespace Assets.Game.Scripts.Visual.Effects
 			_cloudParticleEffectInstance?.Play(position);
 		}
 
-		public void PlayCloudParticleEffect(Vector3[] offsets, float depth = -8.0f)
+		public void PlayCloudParticleEffect(Vector3[] positions, float depth = -8.0f)
 		{
-			for (int i = 0; i < offsets.Length; i++)
+			for (int i = 0; i < positions.Length; i++)
 			{
-				offsets[i].z = depth;
+				positions[i].z = depth;
 			}
 
 			_cloudParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_cloudParticleEffectInstance?.Play(offsets, 10);
+			_cloudParticleEffectInstance?.Play(positions, 10);
 		}
 
 		public void PlayWellDone(Action done)

@@ -52,7 +52,7 @@ namespace Assets.Game.Scripts.Visual.Effects {
         private float _s = default;
         private float _v = default;
 
-        private int _number = default;
+        private int _particlesInPlay = default;
 
         private Coroutine _coroutine = default;
 
@@ -96,22 +96,22 @@ namespace Assets.Game.Scripts.Visual.Effects {
                 _time[i] = 0.00f;
             }
 
-            _number = _particles.Length;
+            _particlesInPlay = _particles.Length;
 
             _coroutine = StartCoroutine(Execute());
         }
-        public void Play(Vector3[] positions, int particlesPerOffset) {
+        public void Play(Vector3[] positions, int particlesPerPosition) {
             if (_coroutine != null) {
                 StopCoroutine(_coroutine);
             }
 
             Vector3 offset = Vector3.up;
 
-            _number = Mathf.Min(_particles.Length, particlesPerOffset * positions.Length);
+            _particlesInPlay = Mathf.Min(_particles.Length, particlesPerPosition * positions.Length);
             for (int i = 0; i < _particles.Length; i++) {
                 _particles[i].gameObject.SetActiveSafe(false);
 
-                if (i < _number) {
+                if (i < _particlesInPlay) {
                     offset.y = Random.Range(_minSpawnRange, _maxSpawnRange);
 
                     float scale = Random.Range(_minScale, _maxScale);
@@ -177,7 +177,7 @@ namespace Assets.Game.Scripts.Visual.Effects {
         }
 
         private IEnumerator Execute() {
-            for (int i = 0; i < _number; i++) {
+            for (int i = 0; i < _particlesInPlay; i++) {
                 _particles[i].gameObject.SetActive(true);
             }
 
@@ -187,7 +187,7 @@ namespace Assets.Game.Scripts.Visual.Effects {
             do {
                 toUpdateCounter = 0;
 
-                for (int i = 0; i < _number; i++) {
+                for (int i = 0; i < _particlesInPlay; i++) {
                     if (_time[i] > _lifeTime[i]) {
                         _particles[i].gameObject.SetActiveSafe(false);
                     } else {
