@@ -94,7 +94,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 		public void PlayPuzzleTileVaporizeEffect(Vector3 position, Color color) => _puzzleTileVaporizeEffectPool?.Get(true).GetComponent<PuzzleTileVaporizeEffect>().Play(position, Color.white, color);
 
-		public void PlaySnapshotAppearParticlesEffectEffect(Vector3 position, float scale)
+		public void PlaySnapshotAppearParticlesEffect(Vector3 position, float scale)
 		{
 			GameObject effect = _snapshotAppearParticlesEffectPool?.Get(true);
 			if (effect == null)

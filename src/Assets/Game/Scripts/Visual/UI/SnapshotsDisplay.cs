@@ -243,7 +243,7 @@ namespace Assets.Game.Scripts.Visual.UI
             lastAddedItem.Item.gameObject.SetActiveSafe(true);
 
             Vector3 worldPosition = lastAddedItem.Item.transform.parent.position + (position * _zoomScale);
-            EffectsCollection.Instance.PlaySnapshotAppearParticlesEffectEffect(worldPosition, _zoomScale);
+            EffectsCollection.Instance.PlaySnapshotAppearParticlesEffect(worldPosition, _zoomScale);
         }
 
         private void SnapshotManagerOnRestored()
