@@ -60,7 +60,7 @@ namespace Assets.Game.Scripts.Visual.Effects
         private float[] _lifeTime;
         private float[] _time;
         private float[] _z;
-        private int _number;
+        private int _particlesInPlay;
         private Coroutine _coroutine;
         private IStorable _storable;
 
@@ -88,10 +88,10 @@ namespace Assets.Game.Scripts.Visual.Effects
             {
                 offset.y = UnityEngine.Random.Range(_minSpawnRange, _maxSpawnRange);
 
-                var val = UnityEngine.Random.Range(_minScale, _maxScale);
+                var scale = UnityEngine.Random.Range(_minScale, _maxScale);
                 _particles[i].gameObject.SetActiveSafe(false);
                 _particles[i].transform.localPosition = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward) * offset;
-                _particles[i].transform.localScale = new Vector3(val, val, 1);
+                _particles[i].transform.localScale = new Vector3(scale, scale, 1);
                 _particles[i].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
                 _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length)];
 
@@ -114,12 +114,12 @@ namespace Assets.Game.Scripts.Visual.Effects
                 _z[i] = _particles[i].transform.position.z;
             }
 
-            _number = _particles.Length;
+            _particlesInPlay = _particles.Length;
 
             _coroutine = StartCoroutine(Execute());
         }
 
-        public void Play(Vector3[] positions, int particlesPerOffset)
+        public void Play(Vector3[] positions, int particlesPerPosition)
         {
             if (_coroutine != null)
             {
@@ -127,22 +127,22 @@ namespace Assets.Game.Scripts.Visual.Effects
             }
 
             var offset = Vector3.up;
-            _number = Mathf.Min(_particles.Length, particlesPerOffset * positions.Length);
+            _particlesInPlay = Mathf.Min(_particles.Length, particlesPerPosition * positions.Length);
 
             for (var i = 0; i < _particles.Length; ++i)
             {
                 _particles[i].gameObject.SetActiveSafe(false);
 
-                if (i >= _number)
+                if (i >= _particlesInPlay)
                 {
                     continue;
                 }
 
                 offset.y = UnityEngine.Random.Range(_minSpawnRange, _maxSpawnRange);
 
-                var val = UnityEngine.Random.Range(_minScale, _maxScale);
+                var scale = UnityEngine.Random.Range(_minScale, _maxScale);
                 _particles[i].transform.position = positions[i % positions.Length] + Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward) * offset;
-                _particles[i].transform.localScale = new Vector3(val, val, 1);
+                _particles[i].transform.localScale = new Vector3(scale, scale, 1);
                 _particles[i].transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
                 _particles[i].sprite = _sprites[UnityEngine.Random.Range(0, _sprites.Length)];
 
@@ -221,7 +221,7 @@ namespace Assets.Game.Scripts.Visual.Effects
 
         private IEnumerator Execute()
         {
-            for (var i = 0; i < _number; ++i)
+            for (var i = 0; i < _particlesInPlay; ++i)
             {
                 _particles[i].gameObject.SetActiveSafe(true);
             }
@@ -233,7 +233,7 @@ namespace Assets.Game.Scripts.Visual.Effects
             {
                 toUpdateCounter = 0;
 
-                for (var i = 0; i < _number; ++i)
+                for (var i = 0; i < _particlesInPlay; ++i)
                 {
                     _time[i] += Time.deltaTime;
 

@@ -94,16 +94,16 @@ namespace Assets.Game.Scripts.Visual.Effects
 
 		public void PlayPuzzleTileVaporizeEffect(Vector3 position, Color color) => _puzzleTileVaporizeEffectPool?.Get(true).GetComponent<PuzzleTileVaporizeEffect>().Play(position, Color.white, color);
 
-		public void PlaySnapshotAppearParticlesEffectEffect(Vector3 position, float scale)
+		public void PlaySnapshotAppearParticlesEffect(Vector3 position, float scale)
 		{
-			GameObject gameObject = _snapshotAppearParticlesEffectPool?.Get(true);
-			if (gameObject == null)
+			GameObject effect = _snapshotAppearParticlesEffectPool?.Get(true);
+			if (effect == null)
 			{
 				return;
 			}
 
-			gameObject.GetComponent<SpeedSparkleParticleEffect>().Play(position, Color.white);
-			gameObject.transform.localScale = new Vector3(scale, scale, 1f);
+			effect.GetComponent<SpeedSparkleParticleEffect>().Play(position, Color.white);
+			effect.transform.localScale = new Vector3(scale, scale, 1f);
 		}
 
 		public void PlayStarParticleEffect(Vector3 position, Color color) => _starParticleEffectPool?.Get(true).GetComponent<StarParticleEffect>().Play(position, color);
@@ -133,16 +133,16 @@ namespace Assets.Game.Scripts.Visual.Effects
 			_glitterParticleEffectInstance?.Play(position);
 		}
 
-		public void PlayGlitterParticleEffect(Vector3[] offsets)
+		public void PlayGlitterParticleEffect(Vector3[] positions)
 		{
-			for (int i = 0; i < offsets.Length; i++)
+			for (int i = 0; i < positions.Length; i++)
 			{
-				offsets[i].z = -8.0f;
+				positions[i].z = -8.0f;
 			}
 
 			_glitterParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_glitterParticleEffectInstance?.Play(offsets, 7);
+			_glitterParticleEffectInstance?.Play(positions, 7);
 		}
 
 		public void PlayCloudParticleEffect(Vector3 position, float depth = -8.0f)
@@ -153,16 +153,16 @@ namespace Assets.Game.Scripts.Visual.Effects
 			_cloudParticleEffectInstance?.Play(position);
 		}
 
-		public void PlayCloudParticleEffect(Vector3[] offsets, float depth = -8.0f)
+		public void PlayCloudParticleEffect(Vector3[] positions, float depth = -8.0f)
 		{
-			for (int i = 0; i < offsets.Length; i++)
+			for (int i = 0; i < positions.Length; i++)
 			{
-				offsets[i].z = depth;
+				positions[i].z = depth;
 			}
 
 			_cloudParticleEffectInstance?.gameObject.SetActiveSafe(true);
 
-			_cloudParticleEffectInstance?.Play(offsets, 10);
+			_cloudParticleEffectInstance?.Play(positions, 10);
 		}
 
 		public void PlayWellDone(Action done)

@@ -67,15 +67,15 @@ namespace Assets.Game.Scripts.Visual.Effects
 
             for (int i = 1; i < _numberOfStars; i++)
             {
-                var star = Object.Instantiate(_star.gameObject);
-                _stars[i] = star.GetComponent<SpriteRenderer>();
-                star.transform.SetParent(transform);
-                star.SetActive(false);
+                var clone = Object.Instantiate(_star.gameObject);
+                _stars[i] = clone.GetComponent<SpriteRenderer>();
+                clone.transform.SetParent(transform);
+                clone.SetActive(false);
 
-                star = Object.Instantiate(_starShadow.gameObject);
-                _starShadows[i] = star.GetComponent<SpriteRenderer>();
-                star.transform.SetParent(transform);
-                star.SetActive(false);
+                clone = Object.Instantiate(_starShadow.gameObject);
+                _starShadows[i] = clone.GetComponent<SpriteRenderer>();
+                clone.transform.SetParent(transform);
+                clone.SetActive(false);
             }
 
             _stars[0] = _star;
@@ -131,9 +131,9 @@ namespace Assets.Game.Scripts.Visual.Effects
                     normalizedT = 1f;
                 }
 
-                var t1 = normalizedT * 0.5f + 0.5f;
-                float distance = _movementDistance * (1f - (t1 - 1f) * (t1 - 1f));
-                float scale = _starScale * t1;
+                var growth = normalizedT * 0.5f + 0.5f;
+                float distance = _movementDistance * (1f - (growth - 1f) * (growth - 1f));
+                float scale = _starScale * growth;
                 angle += _angleRotationSpeed * Time.deltaTime;
 
                 var localPosition = new Vector3(0, distance);

@@ -144,18 +144,18 @@ namespace Assets.Game.Scripts.Visual.Effects
             _ring.transform.localScale = new Vector3(_ringStartScale, _ringStartScale, 1f);
             _ring.gameObject.SetActiveSafe(true);
 
-            bool overallScale = true;
-            float nextScaleChangeTimer = 0f;
-            var _tRing = 0f;
+            bool blinkOn = true;
+            float blinkTimer = 0f;
+            var tRing = 0f;
 
             int toUpdateCounter;
             do
             {
-                if (_tRing < _ringLifeTime)
+                if (tRing < _ringLifeTime)
                 {
-                    _tRing += Time.deltaTime;
+                    tRing += Time.deltaTime;
 
-                    var t = _tRing / _ringLifeTime;
+                    var t = tRing / _ringLifeTime;
                     if(t < 1f)
                     {
                         ringColor.a = 1f - t;
@@ -185,30 +185,30 @@ namespace Assets.Game.Scripts.Visual.Effects
                         t = 1;
                     }
 
-                    var t1 = t - 1f;
-                    var t2 = 1f - (t1 * t1 * t1 * t1);
-                    var position = _direction[i] * Mathf.Lerp(_startRange, _range[i], t2);
+                    var tt = t - 1f;
+                    var easeOut = 1f - (tt * tt * tt * tt);
+                    var position = _direction[i] * Mathf.Lerp(_startRange, _range[i], easeOut);
                     _sparkles[i].transform.localPosition = position;
 
-                    var t3 = (t - 0.5f) * 2f;
-                    var c = 1f - (t3 * t3);
+                    var centeredT = (t - 0.5f) * 2f;
+                    var alpha = 1f - (centeredT * centeredT);
                     _hue[i] += Time.deltaTime * _hueShiftSpeed;
                     if(_hue[i] > 1f)
                     {
                         _hue[i] = _hue[i] - 1f;
                     }
                     var color = Color.HSVToRGB(_hue[i], _s, _v);
-                    color.a = c * (overallScale ? 1f : 0.15f);
+                    color.a = alpha * (blinkOn ? 1f : 0.15f);
                     _sparkles[i].color = color;
 
                     toUpdateCounter++;
                 }
 
-                nextScaleChangeTimer += Time.deltaTime;
-                if(nextScaleChangeTimer > _blinkStateDuration)
+                blinkTimer += Time.deltaTime;
+                if(blinkTimer > _blinkStateDuration)
                 {
-                    nextScaleChangeTimer = 0f;
-                    overallScale = !overallScale;
+                    blinkTimer = 0f;
+                    blinkOn = !blinkOn;
                 }
 
                 yield return new WaitForEndOfFrame();
