@@ -72,7 +72,7 @@ namespace Assets.Game.Scripts.Visual
         /// <summary>Default camera orthographic size</summary>
         private float _defaultOrthographicSize;
         /// <summary>Last saved position to be restored on puzzle unload</summary>
-        private Vector3 _lastPositionPosition;
+        private Vector3 _lastPosition;
         /// <summary>Shader pattern scale value property ID</summary>
         private int _patternScaleId;
         private Rect _area;
@@ -219,7 +219,7 @@ namespace Assets.Game.Scripts.Visual
 
             //restore initial settings
             _camera.orthographicSize = _defaultOrthographicSize;
-            transform.position = _lastPositionPosition;
+            transform.position = _lastPosition;
             PositionUpdated?.Invoke(transform.position);
 
             for (int i = 0; i < _materialsToScale.Length; i++)
@@ -260,7 +260,7 @@ namespace Assets.Game.Scripts.Visual
             //move camera on the center point and save last position to be restored
             var position = (Vector3) puzzle.Center;
             position.z = transform.position.z;
-            _lastPositionPosition = transform.position;
+            _lastPosition = transform.position;
             transform.position = position;
 
             PositionUpdated?.Invoke(transform.position);

@@ -15,7 +15,7 @@ namespace Assets.Game.Scripts.Visual.Models
         {
             if(_clusterable != null)
             {
-                GameLogic.GameplayFrame.Instance.SnapshotManager.Restored -= BeatBasedActionManagerOnRestored;
+                GameLogic.GameplayFrame.Instance.SnapshotManager.Restored -= SnapshotManagerOnRestored;
                 _clusterable.Changed -= ClusterableOnChanged;
             }
         }
@@ -26,11 +26,11 @@ namespace Assets.Game.Scripts.Visual.Models
             if(_clusterable != null)
             {
                 _clusterable.Changed += ClusterableOnChanged;
-                GameLogic.GameplayFrame.Instance.SnapshotManager.Restored += BeatBasedActionManagerOnRestored;
+                GameLogic.GameplayFrame.Instance.SnapshotManager.Restored += SnapshotManagerOnRestored;
             }
         }
 
-        void BeatBasedActionManagerOnRestored()
+        void SnapshotManagerOnRestored()
         {
             UpdateState(_clusterable);
         }
