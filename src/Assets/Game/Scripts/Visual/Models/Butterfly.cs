@@ -60,7 +60,7 @@ namespace Assets.Game.Scripts.Visual.Models
 
         private IEnumerator Execute()
         {
-            float sg0 = 0f;
+            float wingsTime = 0f;
 
             while (true)
             {
@@ -82,13 +82,13 @@ namespace Assets.Game.Scripts.Visual.Models
                         ratio = 1f;
                     }
 
-                    float a = ratio * 2f - 1f;
-                    float sg = 1f - a * a;
-                    float p = (-ratio * ratio * (2 * ratio - 3));
+                    float centeredRatio = ratio * 2f - 1f;
+                    float arc = 1f - centeredRatio * centeredRatio;
+                    float easedRatio = (-ratio * ratio * (2 * ratio - 3));
 
-                    sg0 += sg * Time.deltaTime;
+                    wingsTime += arc * Time.deltaTime;
 
-                    Vector3 pos = Vector3.Lerp(_fromPosition, _toPosition, p) + new Vector3(0, sg * p * _flightHeight, 0);
+                    Vector3 pos = Vector3.Lerp(_fromPosition, _toPosition, easedRatio) + new Vector3(0, arc * easedRatio * _flightHeight, 0);
 
                     nextDirectionUpdateIn -= Time.deltaTime;
 
@@ -102,20 +102,20 @@ namespace Assets.Game.Scripts.Visual.Models
                         nextDirectionUpdateIn = _directionUpdateDelay;
                     }
 
-                    var p2 = pos + _offset + _puzzleMap.transform.position;
-                    transform.position = p2;
+                    var worldPosition = pos + _offset + _puzzleMap.transform.position;
+                    transform.position = worldPosition;
 
-                    float sg2 = (Mathf.Sin(sg0 * Mathf.PI * 2f * _wingsSpeed) + 1f) * 0.5f;
-                    float angle2 = 90 * sg2;
+                    float wingsOpening = (Mathf.Sin(wingsTime * Mathf.PI * 2f * _wingsSpeed) + 1f) * 0.5f;
+                    float wingsAngle = 90 * wingsOpening;
                     var up = Quaternion.Inverse(_wingsBody.rotation) * _wingsBody.up;
 
-                    _wingRight.localRotation = Quaternion.AngleAxis(angle2, up);
-                    _wingLeft.localRotation = Quaternion.AngleAxis(-angle2, up);
+                    _wingRight.localRotation = Quaternion.AngleAxis(wingsAngle, up);
+                    _wingLeft.localRotation = Quaternion.AngleAxis(-wingsAngle, up);
 
-                    p2.z = _modelBody.transform.position.z;
-                    _modelBody.transform.position = p2;
+                    worldPosition.z = _modelBody.transform.position.z;
+                    _modelBody.transform.position = worldPosition;
                     _wingsBody.transform.localRotation = transform.rotation;
-                    _wingsBody.transform.localPosition = new Vector3(0, 0, sg2 * 0.075f);
+                    _wingsBody.transform.localPosition = new Vector3(0, 0, wingsOpening * 0.075f);
 
 
                     yield return new WaitForEndOfFrame();
@@ -135,17 +135,17 @@ namespace Assets.Game.Scripts.Visual.Models
                         ratio = 1f;
                     }
 
-                    float a = ratio * 2f - 1f;
-                    float sg = 1f - a * a;
+                    float centeredRatio = ratio * 2f - 1f;
+                    float arc = 1f - centeredRatio * centeredRatio;
 
-                    sg0 += sg * Time.deltaTime;
+                    wingsTime += arc * Time.deltaTime;
 
-                    float sg2 = (Mathf.Sin(sg0 * Mathf.PI * 0.5f) + 1f) * 0.5f;
-                    float angle2 = 90 * sg2;
+                    float wingsOpening = (Mathf.Sin(wingsTime * Mathf.PI * 0.5f) + 1f) * 0.5f;
+                    float wingsAngle = 90 * wingsOpening;
                     var up = Quaternion.Inverse(_wingsBody.rotation) * _wingsBody.up;
 
-                    _wingRight.localRotation = Quaternion.AngleAxis(angle2, up);
-                    _wingLeft.localRotation = Quaternion.AngleAxis(-angle2, up);
+                    _wingRight.localRotation = Quaternion.AngleAxis(wingsAngle, up);
+                    _wingLeft.localRotation = Quaternion.AngleAxis(-wingsAngle, up);
 
                     yield return new WaitForEndOfFrame();
                 }

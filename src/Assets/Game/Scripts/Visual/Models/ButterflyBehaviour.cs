@@ -86,14 +86,14 @@ namespace Assets.Game.Scripts.Visual.Models
 
             _wingsTime += _flutterSpeed;
 
-            float sg2 = (Mathf.Sin(_wingsTime) + 1f) * 0.5f;
-            float angle2 = 90 * sg2;
+            float wingsOpening = (Mathf.Sin(_wingsTime) + 1f) * 0.5f;
+            float wingsAngle = 90 * wingsOpening;
             Vector3 up = Quaternion.Inverse(_wingsBody.rotation) * _wingsBody.up;
 
-            _wingRight.localRotation = Quaternion.AngleAxis(angle2, up);
-            _wingLeft.localRotation = Quaternion.AngleAxis(-angle2, up);
+            _wingRight.localRotation = Quaternion.AngleAxis(wingsAngle, up);
+            _wingLeft.localRotation = Quaternion.AngleAxis(-wingsAngle, up);
 
-            _wingsBody.transform.localPosition += new Vector3(0, 0, sg2 * 0.075f * _heightMultiplier);
+            _wingsBody.transform.localPosition += new Vector3(0, 0, wingsOpening * 0.075f * _heightMultiplier);
 
             _lastFlightHeight = flightHeight;
         }
