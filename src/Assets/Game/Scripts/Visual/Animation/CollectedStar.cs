@@ -120,30 +120,30 @@ namespace Assets.Game.Scripts.Visual.Animation
             while (t < _appearDuration)
             {
                 t += Time.deltaTime;
-                var s = t / _appearDuration;
-                if (s >= 1)
+                var progress = t / _appearDuration;
+                if (progress >= 1)
                 {
-                    s = 1;
+                    progress = 1;
                 }
-                var m = 1 - (s - 1) * (s - 1);
+                var scale = 1 - (progress - 1) * (progress - 1);
 
-                _body.transform.localScale = new Vector3(m, m, m);
-                var angle = _appearRotationAngle * (1 - m);
+                _body.transform.localScale = new Vector3(scale, scale, scale);
+                var angle = _appearRotationAngle * (1 - scale);
                 _body.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.up);
-                var k = Mathf.Sin(angle / 90 * Mathf.PI + Mathf.PI / 2) * 0.25f + 0.75f;
-                _specular.transform.localScale = new Vector3(k * m, m, 1);
-                _shineRoot.localScale = new Vector3(s, s, 1);
-                var color = Color.Lerp(_frontColor, _sideColor, 1 - (k - 0.5f) * 2);
+                var facing = Mathf.Sin(angle / 90 * Mathf.PI + Mathf.PI / 2) * 0.25f + 0.75f;
+                _specular.transform.localScale = new Vector3(facing * scale, scale, 1);
+                _shineRoot.localScale = new Vector3(progress, progress, 1);
+                var color = Color.Lerp(_frontColor, _sideColor, 1 - (facing - 0.5f) * 2);
                 for (var i = 0; i < _sprites.Length; i++)
                 {
                     _sprites[i].color = color;
                 }
                 for (var i = 0; i < _shineRoot.childCount; i++)
                 {
-                    var c = (i % 2 == 0 ? 1 : -1) * Time.time * Mathf.PI;
-                    _shineRoot.GetChild(i).localRotation = Quaternion.AngleAxis(_shineRotationSpeed * c, Vector3.forward);
-                    var h = 3.5f + Mathf.Sin(_shineScaleSpeed * c) * 0.5f;
-                    _shineRoot.GetChild(i).localScale = new Vector3(h, h, 1);
+                    var phase = (i % 2 == 0 ? 1 : -1) * Time.time * Mathf.PI;
+                    _shineRoot.GetChild(i).localRotation = Quaternion.AngleAxis(_shineRotationSpeed * phase, Vector3.forward);
+                    var shineScale = 3.5f + Mathf.Sin(_shineScaleSpeed * phase) * 0.5f;
+                    _shineRoot.GetChild(i).localScale = new Vector3(shineScale, shineScale, 1);
                 }
 
                 yield return new WaitForEndOfFrame();
@@ -153,27 +153,27 @@ namespace Assets.Game.Scripts.Visual.Animation
             while (t < _collectDelay)
             {
                 t += Time.deltaTime;
-                var s = t / _collectDelay;
-                if (s >= 1)
+                var progress = t / _collectDelay;
+                if (progress >= 1)
                 {
-                    s = 1;
+                    progress = 1;
                 }
 
-                var r = Mathf.Sin(s * Mathf.PI * 2);
+                var swing = Mathf.Sin(progress * Mathf.PI * 2);
 
-                var angle = r * 15;
+                var angle = swing * 15;
                 _body.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.up);
-                var color = Color.Lerp(_frontColor, _sideColor, (r + 1) / 2 * 15 / 90);
+                var color = Color.Lerp(_frontColor, _sideColor, (swing + 1) / 2 * 15 / 90);
                 for (var i = 0; i < _sprites.Length; i++)
                 {
                     _sprites[i].color = color;
                 }
                 for (var i = 0; i < _shineRoot.childCount; i++)
                 {
-                    var c = (i % 2 == 0 ? 1 : -1) * Time.time * Mathf.PI;
-                    _shineRoot.GetChild(i).localRotation = Quaternion.AngleAxis(_shineRotationSpeed * c, Vector3.forward);
-                    var h = 3.5f + Mathf.Sin(_shineScaleSpeed * c) * 0.5f;
-                    _shineRoot.GetChild(i).localScale = new Vector3(h, h, 1);
+                    var phase = (i % 2 == 0 ? 1 : -1) * Time.time * Mathf.PI;
+                    _shineRoot.GetChild(i).localRotation = Quaternion.AngleAxis(_shineRotationSpeed * phase, Vector3.forward);
+                    var shineScale = 3.5f + Mathf.Sin(_shineScaleSpeed * phase) * 0.5f;
+                    _shineRoot.GetChild(i).localScale = new Vector3(shineScale, shineScale, 1);
                 }
 
                 yield return new WaitForEndOfFrame();

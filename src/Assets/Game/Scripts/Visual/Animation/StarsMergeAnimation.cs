@@ -57,31 +57,31 @@ namespace Assets.Game.Scripts.Visual.Animation
 
             for (var i = 0; i < _stars.Length; i++)
             {
-                var s = _stars[i];
+                var star = _stars[i];
 
-                if (s.Delay > 0)
+                if (star.Delay > 0)
                 {
-                    s.Delay -= Time.deltaTime;
+                    star.Delay -= Time.deltaTime;
                     continue;
                 }
 
-                s.Time += Time.deltaTime;
+                star.Time += Time.deltaTime;
 
-                var t = s.Time / _durationPerStar;
+                var t = star.Time / _durationPerStar;
                 if (t > 1)
                 {
                     t = 1;
                 }
-                var nt = -t * t * (2 * t - 3) * t;
+                var easedT = -t * t * (2 * t - 3) * t;
 
-                var rotation = Quaternion.AngleAxis(_angle + s.Angle, Vector3.forward);
-                localVector.y = s.Distance * (1 - nt);
+                var rotation = Quaternion.AngleAxis(_angle + star.Angle, Vector3.forward);
+                localVector.y = star.Distance * (1 - easedT);
 
-                var ovp = rotation * localVector;
+                var orbitPoint = rotation * localVector;
                 var offScreenPoint = Vector3.Lerp(origin, endPoint, t);
-                var dest = transform.position + Vector3.Lerp(s.Target.localPosition, ovp, t * _attractionSpeed * Time.deltaTime);
-                s.Target.position = Vector3.Lerp(offScreenPoint, dest, 1 - (t - 1) * (t - 1));
-                s.Target.rotation = rotation;
+                var dest = transform.position + Vector3.Lerp(star.Target.localPosition, orbitPoint, t * _attractionSpeed * Time.deltaTime);
+                star.Target.position = Vector3.Lerp(offScreenPoint, dest, 1 - (t - 1) * (t - 1));
+                star.Target.rotation = rotation;
             }
         }
 
@@ -92,29 +92,29 @@ namespace Assets.Game.Scripts.Visual.Animation
 
         private void Create()
         {
-            var sr = _star.GetComponent<SpriteRenderer>();
-            Color.RGBToHSV(sr.color, out var h, out var s, out var v);
-            var c = Color.HSVToRGB(h + Random.Range(-0.02f, 0.02f), s, v + Random.Range(0f, 0.02f));
-            c.a = Random.Range(0.5f, 1.0f);
-            sr.color = c;
+            var spriteRenderer = _star.GetComponent<SpriteRenderer>();
+            Color.RGBToHSV(spriteRenderer.color, out var h, out var s, out var v);
+            var color = Color.HSVToRGB(h + Random.Range(-0.02f, 0.02f), s, v + Random.Range(0f, 0.02f));
+            color.a = Random.Range(0.5f, 1.0f);
+            spriteRenderer.color = color;
 
-            var pc = GameSettings.PuzzleCollection.PuzzlesCount - 1;
-            _stars = new Star[pc];
+            var starsCount = GameSettings.PuzzleCollection.PuzzlesCount - 1;
+            _stars = new Star[starsCount];
 
-            for (var i = 1; i < pc; i++)
+            for (var i = 1; i < starsCount; i++)
             {
                 var newStar = Instantiate(_star, transform);
 
-                var angle = (float)i / pc * 360;
+                var angle = (float)i / starsCount * 360;
                 var deviation = Random.Range(0.5f, 1.0f);
                 var moveToPosition = deviation * (i % _groupElementsCount + 1) / _groupElementsCount * _startDistance;
 
                 _stars[i] = new Star(newStar.transform, angle, moveToPosition);
 
-                sr = newStar.GetComponent<SpriteRenderer>();
-                c = Color.HSVToRGB(h + Random.Range(-0.02f, 0.02f), s, v + Random.Range(0f, 0.02f));
-                c.a = Random.Range(0.5f, 1.0f);
-                sr.color = c;
+                spriteRenderer = newStar.GetComponent<SpriteRenderer>();
+                color = Color.HSVToRGB(h + Random.Range(-0.02f, 0.02f), s, v + Random.Range(0f, 0.02f));
+                color.a = Random.Range(0.5f, 1.0f);
+                spriteRenderer.color = color;
             }
 
             _stars[0] = new Star(_star.transform, 0, _startDistance);
