@@ -106,9 +106,9 @@ namespace Assets.Game.Scripts.Visual.Models
             {
                 SpriteRenderer cloud = _clouds[i];
 
-                float scaleX = cloud.transform.localPosition.x;
-                float offset = (scaleX + cloud.transform.localPosition.y) * 45f;
-                cloud.transform.localRotation = Quaternion.AngleAxis(-Mathf.Sign(scaleX) * (offset + Time.time * _rotationSpeed), Vector3.forward);
+                float positionX = cloud.transform.localPosition.x;
+                float offset = (positionX + cloud.transform.localPosition.y) * 45f;
+                cloud.transform.localRotation = Quaternion.AngleAxis(-Mathf.Sign(positionX) * (offset + Time.time * _rotationSpeed), Vector3.forward);
             }
 
             switch (_state)
@@ -136,11 +136,11 @@ namespace Assets.Game.Scripts.Visual.Models
                     if (_thunderTime < _thunderDuration)
                     {
                         float alpha = _thunderTime / _thunderDuration * 2f - 1f;
-                        float off = (1f - alpha * alpha) * Mathf.PerlinNoise(_noiseFrequency * Time.time, 0f);
+                        float thunderStrength = (1f - alpha * alpha) * Mathf.PerlinNoise(_noiseFrequency * Time.time, 0f);
 
                         for (int i = 0; i < _renderer.Length; i++)
                         {
-                            _renderer[i].color = Color.Lerp(_defaultColors[i], _lightenColors[i], off);
+                            _renderer[i].color = Color.Lerp(_defaultColors[i], _lightenColors[i], thunderStrength);
                         }
                     }
                     else

@@ -25,14 +25,14 @@ namespace Assets.Game.Scripts.Visual.Models
         {
             for (int i = _iStart; i < _renderer.Length; i += 2)
             {
-                var iRend = _renderer[i];
-                var pos = iRend.transform.localPosition.x;
-                var seed = (pos + iRend.transform.localPosition.y) * 45;
+                var smokeRenderer = _renderer[i];
+                var pos = smokeRenderer.transform.localPosition.x;
+                var seed = (pos + smokeRenderer.transform.localPosition.y) * 45;
 
-                iRend.transform.localRotation = Quaternion.AngleAxis(-Mathf.Sign(pos) * (seed + Time.time * _rotationSpeed), Vector3.forward);
-                var c = iRend.color;
-                c.a = Mathf.Sin(seed + Time.time * _alphaBlendSpeed) * _alphaBlendDepth + 1.0f - _alphaBlendDepth;
-                iRend.color = c;
+                smokeRenderer.transform.localRotation = Quaternion.AngleAxis(-Mathf.Sign(pos) * (seed + Time.time * _rotationSpeed), Vector3.forward);
+                var color = smokeRenderer.color;
+                color.a = Mathf.Sin(seed + Time.time * _alphaBlendSpeed) * _alphaBlendDepth + 1.0f - _alphaBlendDepth;
+                smokeRenderer.color = color;
             }
 
             _iStart = 1 - _iStart;

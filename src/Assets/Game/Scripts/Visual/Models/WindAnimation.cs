@@ -22,14 +22,14 @@ namespace Assets.Game.Scripts.Visual.Models
         private static AnimationUpdateProxy _updateProxy;
 
         private Vector3 _offsetRotation;
-        private float _i;
-        private float _j;
+        private float _noiseX;
+        private float _noiseY;
 
         private void OnEnable()
         {
             _offsetRotation = transform.localEulerAngles;
-            _i = transform.position.x * 0.1f;
-            _j = transform.position.y * 0.1f;
+            _noiseX = transform.position.x * 0.1f;
+            _noiseY = transform.position.y * 0.1f;
             _animations.Add(this);
 
             if(_updateProxy == null)
@@ -64,12 +64,12 @@ namespace Assets.Game.Scripts.Visual.Models
             {
                 for (int i = _iStart; i < _animations.Count; i += 2)
                 {
-                    var iAnim = _animations[i];
-                    iAnim._i += Time.deltaTime * _windStrength;
-                    iAnim._j += Time.deltaTime * _windStrength * 0.5f;
-                    var rot = iAnim._offsetRotation;
-                    rot.z += iAnim._sign * (Mathf.PerlinNoise(iAnim._i, iAnim._j) - 0.5f) * 30 * iAnim._strength;
-                    iAnim.transform.localEulerAngles = rot;
+                    var windAnimation = _animations[i];
+                    windAnimation._noiseX += Time.deltaTime * _windStrength;
+                    windAnimation._noiseY += Time.deltaTime * _windStrength * 0.5f;
+                    var rotation = windAnimation._offsetRotation;
+                    rotation.z += windAnimation._sign * (Mathf.PerlinNoise(windAnimation._noiseX, windAnimation._noiseY) - 0.5f) * 30 * windAnimation._strength;
+                    windAnimation.transform.localEulerAngles = rotation;
                 }
 
                 _iStart = 1 - _iStart;
