@@ -86,29 +86,29 @@ namespace Assets.Game.Scripts.Visual.Models
 
                         color.a = a;
 
-                        SpritesPerPosition s = _spritesPerPosition[i % _spritesPerPosition.Length];
+                        SpritesPerPosition sprites = _spritesPerPosition[i % _spritesPerPosition.Length];
 
                         if(a > 0.95f)
                         {
-                            if(_renderer[i][j].sprite == s.SingleCherryOutline)
+                            if(_renderer[i][j].sprite == sprites.SingleCherryOutline)
                             {
                                 Game.Scripts.PuzzleSystem.Cell cell = Game.Scripts.GameLogic.GameplayFrame.Instance.PuzzleManager.GridAccessor.ToCell(_spawnPositions[i].position);
                                 if(cell.IsBlocked || (cell.Occupant != null && !(cell.Occupant is Game.Scripts.GameLogic.Cherry)))
                                 {
-                                    _renderer[i][j].sprite = s.DuplicationBlocked;
+                                    _renderer[i][j].sprite = sprites.DuplicationBlocked;
                                 }
                                 else
                                 {
-                                    _renderer[i][j].sprite = s.SingleCherryShape;
+                                    _renderer[i][j].sprite = sprites.SingleCherryShape;
                                 }
 
                                 _renderer[i][j].sortingOrder = 1;
                                 _renderer[i][j].transform.localScale = new Vector3(1.1f, 1.1f, 1);
                             }
                         }
-                        else if(a < 0.5f && _renderer[i][j].sprite != s.SingleCherryOutline)
+                        else if(a < 0.5f && _renderer[i][j].sprite != sprites.SingleCherryOutline)
                         {
-                            _renderer[i][j].sprite = s.SingleCherryOutline;
+                            _renderer[i][j].sprite = sprites.SingleCherryOutline;
                             _renderer[i][j].sortingOrder = 0;
                             _renderer[i][j].transform.localScale = Vector3.one;
                         }

@@ -31,24 +31,24 @@ namespace Assets.Game.Scripts.Visual.Models
 
         private void Awake()
         {
-            SpriteRenderer[] renderer = gameObject.GetComponentsInChildren<SpriteRenderer>();
-            _particles = new Particle[renderer.Length];
+            SpriteRenderer[] renderers = gameObject.GetComponentsInChildren<SpriteRenderer>();
+            _particles = new Particle[renderers.Length];
 
-            for (int index = 0; index < renderer.Length; index++)
+            for (int index = 0; index < renderers.Length; index++)
             {
-                SpriteRenderer r = renderer[index];
+                SpriteRenderer spriteRenderer = renderers[index];
 
                 _particles[index] = new Particle
                 {
                     BirthDelay = UnityEngine.Random.Range(_minBirthDelay, _maxBirthDelay),
-                    Direction = r.transform.up,
+                    Direction = spriteRenderer.transform.up,
                     LifeTime = UnityEngine.Random.Range(_minLifeTime, _maxLifeTime),
-                    Scale = r.transform.localScale,
-                    SpriteRenderer = r,
-                    StartPosition = r.transform.localPosition
+                    Scale = spriteRenderer.transform.localScale,
+                    SpriteRenderer = spriteRenderer,
+                    StartPosition = spriteRenderer.transform.localPosition
                 };
 
-                r.gameObject.SetActiveSafe(false);
+                spriteRenderer.gameObject.SetActiveSafe(false);
             }
         }
 
@@ -82,14 +82,14 @@ namespace Assets.Game.Scripts.Visual.Models
                     float u = time - 1f;
                     float colorU = time * 2f - 1f;
                     float mainOffset = Mathf.Clamp01(1f - u * u);
-                    float append = Mathf.Clamp01(1f - colorU * colorU);
+                    float stretch = Mathf.Clamp01(1f - colorU * colorU);
 
                     particle.Position = particle.Direction * (mainOffset * _distance * particle.Scale.y);
                     particle.Position.z = -particle.Position.y * 0.1f;
                     particle.SpriteRenderer.transform.localPosition = particle.StartPosition + particle.Position;
                     particle.SpriteRenderer.transform.localScale =
-                        new Vector3(particle.Scale.x, particle.Scale.y + append, 1f);
-                    particle.SpriteRenderer.color = Color.Lerp(_startAndEndColorReference.color, _color, append);
+                        new Vector3(particle.Scale.x, particle.Scale.y + stretch, 1f);
+                    particle.SpriteRenderer.color = Color.Lerp(_startAndEndColorReference.color, _color, stretch);
                 }
                 else
                 {

@@ -145,8 +145,8 @@ namespace Assets.Game.Scripts.Visual.Models
             float sortingOffset = Mathf.Abs(diff.y) > Mathf.Abs(diff.x) ? 1f : 0;
             for (int i = 0; i < _spriteRenderer.Length; i++)
             {
-                float sortingOrder = _clusterable.Cell.ToZOffset() - _sortingOrders[i] * 0.1f - 0.8f - sortingOffset;
-                _spriteRenderer[i].SortWithOffset(sortingOrder);
+                float zOffset = _clusterable.Cell.ToZOffset() - _sortingOrders[i] * 0.1f - 0.8f - sortingOffset;
+                _spriteRenderer[i].SortWithOffset(zOffset);
             }
         }
 
